@@ -1,0 +1,11 @@
+namespace AI
+{
+	/// <summary>
+	/// Rerolled periodically by each AIPlayer.
+	/// </summary>
+	public enum EAttitudeType
+	{
+		Aggressive,
+		Coward
+	}
+}

@@ -1,0 +1,11 @@
+namespace	MiniRaceSetupInfo {
+	public enum EQuitRaceReason {
+		/// <summary>
+		/// Only RaceFinished triggers the points and money updates.
+		/// </summary>
+		RaceFinished,
+		ExitFromMenu,
+		ControllerDisconnection,
+		OtherXBoxIssue,
+	};
+}
