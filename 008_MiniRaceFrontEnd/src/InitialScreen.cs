@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Shared.GUI2D;
 using Shared.Input;
-using Shared.Graphics.ParticleSystems;
 using Shared.Utils;
 
 namespace MiniRaceFrontEnd

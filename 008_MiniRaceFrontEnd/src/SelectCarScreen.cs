@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Input;
 using Shared.Graphics;
 using Shared.Audio;
 using Shared.Input;
-using Shared.ScreenManagement;
 
 namespace MiniRaceFrontEnd
 {

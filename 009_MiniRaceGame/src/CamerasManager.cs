@@ -1,7 +1,6 @@
 #region Using Statements...
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Shared.Debugging;
 using Shared.Graphics;
 using Shared.Input;
 using PlayerLogic;
