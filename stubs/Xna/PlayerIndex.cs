@@ -1,0 +1,11 @@
+// Stands in for XNA 4.0's Microsoft.Xna.Framework.PlayerIndex.
+namespace Microsoft.Xna.Framework
+{
+    public enum PlayerIndex
+    {
+        One = 0,
+        Two = 1,
+        Three = 2,
+        Four = 3
+    }
+}
