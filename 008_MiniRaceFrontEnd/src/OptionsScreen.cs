@@ -284,7 +284,7 @@ namespace MiniRaceFrontEnd
                     // OnConfirmResetSeasonModeExit removes it and clears the field afterwards.
                     this.confirmResetSeasonMode = new MessageBox(this, WindowRect,
                                                    "You will lose all your progress and cars.\nAre you sure that you want to reset progress?"
-                                                   , MessageBoxButtons.OkCancel);
+                                                   , MessageBoxButtons.OkAndCancel);
                     this.confirmResetSeasonMode.LoadResources();
                     this.confirmResetSeasonMode.ShowDialog(UserProfile.InputType);
                     this.AddControl(confirmResetSeasonMode);

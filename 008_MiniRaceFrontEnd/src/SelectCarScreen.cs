@@ -77,7 +77,7 @@ namespace MiniRaceFrontEnd
 			classLabel = new ShadowTextLabel(this, "Fonts/FormalFontNormal",
 				"Class: ?",
 				Color.Black, Color.White, 1, new Vector2(0.9f, 0.2f),
-				GUILocation.Right);
+				GUILocation.UpperRight);
 
 			AddControl(classLabel);
 
@@ -85,7 +85,7 @@ namespace MiniRaceFrontEnd
 			priceLabel = new ShadowTextLabel(this, "Fonts/FormalFontNormal",
 				"Price: 0 credits",
 				Color.Black, Color.White, 1, new Vector2(0.9f, 0.25f),
-				GUILocation.Right);
+				GUILocation.UpperRight);
 
 			AddControl(priceLabel);
 
@@ -93,7 +93,7 @@ namespace MiniRaceFrontEnd
 			accelerationLabel = new ShadowTextLabel(this, "Fonts/FormalFontNormal",
 				"Acceleration:",
 				Color.Black, Color.White, 1, new Vector2(0.825f, 0.35f),
-				GUILocation.Right);
+				GUILocation.UpperRight);
 
 			AddControl(accelerationLabel);
 
@@ -101,7 +101,7 @@ namespace MiniRaceFrontEnd
 			velocityLabel = new ShadowTextLabel(this, "Fonts/FormalFontNormal",
 				"Velocity:",
 				Color.Black, Color.White, 1, new Vector2(0.825f, 0.4f),
-				GUILocation.Right);
+				GUILocation.UpperRight);
 
 			AddControl(velocityLabel);
 
@@ -109,7 +109,7 @@ namespace MiniRaceFrontEnd
 			gripLabel = new ShadowTextLabel(this, "Fonts/FormalFontNormal",
 				"Grip:",
 				Color.Black, Color.White, 1, new Vector2(0.825f, 0.45f),
-				GUILocation.Right);
+				GUILocation.UpperRight);
 
 			AddControl(gripLabel);
 
