@@ -97,7 +97,7 @@ namespace AI
 			velocity = input.velocity;
 			// Speed over the ground plane only: Y is dropped, so climbing or falling does not
 			// count.
-			groundSpeed = new Vector3(velocity.X, 0, velocity.Z).Length().ToKmh();
+			groundSpeed = MathUtils.ToKmh(new Vector3(velocity.X, 0, velocity.Z).Length());
 			skill = input.skill;
 
 			UpdateAttitude(deltaTime);

@@ -473,7 +473,7 @@ namespace AI
                     float dist = Vector3.Distance(predictedPoints[i + 1].pos, predictedPoints[i].pos);
                     // Caps are in km/h; converting to m/s gives the time to cover the segment in
                     // seconds.
-                    float backSpeedMs = backSpeed.ToMs();
+                    float backSpeedMs = Shared.Utils.MathUtils.ToMs(backSpeed);
 
                     // We need to apply now some of it as we cant wait to then
                     float timeToReachPoint = dist / backSpeedMs;

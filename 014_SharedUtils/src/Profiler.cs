@@ -28,6 +28,7 @@ namespace Shared.Utils
         private long[] listMemoryAllocatedInTicks = new long[MEMORY_ALLOCATED_TICKS_LIST_SIZE];
         private int nextTickListPos = 0;
         private const int MEMORY_ALLOCATED_TICKS_LIST_SIZE = 120;
+        private double lastTickEnd;
 
         // Should long ticks by reported to the log so I can view them later.
         public bool ReportLongTicks { get; set; }
@@ -107,22 +108,72 @@ namespace Shared.Utils
 
         public void StartProfiling(string name)
         {
+            StartProfiling(name, Color.White);
         }
 
+        /// <summary>
+        /// Sections opened inside an open one are one depth level deeper. The color is kept with
+        /// the item from its first start.
+        /// </summary>
         public void StartProfiling(string name, Color color)
         {
+            ProfilerItem item = FindItem(name);
+            if (item == null)
+            {
+                item = new ProfilerItem(name, color);
+                this.items.Add(item);
+            }
+
+            item.Start(this.timer.Elapsed.TotalMilliseconds, GC.GetTotalMemory(false), this.depthLevel);
+            this.depthLevel++;
+            this.lastItemStarted = name;
         }
 
         public void EndProfiling(string name)
         {
+            ProfilerItem item = FindItem(name);
+            item.End(this.timer.Elapsed.TotalMilliseconds, GC.GetTotalMemory(false));
+            this.depthLevel--;
         }
 
+        /// <summary>
+        /// Ends the section started last.
+        /// </summary>
         public void EndProfiling()
         {
+            EndProfiling(this.lastItemStarted);
         }
 
+        /// <summary>
+        /// Closes the tick: each item's totals become its LastTick values, and the tick's time and
+        /// the memory allocated since the last tick are stored.
+        /// </summary>
         public void TickFinished()
         {
+            foreach (ProfilerItem item in this.items)
+            {
+                item.TickFinished();
+            }
+
+            double now = this.timer.Elapsed.TotalMilliseconds;
+            this.LastTickTime = now - this.lastTickEnd;
+            this.lastTickEnd = now;
+
+            long totalMemory = GC.GetTotalMemory(false);
+            this.LastMemoryAllocation = totalMemory - this.totalMemoryAllocatedAtLastTick;
+            this.totalMemoryAllocatedAtLastTick = totalMemory;
+            this.listMemoryAllocatedInTicks[this.nextTickListPos] = this.LastMemoryAllocation;
+            this.nextTickListPos = (this.nextTickListPos + 1) % MEMORY_ALLOCATED_TICKS_LIST_SIZE;
+        }
+
+        private ProfilerItem FindItem(string name)
+        {
+            for (int i = 0; i < this.items.Count; ++i)
+            {
+                if (this.items[i].Name == name)
+                    return this.items[i];
+            }
+            return null;
         }
 
         /// <summary>
@@ -156,13 +207,13 @@ namespace Shared.Utils
                     padding += "  ";
                 }
 
-                string.Format("{0}{1:0.000} ({2}:{3:0.000}) {4} ({5})\n",
+                Log.Write(string.Format("{0}{1:0.000} ({2}:{3:0.000}) {4} ({5})\n",
                     padding,
                     item.LastTickTime,
                     item.TimesCalledLastTick,
                     item.LastTickTimeSingleCall,
                     item.Name,
-                    item.LastMemoryAllocated );
+                    item.LastMemoryAllocated ));
             }
         }
     }

@@ -420,7 +420,7 @@ namespace TrackLogic
 			// An unmatched PlayerIndex falls back to player 0. An index past the player count
 			// would be out of range for playerStates.
 			int playerIndexInt = 0;
-			switch (args.playerIndex)
+			switch ((PlayerIndex)args.playerIndex)
 			{
 				case PlayerIndex.One:
 				{
