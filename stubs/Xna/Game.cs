@@ -1,0 +1,247 @@
+// Stands in for XNA 4.0's Microsoft.Xna.Framework.Game, GraphicsDeviceManager, GameWindow and
+// GameServiceContainer: the game window is a Windows Forms Form and the loop runs at a fixed 1/60 s step.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Forms = System.Windows.Forms;
+
+namespace Microsoft.Xna.Framework
+{
+    public class GameServiceContainer : IServiceProvider
+    {
+        private readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
+
+        public void AddService(Type type, object provider)
+        {
+            services[type] = provider;
+        }
+
+        public object GetService(Type type)
+        {
+            object provider;
+            services.TryGetValue(type, out provider);
+            return provider;
+        }
+    }
+
+    public class Game : IDisposable
+    {
+        private static readonly TimeSpan Step = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
+
+        private readonly GameServiceContainer services = new GameServiceContainer();
+        private readonly GameWindow window = new GameWindow();
+        private bool exitRequested;
+        internal GraphicsDeviceManager graphicsDeviceManager;
+
+        public Game()
+        {
+            Content = new ContentManager(services);
+        }
+
+        public GameServiceContainer Services { get { return services; } }
+
+        public ContentManager Content { get; set; }
+
+        public GraphicsDevice GraphicsDevice
+        {
+            get { return graphicsDeviceManager == null ? null : graphicsDeviceManager.GraphicsDevice; }
+        }
+
+        public GameWindow Window { get { return window; } }
+
+        public void Run()
+        {
+            if (graphicsDeviceManager != null)
+            {
+                graphicsDeviceManager.CreateDevice();
+                window.Open(graphicsDeviceManager.PreferredBackBufferWidth, graphicsDeviceManager.PreferredBackBufferHeight,
+                    graphicsDeviceManager.IsFullScreen);
+            }
+            else
+            {
+                window.Open(800, 480, false);
+            }
+
+            Initialize();
+
+            Stopwatch clock = Stopwatch.StartNew();
+            TimeSpan total = TimeSpan.Zero;
+            while (!exitRequested && !window.IsClosed)
+            {
+                Forms.Application.DoEvents();
+                if (exitRequested || window.IsClosed)
+                    break;
+
+                // Waits for the next 1/60 s tick; a late frame does not catch up.
+                TimeSpan wait = total + Step - clock.Elapsed;
+                if (wait > TimeSpan.Zero)
+                    Thread.Sleep(wait);
+                if (clock.Elapsed > total + Step + Step)
+                    total = clock.Elapsed - Step;
+
+                total += Step;
+                GameTime gameTime = new GameTime(total, Step);
+                Update(gameTime);
+                if (exitRequested)
+                    break;
+                if (BeginDraw())
+                {
+                    Draw(gameTime);
+                    EndDraw();
+                }
+            }
+
+            UnloadContent();
+            window.Close();
+        }
+
+        public void Exit()
+        {
+            exitRequested = true;
+        }
+
+        protected virtual void Initialize()
+        {
+            LoadContent();
+        }
+
+        protected virtual void LoadContent()
+        {
+        }
+
+        protected virtual void UnloadContent()
+        {
+        }
+
+        protected virtual void Update(GameTime gameTime)
+        {
+        }
+
+        protected virtual bool BeginDraw()
+        {
+            return true;
+        }
+
+        protected virtual void Draw(GameTime gameTime)
+        {
+        }
+
+        protected virtual void EndDraw()
+        {
+        }
+
+        public void Dispose()
+        {
+            window.Close();
+            if (Content != null)
+                Content.Unload();
+        }
+    }
+
+    public class GraphicsDeviceManager : IGraphicsDeviceService
+    {
+        private readonly Game game;
+
+        public GraphicsDeviceManager(Game game)
+        {
+            this.game = game;
+            PreferredBackBufferWidth = 800;
+            PreferredBackBufferHeight = 480;
+            GraphicsProfile = GraphicsProfile.Reach;
+            game.graphicsDeviceManager = this;
+            game.Services.AddService(typeof(IGraphicsDeviceService), this);
+        }
+
+        public int PreferredBackBufferWidth { get; set; }
+
+        public int PreferredBackBufferHeight { get; set; }
+
+        public bool IsFullScreen { get; set; }
+
+        public bool SynchronizeWithVerticalRetrace { get; set; }
+
+        public GraphicsProfile GraphicsProfile { get; set; }
+
+        public GraphicsDevice GraphicsDevice { get; private set; }
+
+        internal void CreateDevice()
+        {
+            PresentationParameters pp = new PresentationParameters();
+            pp.BackBufferWidth = PreferredBackBufferWidth;
+            pp.BackBufferHeight = PreferredBackBufferHeight;
+            GraphicsDevice = new GraphicsDevice(GraphicsAdapter.DefaultAdapter, GraphicsProfile, pp);
+        }
+    }
+
+    // The game window: a Form whose key and mouse events feed Keyboard and Mouse.
+    public class GameWindow
+    {
+        private GameForm form;
+
+        internal bool IsClosed { get; private set; }
+
+        internal void Open(int width, int height, bool fullScreen)
+        {
+            form = new GameForm();
+            form.Text = Forms.Application.ProductName;
+            form.ClientSize = new System.Drawing.Size(width, height);
+            form.StartPosition = Forms.FormStartPosition.CenterScreen;
+            if (fullScreen)
+            {
+                form.FormBorderStyle = Forms.FormBorderStyle.None;
+                form.WindowState = Forms.FormWindowState.Maximized;
+            }
+            form.KeyPreview = true;
+            form.KeyDown += (s, e) => Keyboard.SetKey(ToKey(e.KeyCode), true);
+            form.KeyUp += (s, e) => Keyboard.SetKey(ToKey(e.KeyCode), false);
+            form.Deactivate += (s, e) => Keyboard.SetPressedKeys();
+            form.MouseMove += (s, e) => SetMouse(e.X, e.Y, 0);
+            form.MouseDown += (s, e) => SetMouse(e.X, e.Y, 0);
+            form.MouseUp += (s, e) => SetMouse(e.X, e.Y, 0);
+            form.MouseWheel += (s, e) => SetMouse(e.X, e.Y, e.Delta);
+            form.FormClosed += (s, e) => IsClosed = true;
+            IsClosed = false;
+            form.Show();
+        }
+
+        internal void Close()
+        {
+            if (form != null && !IsClosed)
+                form.Close();
+            IsClosed = true;
+        }
+
+        private static Keys ToKey(Forms.Keys code)
+        {
+            // The window reports Control without its side; it counts as the left one.
+            if (code == Forms.Keys.ControlKey || code == Forms.Keys.LControlKey)
+                return Keys.LeftControl;
+            if (code == Forms.Keys.RControlKey)
+                return Keys.RightControl;
+            return (Keys)(int)code;
+        }
+
+        private void SetMouse(int x, int y, int wheelDelta)
+        {
+            Forms.MouseButtons b = Forms.Control.MouseButtons;
+            MouseState old = Mouse.GetState();
+            Mouse.Set(new MouseState(x, y, old.ScrollWheelValue + wheelDelta,
+                (b & Forms.MouseButtons.Left) != 0 ? ButtonState.Pressed : ButtonState.Released,
+                (b & Forms.MouseButtons.Middle) != 0 ? ButtonState.Pressed : ButtonState.Released,
+                (b & Forms.MouseButtons.Right) != 0 ? ButtonState.Pressed : ButtonState.Released));
+        }
+
+        private class GameForm : Forms.Form
+        {
+            // Arrow keys, Tab and Enter reach KeyDown instead of moving the focus.
+            protected override bool IsInputKey(Forms.Keys keyData)
+            {
+                return true;
+            }
+        }
+    }
+}
