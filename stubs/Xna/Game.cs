@@ -217,11 +217,19 @@ namespace Microsoft.Xna.Framework
 
         private static Keys ToKey(Forms.Keys code)
         {
-            // The window reports Control without its side; it counts as the left one.
+            // The window reports Control, Shift and Alt without their side; they count as the left one.
             if (code == Forms.Keys.ControlKey || code == Forms.Keys.LControlKey)
                 return Keys.LeftControl;
             if (code == Forms.Keys.RControlKey)
                 return Keys.RightControl;
+            if (code == Forms.Keys.ShiftKey || code == Forms.Keys.LShiftKey)
+                return Keys.LeftShift;
+            if (code == Forms.Keys.RShiftKey)
+                return Keys.RightShift;
+            if (code == Forms.Keys.Menu || code == Forms.Keys.LMenu)
+                return Keys.LeftAlt;
+            if (code == Forms.Keys.RMenu)
+                return Keys.RightAlt;
             return (Keys)(int)code;
         }
 

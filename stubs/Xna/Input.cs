@@ -41,8 +41,12 @@ namespace Microsoft.Xna.Framework.Input
         W = 87,
         F1 = 112,
         F10 = 121,
+        LeftShift = 160,
+        RightShift = 161,
         LeftControl = 162,
-        RightControl = 163
+        RightControl = 163,
+        LeftAlt = 164,
+        RightAlt = 165
     }
 
     public enum ButtonState
@@ -155,6 +159,8 @@ namespace Microsoft.Xna.Framework.Input
         public ButtonState Y { get; }
         public ButtonState Back { get; }
         public ButtonState Start { get; }
+        public ButtonState LeftShoulder { get; }
+        public ButtonState RightShoulder { get; }
     }
 
     public struct GamePadDPad
