@@ -234,6 +234,12 @@ namespace Microsoft.Xna.Framework
             return new Vector4(r / 255f, g / 255f, b / 255f, a / 255f);
         }
 
+        /// <summary>Each channel, alpha included, interpolated linearly.</summary>
+        public static Color Lerp(Color value1, Color value2, float amount)
+        {
+            return new Color(value1.ToVector4() + (value2.ToVector4() - value1.ToVector4()) * amount);
+        }
+
         /// <summary>Every channel, alpha included, scaled and clamped.</summary>
         public static Color operator *(Color value, float scale)
         {

@@ -96,32 +96,6 @@ namespace Microsoft.Xna.Framework
             return result;
         }
 
-        public static Matrix CreateScale(float scale)
-        {
-            return CreateScale(scale, scale, scale);
-        }
-
-        public static Matrix CreateScale(float xScale, float yScale, float zScale)
-        {
-            Matrix result = Identity;
-            result.M11 = xScale;
-            result.M22 = yScale;
-            result.M33 = zScale;
-            return result;
-        }
-
-        public static Matrix CreateRotationX(float radians)
-        {
-            float c = (float)Math.Cos(radians);
-            float s = (float)Math.Sin(radians);
-            Matrix result = Identity;
-            result.M22 = c;
-            result.M23 = s;
-            result.M32 = -s;
-            result.M33 = c;
-            return result;
-        }
-
         public static Matrix CreateRotationY(float radians)
         {
             float c = (float)Math.Cos(radians);
@@ -305,17 +279,11 @@ namespace Microsoft.Xna.Framework
             return result;
         }
 
-        public static Matrix Multiply(Matrix matrix1, Matrix matrix2)
-        {
-            Matrix result;
-            Multiply(ref matrix1, ref matrix2, out result);
-            return result;
-        }
-
-        public static void Multiply(ref Matrix matrix1, ref Matrix matrix2, out Matrix result)
+        public static Matrix operator *(Matrix matrix1, Matrix matrix2)
         {
             Matrix a = matrix1;
             Matrix b = matrix2;
+            Matrix result;
             result.M11 = a.M11 * b.M11 + a.M12 * b.M21 + a.M13 * b.M31 + a.M14 * b.M41;
             result.M12 = a.M11 * b.M12 + a.M12 * b.M22 + a.M13 * b.M32 + a.M14 * b.M42;
             result.M13 = a.M11 * b.M13 + a.M12 * b.M23 + a.M13 * b.M33 + a.M14 * b.M43;
@@ -332,12 +300,6 @@ namespace Microsoft.Xna.Framework
             result.M42 = a.M41 * b.M12 + a.M42 * b.M22 + a.M43 * b.M32 + a.M44 * b.M42;
             result.M43 = a.M41 * b.M13 + a.M42 * b.M23 + a.M43 * b.M33 + a.M44 * b.M43;
             result.M44 = a.M41 * b.M14 + a.M42 * b.M24 + a.M43 * b.M34 + a.M44 * b.M44;
-        }
-
-        public static Matrix operator *(Matrix matrix1, Matrix matrix2)
-        {
-            Matrix result;
-            Multiply(ref matrix1, ref matrix2, out result);
             return result;
         }
 

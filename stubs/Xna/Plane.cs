@@ -29,11 +29,6 @@ namespace Microsoft.Xna.Framework
             return Vector3.Dot(Normal, value) + D;
         }
 
-        public float DotNormal(Vector3 value)
-        {
-            return Vector3.Dot(Normal, value);
-        }
-
         /// <summary>Scales Normal to unit length and D with it.</summary>
         public void Normalize()
         {

@@ -25,13 +25,6 @@ namespace Microsoft.Xna.Framework
             get { return new Quaternion(0f, 0f, 0f, 1f); }
         }
 
-        public static Quaternion CreateFromAxisAngle(Vector3 axis, float angle)
-        {
-            float half = angle * 0.5f;
-            float s = (float)Math.Sin(half);
-            return new Quaternion(axis.X * s, axis.Y * s, axis.Z * s, (float)Math.Cos(half));
-        }
-
         /// <summary>The rotation of a matrix's upper 3x3, the inverse of Matrix.CreateFromQuaternion.</summary>
         public static Quaternion CreateFromRotationMatrix(Matrix matrix)
         {
@@ -74,37 +67,6 @@ namespace Microsoft.Xna.Framework
                 result.W = (matrix.M12 - matrix.M21) * half;
             }
             return result;
-        }
-
-        public float Length()
-        {
-            return (float)Math.Sqrt(X * X + Y * Y + Z * Z + W * W);
-        }
-
-        public void Normalize()
-        {
-            float inv = 1f / Length();
-            X *= inv;
-            Y *= inv;
-            Z *= inv;
-            W *= inv;
-        }
-
-        public static Quaternion Normalize(Quaternion quaternion)
-        {
-            quaternion.Normalize();
-            return quaternion;
-        }
-
-        /// <summary>The product quaternion1 * quaternion2: quaternion2's rotation, then quaternion1's.</summary>
-        public static Quaternion operator *(Quaternion quaternion1, Quaternion quaternion2)
-        {
-            Quaternion a = quaternion1;
-            Quaternion b = quaternion2;
-            return new Quaternion(a.X * b.W + b.X * a.W + (a.Y * b.Z - a.Z * b.Y),
-                                  a.Y * b.W + b.Y * a.W + (a.Z * b.X - a.X * b.Z),
-                                  a.Z * b.W + b.Z * a.W + (a.X * b.Y - a.Y * b.X),
-                                  a.W * b.W - (a.X * b.X + a.Y * b.Y + a.Z * b.Z));
         }
 
         public static bool operator ==(Quaternion quaternion1, Quaternion quaternion2)

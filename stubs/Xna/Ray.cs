@@ -15,27 +15,6 @@ namespace Microsoft.Xna.Framework
             Direction = direction;
         }
 
-        /// <summary>The distance along the ray, in units of Direction's length, to the plane; null when the ray is
-        /// parallel to the plane or points away from it.</summary>
-        public float? Intersects(Plane plane)
-        {
-            float denominator = Vector3.Dot(plane.Normal, Direction);
-            if (Math.Abs(denominator) < 1e-5f)
-            {
-                return null;
-            }
-            float distance = -plane.DotCoordinate(Position) / denominator;
-            if (distance < 0f)
-            {
-                if (distance < -1e-5f)
-                {
-                    return null;
-                }
-                distance = 0f;
-            }
-            return distance;
-        }
-
         public static bool operator ==(Ray a, Ray b)
         {
             return a.Position == b.Position && a.Direction == b.Direction;

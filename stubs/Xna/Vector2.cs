@@ -16,25 +16,9 @@ namespace Microsoft.Xna.Framework
             Y = y;
         }
 
-        public Vector2(float value)
-        {
-            X = value;
-            Y = value;
-        }
-
         public static Vector2 Zero
         {
             get { return new Vector2(); }
-        }
-
-        public static Vector2 One
-        {
-            get { return new Vector2(1f, 1f); }
-        }
-
-        public static Vector2 UnitX
-        {
-            get { return new Vector2(1f, 0f); }
         }
 
         public static Vector2 UnitY

@@ -25,13 +25,6 @@ namespace Microsoft.Xna.Framework
             Z = value;
         }
 
-        public Vector3(Vector2 value, float z)
-        {
-            X = value.X;
-            Y = value.Y;
-            Z = z;
-        }
-
         public static Vector3 Zero
         {
             get { return new Vector3(); }
@@ -172,14 +165,6 @@ namespace Microsoft.Xna.Framework
             return new Vector3(normal.X * matrix.M11 + normal.Y * matrix.M21 + normal.Z * matrix.M31,
                                normal.X * matrix.M12 + normal.Y * matrix.M22 + normal.Z * matrix.M32,
                                normal.X * matrix.M13 + normal.Y * matrix.M23 + normal.Z * matrix.M33);
-        }
-
-        public static Vector3 Transform(Vector3 value, Quaternion rotation)
-        {
-            // v + 2w(q x v) + 2 q x (q x v), with q the vector part.
-            Vector3 q = new Vector3(rotation.X, rotation.Y, rotation.Z);
-            Vector3 t = 2f * Cross(q, value);
-            return value + rotation.W * t + Cross(q, t);
         }
 
         public static Vector3 operator -(Vector3 value)

@@ -28,16 +28,6 @@ namespace Microsoft.Xna.Framework
             W = w;
         }
 
-        public static Vector4 Zero
-        {
-            get { return new Vector4(); }
-        }
-
-        public static Vector4 One
-        {
-            get { return new Vector4(1f, 1f, 1f, 1f); }
-        }
-
         /// <summary>The row vector times the matrix.</summary>
         public static Vector4 Transform(Vector4 vector, Matrix matrix)
         {
