@@ -429,6 +429,11 @@ namespace Microsoft.Xna.Framework.Graphics
             CheckBegun();
         }
 
+        public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects, float layerDepth)
+        {
+            CheckBegun();
+        }
+
         public void End()
         {
             if (!begun)
