@@ -68,7 +68,10 @@ namespace Microsoft.Xna.Framework
 
             Initialize();
 
+            // Game time advances one step per Update; real time only paces the loop, and a late frame
+            // is not caught up.
             Stopwatch clock = Stopwatch.StartNew();
+            TimeSpan next = Step;
             TimeSpan total = TimeSpan.Zero;
             while (!exitRequested && !window.IsClosed)
             {
@@ -76,12 +79,10 @@ namespace Microsoft.Xna.Framework
                 if (exitRequested || window.IsClosed)
                     break;
 
-                // Waits for the next 1/60 s tick; a late frame does not catch up.
-                TimeSpan wait = total + Step - clock.Elapsed;
+                TimeSpan wait = next - clock.Elapsed;
                 if (wait > TimeSpan.Zero)
                     Thread.Sleep(wait);
-                if (clock.Elapsed > total + Step + Step)
-                    total = clock.Elapsed - Step;
+                next = (clock.Elapsed > next + Step ? clock.Elapsed : next) + Step;
 
                 total += Step;
                 GameTime gameTime = new GameTime(total, Step);
