@@ -466,6 +466,7 @@ namespace MiniRaceGame
         {
             Profiler profiler = Profiler.Instance;
             profiler.StartProfiling("Debug Rendering", Color.LightBlue);
+            setupInfo.Drawer.Begin(camerasManager.CurrentCamera);
 
             debugInfoManager.Render();
 
