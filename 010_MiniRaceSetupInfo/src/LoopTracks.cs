@@ -86,7 +86,7 @@ namespace MiniRaceSetupInfo {
 			player[0].CareerModeDifficulty = difficulty;
 			player[0].Name = "Loop";
 			player[0].IsHumanPlayer = false;
-			player[0].InputType = InputType.None;
+			player[0].InputType = InputType.Invalid;
 
 			var vehicles = AvailableVehicles.GetListOfVehicles(ClassLimitation.AnyCar);
 			foreach (var vehicle in vehicles) {

@@ -20,7 +20,7 @@ namespace MiniRaceSetupInfo
 			Name = "";
 			IsHumanPlayer = false;
 			CareerModeDifficulty = AIDifficulty.Medium;
-			InputType = InputType.Unknown;
+			InputType = InputType.Invalid;
 			ReadOnlyCollection<VehicleDesc> vehicles = AvailableVehicles.GetListOfVehicles(ClassLimitation.AnyCar);
 			Vehicle = vehicles[0];
 		}
