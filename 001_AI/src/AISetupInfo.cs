@@ -48,7 +48,7 @@ namespace AI
 
 			// Builds one entry for every vehicle, with no class limitation, so any car in a race
 			// can be looked up.
-			var cars = AvailableVehicles.GetListOfVehicles(ClassLimitation.NoLimitationsAtAll);
+			var cars = AvailableVehicles.GetListOfVehicles(ClassLimitation.AnyCar);
 			this.VehiclesInfo = new VehicleAIInfo[cars.Count];
 			for (int i = 0; i < cars.Count; ++i)
 			{

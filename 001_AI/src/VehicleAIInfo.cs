@@ -73,7 +73,7 @@ namespace AI
                 }
 
                 // Valid only if the name matches a vehicle in the unrestricted vehicle list.
-                ReadOnlyCollection<VehicleDesc> list = AvailableVehicles.GetListOfVehicles(ClassLimitation.NoLimit);
+                ReadOnlyCollection<VehicleDesc> list = AvailableVehicles.GetListOfVehicles(ClassLimitation.AnyCar);
                 foreach (VehicleDesc desc in list)
                 {
                     if (desc.Name == VehicleName)
