@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Shared.Graphics;
 using Shared.Utils;
+using MathUtils = Shared.Utils.MathUtils;
 
 namespace Shared.Physics
 {

@@ -1,13 +1,14 @@
 using System;
 using System.Linq;
 using JigLibX.Physics;
-using JigLibX.Vehicles;
+using Segment = JigLibX.Geometry.Segment;
 using Microsoft.Xna.Framework;
 using JigLibX.Collision;
 using Microsoft.Xna.Framework.Graphics;
 using JigLibX.Geometry;
 using Shared.Graphics;
 using Shared.Utils;
+using MathUtils = Shared.Utils.MathUtils;
 
 namespace Shared.Physics
 {

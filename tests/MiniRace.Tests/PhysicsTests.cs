@@ -1,0 +1,79 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using JigLibX.Collision;
+using JigLibX.Physics;
+using Shared.Physics;
+using Xunit;
+
+namespace MiniRace.Tests
+{
+    public class PhysicsTests
+    {
+        private PhysicsSystem physicsSystem;
+
+        // As MiniRace.InitializePhysics, TrackLogic (its collision model) and Player.LoadContent do,
+        // with the default car held 0.5 above the placeholder flat ground.
+        private RacingCar DropDefaultCar()
+        {
+            physicsSystem = new PhysicsSystem();
+            physicsSystem.CollisionSystem = new CollisionSystemSAP();
+            new TriangleMeshObject(new ContentManager(null).Load<Model>("Tracks\\Collision"));
+
+            CarObject vehicle = new CarObject(CarDesc.GetDefaultCarDesc(), PhysicsSystem.CurrentPhysicsSystem.Gravity.Length());
+            vehicle.Car.Chassis.Body.MoveTo(new Vector3(0, 0.5f, 0), Matrix.Identity);
+            vehicle.Car.EnableCar();
+            vehicle.Car.Chassis.Body.AllowFreezing = false;
+            // Player.Update brakes fully while no pedal is pressed at low speed.
+            vehicle.Car.Brake = 1.0f;
+            Run(3.0f);
+            return vehicle.Car;
+        }
+
+        private void Run(float seconds)
+        {
+            for (int i = 0; i < seconds * 60; i++)
+                physicsSystem.Integrate(1.0f / 60.0f);
+        }
+
+        [Fact]
+        public void DroppedCarComesToRestOnItsWheels()
+        {
+            RacingCar car = DropDefaultCar();
+
+            Assert.Equal(4, car.NumWheelsOnFloor);
+            // Each spring holds a quarter of the weight at half its 0.2 travel: the origin rests 0.1 up.
+            Assert.InRange(car.Position.Y, 0.08f, 0.12f);
+            Assert.InRange(car.Speed, 0.0f, 0.05f);
+        }
+
+        [Fact]
+        public void ThrottleDrivesTheCarForward()
+        {
+            RacingCar car = DropDefaultCar();
+            car.Brake = 0.0f;
+            car.Throttle = 1.0f;
+            Run(3.0f);
+
+            Assert.InRange(car.LongitudinalSpeed, 10.0f, 30.0f);
+            Assert.InRange(car.Position.X, 10.0f, 60.0f);
+            Assert.InRange(car.Position.Y, 0.08f, 0.12f);
+        }
+
+        [Fact]
+        public void SteeringTurnsTheCarTheWayItsWheelsPoint()
+        {
+            RacingCar car = DropDefaultCar();
+            car.Brake = 0.0f;
+            car.Throttle = 1.0f;
+            Run(2.0f);
+            car.DestSteer = 1.0f;
+            Run(1.0f);
+
+            // A positive steer angle turns the front wheels from +X toward -Z about +Y.
+            Assert.True(car.Chassis.Body.AngularVelocity.Y > 0.5f);
+            Assert.True(car.Orientation.Right.Z < -0.3f);
+            Assert.Equal(4, car.NumWheelsOnFloor);
+        }
+    }
+}
