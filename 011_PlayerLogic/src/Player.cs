@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Content;
 using JigLibX.Collision;
 using JigLibX.Geometry;
 using JigLibX.Physics;
-using JigLibX.Vehicles;
 
 using Shared.Physics;
 using Shared.Utils;

@@ -421,8 +421,6 @@ namespace PlayerLogic
                     break;
                 case RaceState.RaceFinished:
                     break;
-                case RaceState.PostRace:
-                    break;
             }
         }
 
@@ -445,8 +443,6 @@ namespace PlayerLogic
                     drawer.DrawTextLine("Countdown: " + this.finishTimer.ToString());
                     break;
                 case RaceState.RaceFinished:
-                    break;
-                case RaceState.PostRace:
                     break;
             }
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JigLibX.Geometry;
-using JigLibX.Vehicles;
 using PlayerLogic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
