@@ -1,0 +1,2 @@
+// The game keeps global state (keyboard, Profiler, Log, singletons): tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
