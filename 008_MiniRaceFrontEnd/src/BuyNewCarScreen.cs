@@ -282,7 +282,7 @@ namespace MiniRaceFrontEnd
         /// </summary>
         private void GenerateListOfNotOwnedVehicles()
         {
-            ReadOnlyCollection<VehicleDesc> availableVehicles = AvailableVehicles.GetListOfVehicles(ClassLimitation.NoLimit);
+            ReadOnlyCollection<VehicleDesc> availableVehicles = AvailableVehicles.GetListOfVehicles(ClassLimitation.AnyCar);
             listVehiclesNotOwned = new List<string>();
             foreach (VehicleDesc availableVehicle in availableVehicles)
             {

@@ -13,6 +13,7 @@ using MiniRaceSetupInfo;
 using Shared.Graphics;
 using Graphics;
 using Shared.Utils;
+using DirectionalLight = Graphics.DirectionalLight;
 
 
 namespace MiniRaceFrontEnd
@@ -494,28 +495,28 @@ namespace MiniRaceFrontEnd
 
                 switch (renderSettings.PartialPictureToRender)
                 {
-                    case DebugRenderStates.NormalDepthMap:
+                    case DebugRenderStates.Normals:
                         textureToDraw = renderer.NormalDepthRenderTargetTexture;
                         break;
-                    case DebugRenderStates.ColorMap:
+                    case DebugRenderStates.SceneBeforePostProcess:
                         textureToDraw = renderer.ColorRenderTargetTexture;
                         break;
-                    case DebugRenderStates.EdgesMap:
+                    case DebugRenderStates.Edges:
                         textureToDraw = renderer.EdgesRenderTargetTexture;
                         break;
-                    case DebugRenderStates.ColorIdMap:
+                    case DebugRenderStates.ColorId:
                         textureToDraw = renderer.ColorIdTargetTexture;
                         break;
-                    case DebugRenderStates.DepthMap:
+                    case DebugRenderStates.Depth:
                         textureToDraw = renderer.DepthRenderTargetTexture;
                         break;
-                    case DebugRenderStates.LightingMap:
+                    case DebugRenderStates.Lighting:
                         textureToDraw = renderer.LightingRenderTargetTexture;
                         break;
-                    case DebugRenderStates.LightMap:
+                    case DebugRenderStates.LightView:
                         textureToDraw = light.LightViewTexture;
                         break;
-                    case DebugRenderStates.LightMapBlurred:
+                    case DebugRenderStates.LightViewBlurred:
                         textureToDraw = light.LightViewBlurredTexture;
                         break;
                     case DebugRenderStates.ShadowMap:
@@ -543,7 +544,7 @@ namespace MiniRaceFrontEnd
         void LoadAllVehicles()
         {
             vehicleModels = new List<Model>();
-            ReadOnlyCollection<VehicleDesc> vehicleList = AvailableVehicles.GetListOfVehicles(ClassLimitation.CL100);
+            ReadOnlyCollection<VehicleDesc> vehicleList = AvailableVehicles.GetListOfVehicles(ClassLimitation.AnyCar);
 
             vehiclesInfo = new FrontEndCarInfo[vehicleList.Count];
 
@@ -619,7 +620,7 @@ namespace MiniRaceFrontEnd
         public void SetFocusedCar(string name, Color color)
         {
             
-            ReadOnlyCollection<VehicleDesc> vehicleList = AvailableVehicles.GetListOfVehicles(ClassLimitation.CL100);
+            ReadOnlyCollection<VehicleDesc> vehicleList = AvailableVehicles.GetListOfVehicles(ClassLimitation.AnyCar);
             string nameLower = name.ToLower();
 
             int search = -1;
@@ -668,7 +669,7 @@ namespace MiniRaceFrontEnd
             Vector3 currentOwnedCarPos = ownedCarsPos;
             Vector3 currentBuyCarPos = buyCarsPos;
 
-            ReadOnlyCollection<VehicleDesc> vehicleList = AvailableVehicles.GetListOfVehicles(ClassLimitation.CL100);
+            ReadOnlyCollection<VehicleDesc> vehicleList = AvailableVehicles.GetListOfVehicles(ClassLimitation.AnyCar);
 
             int i;
             for (i = 0; i < vehicleList.Count; i++)

@@ -379,17 +379,17 @@ namespace MiniRaceFrontEnd
             // front end or something else happens.
             MiniRaceScreen targetScreen;
             // With no profile or no race results, the state is treated as a fresh start and opens
-            // on the logo screen. After a race: Finished or EndRequested go to the initial screen;
-            // QuitByUser or a Disqualified single race go to the main menu; a Disqualified season
+            // on the logo screen. After a race: RaceFinished or EndRequested go to the initial screen;
+            // ExitFromMenu or a Disqualified single race go to the main menu; a Disqualified season
             // race goes to the season menu; any other reason goes to the initial screen.
             if (this.userProfile != null && this.raceResultsInfo != null)
             {
-                if (this.raceResultsInfo.QuitReason == EQuitRaceReason.Finished ||
+                if (this.raceResultsInfo.QuitReason == EQuitRaceReason.RaceFinished ||
                     this.raceResultsInfo.QuitReason == EQuitRaceReason.EndRequested)
                 {
                     targetScreen = this.screens[(int)ScreenNames.InitialScreen];
                 }
-                else if (this.raceResultsInfo.QuitReason == EQuitRaceReason.QuitByUser ||
+                else if (this.raceResultsInfo.QuitReason == EQuitRaceReason.ExitFromMenu ||
                     (this.raceResultsInfo.QuitReason == EQuitRaceReason.Disqualified && !this.raceResultsInfo.SeasonModeRace))
                 {
                     targetScreen = this.screens[(int)ScreenNames.MainMenu];
@@ -498,7 +498,7 @@ namespace MiniRaceFrontEnd
 
         /// <summary>
         /// Deactivates the old screen before activating the new one, so two screens never hold
-        /// input at once. Passing null just deactivates the current screen. Input goes to GamePad0
+        /// input at once. Passing null just deactivates the current screen. Input goes to GamePadOne
         /// until a profile exists, after which it goes to the profile's InputType.
         /// </summary>
         private void ChangeScreen(MiniRaceScreen newScreen)
@@ -515,7 +515,7 @@ namespace MiniRaceFrontEnd
             // Activate it
             if (this.activeScreen != null)
             {
-                InputType activeUser = InputType.GamePad0;
+                InputType activeUser = InputType.GamePadOne;
 
                 if (this.userProfile != null)
                 {
@@ -572,7 +572,7 @@ namespace MiniRaceFrontEnd
                 sts0.GoBackToMainMenuEvent += new ScreenEventDelegate(OnGoBackToMainMenu);
                 rcs0.NextScreenEvent += new ScreenEventDelegate(OnRaceConfigFinished);
                 // Going back from race config goes through OnSingleRaceSelected, which also resets
-                // EventType to NormalRace.
+                // EventType to QuickRace.
                 rcs0.GoBackEvent += new ScreenEventDelegate(OnSingleRaceSelected);
                 vss0.AllPlayersReady += new ScreenEventDelegate(OnStartRace);
                 // Going back from vehicle selection reuses OnTrackSelected, which returns to the
@@ -780,7 +780,7 @@ namespace MiniRaceFrontEnd
         public void OnSingleRaceSelected(object sender)
         {
             // Should go to the select track screen.
-            raceSetupInfo.EventType = EventType.NormalRace;
+            raceSetupInfo.EventType = EventType.QuickRace;
             ChangeScreen(this.screens[(int)ScreenNames.SelectTrackScreen]);
         }
 

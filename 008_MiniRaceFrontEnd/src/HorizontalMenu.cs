@@ -379,7 +379,7 @@ namespace MiniRaceFrontEnd
 		public virtual void OnKeyReleased(Object sender, KeyEventArgs args)
 		{
 			// Ignore events if not enabled/focused or Keyboard isn't the input device
-			if (!enabled || !focused || inputType != InputType.KeyBoard)
+			if (!enabled || !focused || inputType != InputType.Keyboard)
 			{
 				return;
 			}

@@ -195,7 +195,7 @@ namespace MiniRaceFrontEnd
                 return;
 
             //check it is keyboard / mouse
-            if (UserProfile.InputType != InputType.KeyboardMouse)
+            if (UserProfile.InputType != InputType.Keyboard)
                 return;
 
             //go back

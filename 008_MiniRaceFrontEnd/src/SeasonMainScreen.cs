@@ -111,7 +111,7 @@ namespace MiniRaceFrontEnd
             }
             // Escape counts only when the profile plays by keyboard, so pad players can't leave by
             // keyboard.
-            if (UserProfile.InputType != InputType.KEYBOARD)
+            if (UserProfile.InputType != InputType.Keyboard)
             {
                 return;
             }

@@ -208,7 +208,7 @@ namespace MiniRaceFrontEnd
         {
             // Fallbacks for a missing profile or season info: week 0 and the lowest class, C.
             int currWeek = 0;
-            ClassLimitation currClass = ClassLimitation.CLASS_LIMIT_3;
+            ClassLimitation currClass = ClassLimitation.ClassC;
             if (UserProfile != null && UserProfile.SeasonModeInfo != null)
             {
                 currWeek = UserProfile.SeasonModeInfo.CurrentWeek;
@@ -235,26 +235,26 @@ namespace MiniRaceFrontEnd
             currTrack = suitableTracks[index];
 
             // Class 3 is shown as C, 2 as B and 1 as A, so a lower limit means a higher class.
-            // CLASS_LIMIT_0 is shown as the finished tournament. Any other value leaves the labels
+            // AnyCar is shown as the finished tournament. Any other value leaves the labels
             // from the previous activation.
             switch (currClass)
             {
-                case ClassLimitation.CLASS_LIMIT_3:
+                case ClassLimitation.ClassC:
                     classLabel.Text = "Class C";
                     pointsLabel.Text = "4 Points for 1st place";
                     prizeLabel.Text = "5000 credits for winning";
                     break;
-                case ClassLimitation.CLASS_LIMIT_2:
+                case ClassLimitation.ClassB:
                     classLabel.Text = "Class B";
                     pointsLabel.Text = "6 Points for 1st place";
                     prizeLabel.Text = "10000 credits for winning";
                     break;
-                case ClassLimitation.CLASS_LIMIT_1:
+                case ClassLimitation.ClassA:
                     classLabel.Text = "Class A";
                     pointsLabel.Text = "10 Points for 1st place";
                     prizeLabel.Text = "20000 credits for winning";
                     break;
-                case ClassLimitation.CLASS_LIMIT_0:
+                case ClassLimitation.AnyCar:
                     classLabel.Text = "Tournament Finished";
                     pointsLabel.Text = "0 Points for 1st place";
                     prizeLabel.Text = "25000 credits for winning";
@@ -379,7 +379,7 @@ namespace MiniRaceFrontEnd
                 UserProfile.SeasonModeInfo.DCB;
 
             raceSetupInfo.ClassLimitation = currClass;
-            raceSetupInfo.EventType = EventType.RANDOM_RACE;
+            raceSetupInfo.EventType = EventType.ChampionshipRace;
             raceSetupInfo.TotalLaps = 3;
             raceSetupInfo.TrackFilename = currTrack.TrackFilename;
 
@@ -420,7 +420,7 @@ namespace MiniRaceFrontEnd
                 UserProfile.SeasonModeInfo.DCB;
 
             raceSetupInfo.ClassLimitation = currClass;
-            raceSetupInfo.EventType = EventType.CHALLENGE_RACE;
+            raceSetupInfo.EventType = EventType.ChallengeRace;
             raceSetupInfo.TotalLaps = 3;
             raceSetupInfo.TrackFilename = currTrack.TrackFilename;
 
@@ -464,7 +464,7 @@ namespace MiniRaceFrontEnd
             {
                 return;
             }
-            if (UserProfile.InputType != InputType.KEYBOARD)
+            if (UserProfile.InputType != InputType.Keyboard)
             {
                 return;
             }

@@ -389,7 +389,7 @@ namespace MiniRaceFrontEnd
 		public void OnKeyReleased(object sender, KeyEventArgs args)
 		{
 			if (!Active) return;
-			if (UserProfile.InputType != InputType.KeyBoard) return;
+			if (UserProfile.InputType != InputType.Keyboard) return;
 
 			if (args.key == Keys.Escape)
 			{

@@ -518,9 +518,9 @@ public class VehicleSelectionScreen : MiniRaceScreen
 
         // If we have all vs AI race, we need to assign only as many players
         // as humans are in the race
-        if ( raceSetupInfo.AIDifficulty == AIDifficulty.AllVsAI )
+        if ( raceSetupInfo.AIDifficulty == AIDifficulty.NoAI )
         {
-            // In AllVsAI mode no computer drivers are added; otherwise the grid is always 8.
+            // In NoAI mode no computer drivers are added; otherwise the grid is always 8.
             numTotalPlayers = numHumanPlayers;
         }
 

@@ -7,5 +7,10 @@ namespace	MiniRaceSetupInfo {
 		ExitFromMenu,
 		ControllerDisconnection,
 		OtherXBoxIssue,
+		/// <summary>
+		/// The front end tells these apart on return (FrontEndState.Activate); no race writes them yet.
+		/// </summary>
+		EndRequested,
+		Disqualified,
 	};
 }
