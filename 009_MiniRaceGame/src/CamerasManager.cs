@@ -6,6 +6,7 @@ using Shared.Input;
 using PlayerLogic;
 using Shared.Utils;
 using Shared.LiveParamsEditor;
+using BoundingFrustum = Microsoft.Xna.Framework.BoundingFrustum;
 
 #endregion
 
@@ -95,7 +96,7 @@ namespace MiniRaceGame
             //
             // Debug First Car camera
             //
-            PlayerInstance player0 = race.PlayerManager.GetPlayer(0);
+            Player player0 = race.PlayerManager.GetPlayer(0);
             DebugCarCamera = new OrbitModelCamera(10, 0, 0, player0.Position);
             debugCameraOffset = Vector3.Zero;
 

@@ -397,7 +397,7 @@ namespace MiniRaceGame
             // Integration is skipped for a zero or negative step and during the start countdown,
             // so cars stay on the grid until the race begins and a paused time scale of zero never
             // advances the simulation.
-            if (elapsedTimeInSecs > 0.0f && RaceState != RaceState.StartCountdown)
+            if (elapsedTimeInSecs > 0.0f && RaceState != RaceState.Countdown)
             {
                 physicsSystem.Integrate(elapsedTimeInSecs);
             }
@@ -669,10 +669,10 @@ namespace MiniRaceGame
 
                 switch (RenderSettings.PartialPictureToRender)
                 {
-                    case DebugRenderStates.NormalDepth:
+                    case DebugRenderStates.Normals:
                         textureToRender = renderer.NormalDepthRenderTargetTexture;
                         break;
-                    case DebugRenderStates.Color:
+                    case DebugRenderStates.SceneBeforePostProcess:
                         textureToRender = renderer.ColorRenderTargetTexture;
                         break;
                     case DebugRenderStates.Edges:
@@ -792,8 +792,8 @@ namespace MiniRaceGame
                 // A player's input is live only while racing or after the first finisher, only
                 // when time advanced, and only until that player has finished; during the start
                 // countdown or a zero-length frame every entry is false.
-                playerInputInput[i] = (playerManager.RaceState == RaceState.InRace ||
-                    playerManager.RaceState == RaceState.RaceFinished) && deltaTime > 0.0f && 
+                playerInputInput[i] = (playerManager.RaceState == RaceState.Race ||
+                    playerManager.RaceState == RaceState.PlayerFinished) && deltaTime > 0.0f && 
                     !playerManager.GetPlayer(i).RaceFinished;
             }
         }
@@ -841,7 +841,7 @@ namespace MiniRaceGame
         {
             // Single events and runs without a profile save nothing. Season results are saved only
             // here.
-            if (setupInfo.EventType == EventType.Single || setupInfo.UserProfile == null)
+            if (setupInfo.EventType == EventType.QuickRace || setupInfo.UserProfile == null)
             {
                 return;
             }
@@ -850,10 +850,9 @@ namespace MiniRaceGame
 
             // The finishing position is taken from player 0 only when the race actually ended.
             // Otherwise the existing quit reason and position are kept.
-            if (playerManager.RaceState == RaceState.RaceFinished || 
-                playerManager.RaceState == RaceState.FinalPositions)
+            if (playerManager.RaceState == RaceState.RaceFinished)
             {
-                resultsInfo.QuitReason = EQuitRaceReason.Normal;
+                resultsInfo.QuitReason = EQuitRaceReason.RaceFinished;
                 resultsInfo.PlayerFinishingPos = playerManager.Players[0].LeaderboardPosition;
             }
 
@@ -868,8 +867,8 @@ namespace MiniRaceGame
 
         public void ForceFinishRace(int player0LeaderboardPos)
         {
-            resultsInfo.QuitReason = EQuitRaceReason.Normal;
-            resultsInfo.SeasonModeRace = (setupInfo.EventType != EventType.Single);
+            resultsInfo.QuitReason = EQuitRaceReason.RaceFinished;
+            resultsInfo.SeasonModeRace = (setupInfo.EventType != EventType.QuickRace);
             resultsInfo.PlayerFinishingPos = player0LeaderboardPos;
 
             // Player 0's leaderboard position is set before leaving, so the position saved to the

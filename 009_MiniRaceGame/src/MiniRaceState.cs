@@ -226,6 +226,7 @@ namespace MiniRaceGame
             // The race draws into the final target, which is then presented scaled to the back
             // buffer.
             miniRace.Render(timeToProcess, finalRenderTarget);
+            miniRace.DebugRender(timeToProcess);
 
             Graphics.SetRenderTarget(null);
             
@@ -328,9 +329,9 @@ namespace MiniRaceGame
             while(!goBackToMenu && i < raceSetupInfo.PlayerInfos.Length)
             {
                 InputType inputType = raceSetupInfo.PlayerInfos[i].InputType;
-                if (inputType >= InputType.Player1 && inputType <= InputType.Player4)
+                if (inputType >= InputType.GamePadOne && inputType <= InputType.GamePadFour)
                 {
-                    // Relies on Player1 to Player4 having the same numeric values as
+                    // Relies on GamePadOne to GamePadFour having the same numeric values as
                     // PlayerIndex.One to Four.
                     PlayerIndex player = (PlayerIndex)inputType;
 
@@ -348,7 +349,7 @@ namespace MiniRaceGame
                 restartRace = false;
                 // Needs raceResults to be non-null whenever a pad player signs out during an
                 // active race.
-                raceResults.QuitReason = EQuitRaceReason.Disconnected;
+                raceResults.QuitReason = EQuitRaceReason.ControllerDisconnection;
             }
         }
         #endregion

@@ -26,12 +26,12 @@ namespace MiniRaceGame
             : base(content, graphics, spriteBatch, inputManager, windowRect, "Initial Screen")
         {            
             this.playerInputs = playerInputs;
-            // UNKNOWN entries are kept out of the buttons' valid inputs. Both buttons share this
+            // Invalid entries are kept out of the buttons' valid inputs. Both buttons share this
             // one list.
             List<InputType> allInputs = new List<InputType>();
             foreach (InputType input in playerInputs)
             {
-                if (input != InputType.UNKNOWN)
+                if (input != InputType.Invalid)
                 {
                     allInputs.Add(input);
                 }
@@ -204,9 +204,9 @@ namespace MiniRaceGame
             bool isCorrectInput = false;
             foreach (var input in playerInputs)
             {
-                // The keyboard is accepted when any player uses GLOBAL input. The key event's
+                // The keyboard is accepted when any player uses Keyboard input. The key event's
                 // source is not compared.
-                isCorrectInput = isCorrectInput || input == InputType.GLOBAL;
+                isCorrectInput = isCorrectInput || input == InputType.Keyboard;
             }
 
             if (!isCorrectInput)

@@ -22,7 +22,7 @@ namespace MiniRaceGame
             protected set
             {
                 // No pausing once the player or the race has finished
-                if (game != null && ( game.RaceState == RaceState.PlayerFinished || game.RaceState == RaceState.FinishedRace ))
+                if (game != null && ( game.RaceState == RaceState.PlayerFinished || game.RaceState == RaceState.RaceFinished ))
                 {
                     paused = false;
                 }
@@ -39,7 +39,7 @@ namespace MiniRaceGame
                     {
                         // The menu is always opened for keyboard and mouse, whichever device asked
                         // for the pause.
-                        pauseMenuScreen.Activate(InputType.KeyboardMouse);
+                        pauseMenuScreen.Activate(InputType.Keyboard);
                     }
                     else
                     {
@@ -55,7 +55,7 @@ namespace MiniRaceGame
             {
                 // Restarting is offered only for Normal events, both in the prompt and in the
                 // keyboard and pad handlers.
-                return game.SetupInfo.EventType == MiniRaceSetupInfo.EventType.Normal;
+                return game.SetupInfo.EventType == MiniRaceSetupInfo.EventType.QuickRace;
             }
         }
 
@@ -257,8 +257,8 @@ namespace MiniRaceGame
             }
 
             // The flag makes the results report and menu event fire once per race, not on every
-            // frame in FinishedRace.
-            if (game.RaceState == RaceState.FinishedRace && game.SetupInfo.LoopingTracks != null && !goBackToMenuEventTriggered)
+            // frame in RaceFinished.
+            if (game.RaceState == RaceState.RaceFinished && game.SetupInfo.LoopingTracks != null && !goBackToMenuEventTriggered)
             {
                 // Only the first player's stats are reported to the track loop.
                 PlayerStats playerStats = game.PlayerManager.Players[0].Stats;
@@ -287,7 +287,7 @@ namespace MiniRaceGame
                 case RaceState.PlayerFinished:
                     RenderPlayerFinished();
                     break;
-                case RaceState.FinishedRace:
+                case RaceState.RaceFinished:
                     RenderRaceFinished();
                     break;
             }
@@ -684,7 +684,7 @@ namespace MiniRaceGame
             // mouse, and then any key press counts for all players.
             for (int i = 0; i < game.SetupInfo.PlayerInfos.Length && !canProcessEvent; i++)
             {
-                canProcessEvent = game.SetupInfo.PlayerInfos[i].InputType == InputType.KeyboardMouse;
+                canProcessEvent = game.SetupInfo.PlayerInfos[i].InputType == InputType.Keyboard;
             }
             if (!canProcessEvent)
             {
@@ -692,7 +692,7 @@ namespace MiniRaceGame
             }
 
             // Any player can pause the game
-            if (game.RaceState != RaceState.PlayerFinished && game.RaceState != RaceState.FinishedRace && args.key == Keys.Escape)
+            if (game.RaceState != RaceState.PlayerFinished && game.RaceState != RaceState.RaceFinished && args.key == Keys.Escape)
             {
                 this.Paused = !this.Paused;
             }
@@ -705,7 +705,7 @@ namespace MiniRaceGame
                     game.PlayerManager.SkipToCountdown();
                 }
             }
-            else if (game.RaceState == RaceState.FinishedRace)
+            else if (game.RaceState == RaceState.RaceFinished)
             {
                 // Any player can go back to the menu
                 if (args.key == Keys.Escape)
@@ -742,7 +742,7 @@ namespace MiniRaceGame
             {
                 game.PlayerManager.SkipToCountdown();
             }
-            else if (game.RaceState == RaceState.FinishedRace)
+            else if (game.RaceState == RaceState.RaceFinished)
             {
                 if (this.GoBackToMenuEvent != null)
                     this.GoBackToMenuEvent();
@@ -793,7 +793,7 @@ namespace MiniRaceGame
             }
             else
             {
-                if (game.RaceState == RaceState.FinishedRace)
+                if (game.RaceState == RaceState.RaceFinished)
                 {
                     if (this.GoBackToMenuEvent != null)
                         this.GoBackToMenuEvent();
@@ -813,7 +813,7 @@ namespace MiniRaceGame
                 return;
             }
 
-            if (game.RaceState == RaceState.FinishedRace)
+            if (game.RaceState == RaceState.RaceFinished)
             {
                 if (CanRestartRace && RestartRaceEvent != null)
                 {
@@ -834,17 +834,17 @@ namespace MiniRaceGame
         public void OnGoBackToMenu(object sender)
         {
             // Any event type other than Normal is recorded as a season race.
-            game.ResultsInfo.SeasonModeRace = game.SetupInfo.EventType != MiniRaceSetupInfo.EventType.Normal;
-            if (game.RaceState == RaceState.PlayerFinished || game.RaceState == RaceState.FinishedRace)
+            game.ResultsInfo.SeasonModeRace = game.SetupInfo.EventType != MiniRaceSetupInfo.EventType.QuickRace;
+            if (game.RaceState == RaceState.PlayerFinished || game.RaceState == RaceState.RaceFinished)
             {
-                game.ResultsInfo.QuitReason = MiniRaceSetupInfo.EQuitRaceReason.Normal;
+                game.ResultsInfo.QuitReason = MiniRaceSetupInfo.EQuitRaceReason.RaceFinished;
                 // Records the first player's 0-based leaderboard place. A quit before the finish
                 // stores -1 instead.
                 game.ResultsInfo.PlayerFinishingPos = game.PlayerManager.GetPlayer( 0 ).LeaderboardPosition;
             }
             else
             {
-                game.ResultsInfo.QuitReason = MiniRaceSetupInfo.EQuitRaceReason.Quit;
+                game.ResultsInfo.QuitReason = MiniRaceSetupInfo.EQuitRaceReason.ExitFromMenu;
                 game.ResultsInfo.PlayerFinishingPos = -1;
             }
 
