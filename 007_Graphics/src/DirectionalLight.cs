@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 using Shared.Graphics;
 using Shared.Utils;
+using BoundingFrustum = Microsoft.Xna.Framework.BoundingFrustum;
 
 namespace Graphics
 {
@@ -487,7 +488,7 @@ namespace Graphics
         {
             // The plane has an up normal through the box minimum, so it is the horizontal floor y
             // = Min.Y.
-            this.frustumBottomPlane.Set(new Vector3(0.0f, 1.0f, 0.0f), sceneBBox.Min);
+            this.frustumBottomPlane = new Plane(new Vector3(0.0f, 1.0f, 0.0f), -sceneBBox.Min.Y);
             for (int i = 0; i < 4; ++i)
             {
                 // The line runs from the near corner with the full near-to-far edge as direction,

@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 
 using JigLibX.Geometry;
+using Segment = JigLibX.Geometry.Segment;
 
 using Shared.Graphics;
 using Shared.Physics;
