@@ -203,7 +203,7 @@ namespace MiniRace
 			gameSetupInfo.Graphics = game.GraphicsDevice;
 			gameSetupInfo.Drawer = game.Drawer;
 			gameSetupInfo.InputManager = game.InputManager;
-			gameSetupInfo.EventType = EventType.RaceEvent;
+			gameSetupInfo.EventType = EventType.QuickRace;
 			gameSetupInfo.TrackFilename = @"Content\Tracks\TeenBedroom\TeenBedroom.xml";
 			gameSetupInfo.TotalLaps = 3;
 			gameSetupInfo.EnvironmentCubeTextureFilename = @"CubicTextures\Basic";
