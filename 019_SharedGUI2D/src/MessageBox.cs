@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -35,8 +36,10 @@ namespace Shared.GUI2D
     /// <summary>
     /// A text panel with two buttons (Ok/Cancel or Yes/No) over a pixel rectangle. ShowDialog
     /// listens to one input type only: Left/Right (stick or D-pad on a pad) move the highlight,
-    /// Enter or A picks the highlighted button, Escape or B picks Cancel/No. Picking unsubscribes
-    /// the box, hides it and raises ExitMessageBoxEvent; the caller removes it from its screen.
+    /// Enter or A picks the highlighted button, Escape or B picks Cancel/No. While it is shown the
+    /// screen's focused controls lose their focus, so the key that answers the box does not also
+    /// reach them. Picking unsubscribes the box, hides it, gives that focus back and raises
+    /// ExitMessageBoxEvent; the caller removes it from its screen.
     /// </summary>
     public class MessageBox : BasicControl
     {
@@ -51,6 +54,7 @@ namespace Shared.GUI2D
         private int highlighted;
         private int padDirection;
         private SpriteFont font;
+        private List<BasicControl> unfocusedControls = new List<BasicControl>();
 
         public MessageBox(Screen screen, Rectangle rect, string text, MessageBoxButtons buttons)
             : base(screen)
@@ -78,6 +82,15 @@ namespace Shared.GUI2D
             highlighted = 0;
             padDirection = 0;
             visible = true;
+            foreach (IControl control in screen.Controls)
+            {
+                BasicControl basicControl = control as BasicControl;
+                if (basicControl != null && basicControl != this && basicControl.Focus)
+                {
+                    basicControl.LoseFocus();
+                    unfocusedControls.Add(basicControl);
+                }
+            }
             Activate(inputType);
         }
 
@@ -183,6 +196,11 @@ namespace Shared.GUI2D
         {
             UnregisterCallbacks();
             visible = false;
+            foreach (BasicControl control in unfocusedControls)
+            {
+                control.GainFocus();
+            }
+            unfocusedControls.Clear();
             if (ExitMessageBoxEvent != null)
                 ExitMessageBoxEvent(this, new MessageBoxExitArgs(message));
         }

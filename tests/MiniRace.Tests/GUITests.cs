@@ -70,11 +70,17 @@ namespace MiniRace.Tests
         }
 
         [Fact]
-        public void MessageBoxAnsweredWithAKeyExitsOnceWithTheHighlightedButton()
+        public void MessageBoxAnsweredWithAKeyExitsOnceAndKeepsTheKeyFromTheFocusedControl()
         {
             var screen = NewScreen();
+            var button = new Button(screen, new[] { "InGamePause\\BackToMenu_Normal", "InGamePause\\BackToMenu_Focused", "InGamePause\\BackToMenu_Pressed" }, new Vector2(0.05f, 0.45f));
+            button.ValidInputTypes = new List<InputType> { InputType.Keyboard };
+            int presses = 0;
+            button.ButtonPressedEvent += (s, e) => presses++;
+            screen.AddControl(button);
             screen.LoadResources();
             screen.Activate(InputType.Keyboard);
+            button.GainFocus();
             var box = new MessageBox(screen, new Rectangle(50, 100, 1180, 300), "Are you sure?\nReally?", MessageBoxButtons.YesNo);
             box.LoadResources();
             box.ShowDialog(InputType.Keyboard);
@@ -85,10 +91,17 @@ namespace MiniRace.Tests
 
             Tap(Keys.Right);
             Tap(Keys.Enter);
-            Tap(Keys.Enter);
 
             Assert.Equal(MessageBoxExitMessage.No, Assert.Single(answers));
-            Assert.Empty(screen.Controls);
+            Assert.Equal(0, presses);
+            Assert.True(button.Focus);
+            Assert.Equal(new IControl[] { button }, screen.Controls);
+
+            Tap(Keys.Enter);
+
+            Assert.Single(answers);
+            Assert.Equal(1, presses);
+            screen.Deactivate();
         }
 
         [Fact]
