@@ -20,6 +20,7 @@ namespace MiniRace.Tests
             StorageDevice device = StorageDevice.EndShowSelector(StorageDevice.BeginShowSelector(null, null));
             StorageContainer container = device.EndOpenContainer(device.BeginOpenContainer("MetricsTests", null, null));
 
+            MetricsManager.Destroy();
             MetricsManager.Create();
             MetricsManager.Instance.AddEventLog(new RespotLog(1, 3, new Vector3(1, 2, 3), new Vector3(4, 5, 6)));
             MetricsManager.Instance.AddUpdatePlayerLog(new UpdatePlayerLog(1, 3, Vector3.Zero, Quaternion.Identity, Vector3.Zero, 0));
