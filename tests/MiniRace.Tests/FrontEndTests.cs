@@ -87,7 +87,6 @@ namespace MiniRace.Tests
             Assert.IsType<MainMenuScreen>(Screen);
             Assert.Equal(profileName, state.UserProfile.Name);
             Assert.Equal(InputType.Keyboard, state.UserProfile.InputType);
-            Assert.NotNull(UserProfile.LoadUserProfile(state.UserProfile.StorageContainer, profileName, InputType.Keyboard));
             Assert.True(File.Exists(Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames"), "ToyCars"), profileName + ".xml")));
         }
 
@@ -136,7 +135,7 @@ namespace MiniRace.Tests
         }
 
         [Fact]
-        public void OptionsChangeTheMusicVolumeAndGoBackSavesItInTheProfile()
+        public void OptionsChangeTheMusicVolumeAndGoBackSavesItInTheProfileLoadedOnTheNextEnter()
         {
             ToMainMenu();
             Press(Keys.Right, Keys.Right, Keys.Enter);
@@ -147,8 +146,13 @@ namespace MiniRace.Tests
             Press(Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
 
             Assert.IsType<MainMenuScreen>(Screen);
-            UserProfile saved = UserProfile.LoadUserProfile(state.UserProfile.StorageContainer, profileName, InputType.Keyboard);
-            Assert.Equal(90f, saved.Options.MusicVolume);
+            UserProfile before = state.UserProfile;
+            Press(Keys.Escape);
+            Assert.IsType<InitialScreen>(Screen);
+            Press(Keys.Enter);
+
+            Assert.NotSame(before, state.UserProfile);
+            Assert.Equal(90f, state.UserProfile.Options.MusicVolume);
         }
 
         [Fact]
