@@ -141,9 +141,12 @@ namespace MiniRaceGame
             Matrix[] boneTransformMtxs = player.BoneTransforms;
 
             // Exactly four wheels are assumed. WheelMeshes and WheelsTrans must each hold at least
-            // four entries, or an index exception is thrown.
+            // four entries, or an index exception is thrown. A model without a wheel mesh skips
+            // it, as Player.Render does.
             for (int i = 0; i < 4; ++i)
             {
+                if (player.WheelMeshes[i] == null)
+                    continue;
                 PairMeshTransform pair = new PairMeshTransform();
                 pair.mesh = player.WheelMeshes[i];
                 // Wheel transforms are added as they are, without the car's world matrix, so
