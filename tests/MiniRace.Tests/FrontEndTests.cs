@@ -40,7 +40,10 @@ namespace MiniRace.Tests
         {
             Keyboard.SetPressedKeys();
             string saves = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames");
-            File.Delete(Path.Combine(Path.Combine(saves, "ToyCars"), profileName + ".xml"));
+            foreach (string file in Directory.GetFiles(saves, profileName + ".xml", SearchOption.AllDirectories))
+            {
+                File.Delete(file);
+            }
         }
 
         object Screen
@@ -87,7 +90,7 @@ namespace MiniRace.Tests
             Assert.IsType<MainMenuScreen>(Screen);
             Assert.Equal(profileName, state.UserProfile.Name);
             Assert.Equal(InputType.Keyboard, state.UserProfile.InputType);
-            Assert.True(File.Exists(Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames"), "ToyCars"), profileName + ".xml")));
+            Assert.NotEmpty(Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames"), profileName + ".xml", SearchOption.AllDirectories));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -93,7 +94,12 @@ namespace MiniRace.Tests
             }
         }
 
-        static readonly string Saves = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames", "ToyCars");
+        // The profile as saved in the storage container the game opened.
+        static string[] ProfileFiles()
+        {
+            string savedGames = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames");
+            return Directory.GetFiles(savedGames, Game.User + ".xml", SearchOption.AllDirectories);
+        }
 
         static void Run(bool loop, Action<Game> body)
         {
@@ -107,7 +113,10 @@ namespace MiniRace.Tests
                 finally
                 {
                     Keyboard.SetPressedKeys();
-                    File.Delete(Path.Combine(Saves, Game.User + ".xml"));
+                    foreach (string file in ProfileFiles())
+                    {
+                        File.Delete(file);
+                    }
                 }
             }
         }
@@ -132,11 +141,12 @@ namespace MiniRace.Tests
 
                 Assert.Equal(EQuitRaceReason.RaceFinished, game.Race.RaceResults.QuitReason);
                 Assert.Equal(place, game.Race.RaceResults.PlayerFinishingPos);
-                SeasonModeInfo saved = Shared.Utils.GenericIO<UserProfile>.Load(Path.Combine(Saves, Game.User + ".xml")).SeasonModeInfo;
+                string profileFile = ProfileFiles().Single();
+                SeasonModeInfo saved = Shared.Utils.GenericIO<UserProfile>.Load(profileFile).SeasonModeInfo;
                 Assert.Equal(1, saved.CurrentWeek);
                 Assert.Equal(SeasonModeInfo.PointsPerPosition(ClassLimitation.ClassC, place), saved.Points);
                 Assert.Equal(SeasonModeInfo.MoneyPerPosition(ClassLimitation.ClassC, place), saved.Money);
-                Assert.Contains(Directory.GetFiles(Path.Combine(Saves, "Metrics")), f => File.GetLastWriteTime(f) >= start);
+                Assert.Contains(Directory.GetFiles(Path.Combine(Path.GetDirectoryName(profileFile), "Metrics")), f => File.GetLastWriteTime(f) >= start);
             });
         }
 
