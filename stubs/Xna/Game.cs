@@ -182,6 +182,7 @@ namespace Microsoft.Xna.Framework
     public class GameWindow
     {
         private GameForm form;
+        private readonly KeyFilter keyFilter = new KeyFilter();
 
         internal bool IsClosed { get; private set; }
 
@@ -196,9 +197,9 @@ namespace Microsoft.Xna.Framework
                 form.FormBorderStyle = Forms.FormBorderStyle.None;
                 form.WindowState = Forms.FormWindowState.Maximized;
             }
-            form.KeyPreview = true;
-            form.KeyDown += (s, e) => Keyboard.SetKey(ToKey(e.KeyCode), true);
-            form.KeyUp += (s, e) => Keyboard.SetKey(ToKey(e.KeyCode), false);
+            // Keys are read for the whole thread, as XNA's Keyboard reads them, so they still reach
+            // the game while one of its tool windows has the focus.
+            Forms.Application.AddMessageFilter(keyFilter);
             form.Deactivate += (s, e) => Keyboard.SetPressedKeys();
             form.MouseMove += (s, e) => SetMouse(e.X, e.Y, 0);
             form.MouseDown += (s, e) => SetMouse(e.X, e.Y, 0);
@@ -211,6 +212,7 @@ namespace Microsoft.Xna.Framework
 
         internal void Close()
         {
+            Forms.Application.RemoveMessageFilter(keyFilter);
             if (form != null && !IsClosed)
                 form.Close();
             IsClosed = true;
@@ -242,6 +244,19 @@ namespace Microsoft.Xna.Framework
                 (b & Forms.MouseButtons.Left) != 0 ? ButtonState.Pressed : ButtonState.Released,
                 (b & Forms.MouseButtons.Middle) != 0 ? ButtonState.Pressed : ButtonState.Released,
                 (b & Forms.MouseButtons.Right) != 0 ? ButtonState.Pressed : ButtonState.Released));
+        }
+
+        private class KeyFilter : Forms.IMessageFilter
+        {
+            public bool PreFilterMessage(ref Forms.Message m)
+            {
+                // WM_KEYDOWN and WM_SYSKEYDOWN (with Alt), WM_KEYUP and WM_SYSKEYUP.
+                if (m.Msg == 0x100 || m.Msg == 0x104)
+                    Keyboard.SetKey(ToKey((Forms.Keys)(int)m.WParam), true);
+                else if (m.Msg == 0x101 || m.Msg == 0x105)
+                    Keyboard.SetKey(ToKey((Forms.Keys)(int)m.WParam), false);
+                return false;
+            }
         }
 
         private class GameForm : Forms.Form
