@@ -839,7 +839,7 @@ namespace MiniRaceGame
 
         public void SaveRaceResultsToProfile()
         {
-            // Single events and runs without a profile save nothing. Season results are saved only
+            // QuickRace events and runs without a profile save nothing. Season results are saved only
             // here.
             if (setupInfo.EventType == EventType.QuickRace || setupInfo.UserProfile == null)
             {

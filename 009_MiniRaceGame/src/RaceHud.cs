@@ -53,7 +53,7 @@ namespace MiniRaceGame
         {
             get
             {
-                // Restarting is offered only for Normal events, both in the prompt and in the
+                // Restarting is offered only for QuickRace events, both in the prompt and in the
                 // keyboard and pad handlers.
                 return game.SetupInfo.EventType == MiniRaceSetupInfo.EventType.QuickRace;
             }
@@ -833,7 +833,7 @@ namespace MiniRaceGame
 
         public void OnGoBackToMenu(object sender)
         {
-            // Any event type other than Normal is recorded as a season race.
+            // Any event type other than QuickRace is recorded as a season race.
             game.ResultsInfo.SeasonModeRace = game.SetupInfo.EventType != MiniRaceSetupInfo.EventType.QuickRace;
             if (game.RaceState == RaceState.PlayerFinished || game.RaceState == RaceState.RaceFinished)
             {

@@ -21,8 +21,6 @@ namespace MiniRaceSetupInfo
 		public EQuitRaceReason QuitReason { get; set; }
 		public bool SeasonModeRace { get; set; }
 		public int PlayerFinishingPos { get; set; }
-		public float BestLapTime { get; set; }
-		public float TotalRaceLength { get; set; }
 	}
 
 	
