@@ -21,6 +21,8 @@ namespace MiniRaceSetupInfo
 		public EQuitRaceReason QuitReason { get; set; }
 		public bool SeasonModeRace { get; set; }
 		public int PlayerFinishingPos { get; set; }
+		public float BestLapTime = 0f;
+		public float TotalRaceLength = 0f;
 	}
 
 	
