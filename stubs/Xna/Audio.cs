@@ -5,7 +5,6 @@ namespace Microsoft.Xna.Framework.Audio
     public enum SoundState
     {
         Playing,
-        Paused,
         Stopped
     }
 

@@ -48,19 +48,6 @@ namespace Microsoft.Xna.Framework
             this.corners.CopyTo(corners, 0);
         }
 
-        /// <summary>False only when the sphere lies wholly outside one of the six planes.</summary>
-        public bool Intersects(BoundingSphere sphere)
-        {
-            for (int i = 0; i < planes.Length; ++i)
-            {
-                if (planes[i].DotCoordinate(sphere.Center) > sphere.Radius)
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
-
         private void CreatePlanes()
         {
             // Clip coordinates are v * matrix: x = v . column 1, and so on. Each plane's normal points out of

@@ -51,8 +51,6 @@ namespace Microsoft.Xna.Framework
             get { return graphicsDeviceManager == null ? null : graphicsDeviceManager.GraphicsDevice; }
         }
 
-        public GameWindow Window { get { return window; } }
-
         public void Run()
         {
             if (graphicsDeviceManager != null)

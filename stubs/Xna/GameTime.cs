@@ -5,10 +5,6 @@ namespace Microsoft.Xna.Framework
 {
     public class GameTime
     {
-        public GameTime()
-        {
-        }
-
         public GameTime(TimeSpan totalGameTime, TimeSpan elapsedGameTime)
         {
             TotalGameTime = totalGameTime;

@@ -44,31 +44,15 @@ namespace Microsoft.Xna.Framework.GamerServices
             : base(new List<SignedInGamer>())
         {
         }
-
-        public SignedInGamer this[PlayerIndex index]
-        {
-            get { return null; }
-        }
     }
 
     public class SignedInEventArgs : EventArgs
     {
-        public SignedInEventArgs(SignedInGamer gamer)
-        {
-            Gamer = gamer;
-        }
-
-        public SignedInGamer Gamer { get; private set; }
     }
 
     public class SignedOutEventArgs : EventArgs
     {
-        public SignedOutEventArgs(SignedInGamer gamer)
-        {
-            Gamer = gamer;
-        }
-
-        public SignedInGamer Gamer { get; private set; }
+        public SignedInGamer Gamer { get; }
     }
 
     public static class Guide

@@ -36,21 +36,17 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public enum BufferUsage
     {
-        None,
         WriteOnly
     }
 
     public enum SetDataOptions
     {
-        None,
-        Discard,
         NoOverwrite
     }
 
     public enum IndexElementSize
     {
-        SixteenBits,
-        ThirtyTwoBits
+        SixteenBits
     }
 
     public enum Blend

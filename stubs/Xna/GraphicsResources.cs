@@ -126,7 +126,7 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             IndexElementSize = indexElementSize;
             IndexCount = indexCount;
-            data = new ResourceData(indexCount * (indexElementSize == IndexElementSize.SixteenBits ? 2 : 4));
+            data = new ResourceData(indexCount * 2);
         }
 
         public IndexElementSize IndexElementSize { get; private set; }
@@ -171,11 +171,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public void SetData<T>(T[] data) where T : struct
         {
             this.data.Set(0, data, 0, data.Length, 0);
-        }
-
-        public void GetData<T>(T[] data) where T : struct
-        {
-            this.data.Get(0, data, 0, data.Length, 0);
         }
     }
 
@@ -384,12 +379,9 @@ namespace Microsoft.Xna.Framework.Graphics
         Immediate
     }
 
-    [Flags]
     public enum SpriteEffects
     {
-        None = 0,
-        FlipHorizontally = 1,
-        FlipVertically = 2
+        None
     }
 
     public class SpriteBatch : GraphicsResource
@@ -415,11 +407,6 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public void Draw(Texture2D texture, Vector2 position, Color color)
-        {
-            CheckBegun();
-        }
-
-        public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth)
         {
             CheckBegun();
         }
@@ -503,7 +490,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public int PrimitiveCount { get; internal set; }
         public int StartIndex { get; internal set; }
         public int VertexOffset { get; internal set; }
-        public object Tag { get; set; }
     }
 
     public sealed class ModelMeshPartCollection : ReadOnlyCollection<ModelMeshPart>
@@ -564,8 +550,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public BoundingSphere BoundingSphere { get; private set; }
         public ModelMeshPartCollection MeshParts { get; private set; }
         public ModelEffectCollection Effects { get; private set; }
-        public object Tag { get; set; }
-
         public void Draw()
         {
         }
@@ -589,8 +573,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public ModelBoneCollection Bones { get; private set; }
         public ModelMeshCollection Meshes { get; private set; }
-        public object Tag { get; set; }
-
         // Bones come parent first, so each parent's absolute transform is ready before its children.
         public void CopyAbsoluteBoneTransformsTo(Matrix[] destinationBoneTransforms)
         {

@@ -7,7 +7,6 @@ namespace Microsoft.Xna.Framework.Input
     // Same numeric values as System.Windows.Forms.Keys, so a window KeyCode maps directly.
     public enum Keys
     {
-        None = 0,
         Enter = 13,
         Escape = 27,
         Space = 32,
@@ -16,7 +15,6 @@ namespace Microsoft.Xna.Framework.Input
         Right = 39,
         Down = 40,
         Delete = 46,
-        D0 = 48,
         D1 = 49,
         D2 = 50,
         D3 = 51,
@@ -25,7 +23,6 @@ namespace Microsoft.Xna.Framework.Input
         D6 = 54,
         D7 = 55,
         D8 = 56,
-        D9 = 57,
         A = 65,
         C = 67,
         F = 70,
@@ -67,11 +64,6 @@ namespace Microsoft.Xna.Framework.Input
         public bool IsKeyDown(Keys key)
         {
             return pressed != null && System.Array.IndexOf(pressed, key) >= 0;
-        }
-
-        public bool IsKeyUp(Keys key)
-        {
-            return !IsKeyDown(key);
         }
 
         public Keys[] GetPressedKeys()

@@ -142,25 +142,6 @@ namespace Microsoft.Xna.Framework
             return result;
         }
 
-        public static Matrix CreateFromQuaternion(Quaternion quaternion)
-        {
-            float x = quaternion.X;
-            float y = quaternion.Y;
-            float z = quaternion.Z;
-            float w = quaternion.W;
-            Matrix result = Identity;
-            result.M11 = 1f - 2f * (y * y + z * z);
-            result.M12 = 2f * (x * y + z * w);
-            result.M13 = 2f * (x * z - y * w);
-            result.M21 = 2f * (x * y - z * w);
-            result.M22 = 1f - 2f * (z * z + x * x);
-            result.M23 = 2f * (y * z + x * w);
-            result.M31 = 2f * (z * x + y * w);
-            result.M32 = 2f * (y * z - x * w);
-            result.M33 = 1f - 2f * (y * y + x * x);
-            return result;
-        }
-
         /// <summary>A view matrix: the camera looks down its -Z towards the target.</summary>
         public static Matrix CreateLookAt(Vector3 cameraPosition, Vector3 cameraTarget, Vector3 cameraUpVector)
         {

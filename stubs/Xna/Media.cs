@@ -6,8 +6,7 @@ namespace Microsoft.Xna.Framework.Media
     public enum MediaState
     {
         Stopped,
-        Playing,
-        Paused
+        Playing
     }
 
     public sealed class Song

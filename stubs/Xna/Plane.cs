@@ -23,12 +23,6 @@ namespace Microsoft.Xna.Framework
             D = d;
         }
 
-        /// <summary>The signed distance of a point when Normal is a unit vector.</summary>
-        public float DotCoordinate(Vector3 value)
-        {
-            return Vector3.Dot(Normal, value) + D;
-        }
-
         /// <summary>Scales Normal to unit length and D with it.</summary>
         public void Normalize()
         {

@@ -30,11 +30,6 @@ namespace Microsoft.Xna.Framework
             get { return new Vector3(); }
         }
 
-        public static Vector3 One
-        {
-            get { return new Vector3(1f, 1f, 1f); }
-        }
-
         public static Vector3 UnitX
         {
             get { return new Vector3(1f, 0f, 0f); }
@@ -55,11 +50,6 @@ namespace Microsoft.Xna.Framework
             get { return new Vector3(0f, 1f, 0f); }
         }
 
-        public static Vector3 Down
-        {
-            get { return new Vector3(0f, -1f, 0f); }
-        }
-
         public static Vector3 Right
         {
             get { return new Vector3(1f, 0f, 0f); }
@@ -73,11 +63,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 Forward
         {
             get { return new Vector3(0f, 0f, -1f); }
-        }
-
-        public static Vector3 Backward
-        {
-            get { return new Vector3(0f, 0f, 1f); }
         }
 
         public float Length()

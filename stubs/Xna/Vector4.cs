@@ -20,14 +20,6 @@ namespace Microsoft.Xna.Framework
             W = w;
         }
 
-        public Vector4(Vector3 value, float w)
-        {
-            X = value.X;
-            Y = value.Y;
-            Z = value.Z;
-            W = w;
-        }
-
         /// <summary>The row vector times the matrix.</summary>
         public static Vector4 Transform(Vector4 vector, Matrix matrix)
         {
