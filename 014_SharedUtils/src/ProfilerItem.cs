@@ -16,7 +16,6 @@ namespace Shared.Utils
         private long tickMemory;
 
         public string Name { get; private set; }
-        public Color Color { get; private set; }
         public int DepthLevel { get; private set; }
 
         public double LastTickTime { get; private set; }
@@ -27,7 +26,6 @@ namespace Shared.Utils
         public ProfilerItem(string name, Color color)
         {
             this.Name = name;
-            this.Color = color;
         }
 
         public void Start(double time, long memory, int depthLevel)

@@ -14,7 +14,6 @@ namespace Shared.GUI2D
     public class Screen
     {
         private List<IControl> controls = new List<IControl>();
-        private string name;
 
         public Screen(ContentManager content, GraphicsDevice graphics, SpriteBatch spriteBatch, InputManager inputManager, Rectangle windowRect, string name)
         {
@@ -23,7 +22,6 @@ namespace Shared.GUI2D
             SpriteBatch = spriteBatch;
             InputManager = inputManager;
             WindowRect = windowRect;
-            this.name = name;
             // Drawn untinted unless a screen fades it.
             BackgroundImageColorMask = Color.White;
         }

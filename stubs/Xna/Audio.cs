@@ -1,13 +1,7 @@
-// Stands in for XNA 4.0's Microsoft.Xna.Framework.Audio (SoundEffect and XACT): silent, but each object
-// keeps its state (playing or stopped, looping, volume, pitch, category volume).
+// Stands in for XNA 4.0's Microsoft.Xna.Framework.Audio (SoundEffect and XACT): silent, but it keeps the
+// settings put in it (looping, volume, pitch, category volume).
 namespace Microsoft.Xna.Framework.Audio
 {
-    public enum SoundState
-    {
-        Playing,
-        Stopped
-    }
-
     public sealed class SoundEffect
     {
         internal SoundEffect()
@@ -24,8 +18,6 @@ namespace Microsoft.Xna.Framework.Audio
     {
         internal SoundEffectInstance()
         {
-            Volume = 1.0f;
-            State = SoundState.Stopped;
         }
 
         public bool IsLooped { get; set; }
@@ -34,16 +26,12 @@ namespace Microsoft.Xna.Framework.Audio
 
         public float Volume { get; set; }
 
-        public SoundState State { get; private set; }
-
         public void Play()
         {
-            State = SoundState.Playing;
         }
 
         public void Stop()
         {
-            State = SoundState.Stopped;
         }
     }
 

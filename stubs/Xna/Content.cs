@@ -118,7 +118,7 @@ namespace Microsoft.Xna.Framework.Content
             part.PrimitiveCount = 2;
             part.Effect = new BasicEffect(device);
 
-            ModelBone root = new ModelBone(0, "Root", null, Matrix.Identity);
+            ModelBone root = new ModelBone(0, null, Matrix.Identity);
             ModelMesh mesh = new ModelMesh("Ground", root, new BoundingSphere(Vector3.Zero, h * (float)Math.Sqrt(2)), new[] { part });
             return new Model(new[] { root }, new[] { mesh });
         }

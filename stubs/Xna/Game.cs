@@ -143,11 +143,8 @@ namespace Microsoft.Xna.Framework
 
     public class GraphicsDeviceManager : IGraphicsDeviceService
     {
-        private readonly Game game;
-
         public GraphicsDeviceManager(Game game)
         {
-            this.game = game;
             PreferredBackBufferWidth = 800;
             PreferredBackBufferHeight = 480;
             GraphicsProfile = GraphicsProfile.Reach;

@@ -217,16 +217,12 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public IndexBuffer Indices { get; set; }
 
-        internal VertexBuffer VertexBuffer { get; private set; }
-
         public void SetVertexBuffer(VertexBuffer vertexBuffer)
         {
-            VertexBuffer = vertexBuffer;
         }
 
         public void SetVertexBuffer(VertexBuffer vertexBuffer, int vertexOffset)
         {
-            VertexBuffer = vertexBuffer;
         }
 
         // Like XNA, binding a target (or the back buffer, with null) resets the viewport to its full size.
@@ -309,8 +305,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public Vector3 Position;
         public Vector2 TextureCoordinate;
 
-        public static readonly VertexDeclaration VertexDeclaration = new VertexDeclaration(20);
-
         public VertexPositionTexture(Vector3 position, Vector2 textureCoordinate)
         {
             Position = position;
@@ -324,8 +318,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public Vector3 Position;
         public Vector3 Normal;
         public Vector2 TextureCoordinate;
-
-        public static readonly VertexDeclaration VertexDeclaration = new VertexDeclaration(32);
 
         public VertexPositionNormalTexture(Vector3 position, Vector3 normal, Vector2 textureCoordinate)
         {

@@ -17,11 +17,8 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public GraphicsDevice GraphicsDevice { get; private set; }
 
-        public bool IsDisposed { get; private set; }
-
         public void Dispose()
         {
-            IsDisposed = true;
         }
     }
 
@@ -80,13 +77,10 @@ namespace Microsoft.Xna.Framework.Graphics
             : base(graphicsDevice)
         {
             VertexDeclaration = new VertexDeclaration(Marshal.SizeOf(type));
-            VertexCount = vertexCount;
             data = new ResourceData(vertexCount * VertexDeclaration.VertexStride);
         }
 
         public VertexDeclaration VertexDeclaration { get; private set; }
-
-        public int VertexCount { get; private set; }
 
         public void SetData<T>(T[] data, int startIndex, int elementCount) where T : struct
         {
@@ -125,13 +119,10 @@ namespace Microsoft.Xna.Framework.Graphics
             : base(graphicsDevice)
         {
             IndexElementSize = indexElementSize;
-            IndexCount = indexCount;
             data = new ResourceData(indexCount * 2);
         }
 
         public IndexElementSize IndexElementSize { get; private set; }
-
-        public int IndexCount { get; private set; }
 
         public void SetData<T>(T[] data) where T : struct
         {
@@ -459,16 +450,14 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public sealed class ModelBone
     {
-        internal ModelBone(int index, string name, ModelBone parent, Matrix transform)
+        internal ModelBone(int index, ModelBone parent, Matrix transform)
         {
             Index = index;
-            Name = name;
             Parent = parent;
             Transform = transform;
         }
 
         public int Index { get; private set; }
-        public string Name { get; private set; }
         public ModelBone Parent { get; private set; }
         public Matrix Transform { get; set; }
     }
