@@ -385,7 +385,7 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public void Begin(SpriteSortMode sortMode = SpriteSortMode.Deferred, BlendState blendState = null, SamplerState samplerState = null,
-            DepthStencilState depthStencilState = null, RasterizerState rasterizerState = null, Effect effect = null, Matrix? transformMatrix = null)
+            DepthStencilState depthStencilState = null, RasterizerState rasterizerState = null)
         {
             if (begun)
                 throw new InvalidOperationException("Begin cannot be called again until End has been called.");
