@@ -44,11 +44,6 @@ namespace MiniRaceFrontEnd
             RegisterCallbacks();
         }
 
-        public override void Deactivate()
-        {
-            UnregisterCallbacks();
-        }
-
         public override void Render(float elapsedInSecs)
         {
             if (!visible)
