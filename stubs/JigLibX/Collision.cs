@@ -11,19 +11,13 @@ using JigLibX.Physics;
 namespace JigLibX.Collision
 {
     /// <summary>
-    /// Surface values of a primitive: elasticity, static and dynamic roughness.
+    /// Surface values of a primitive: elasticity, static and dynamic roughness. Not kept, as
+    /// there is no contact response.
     /// </summary>
     public struct MaterialProperties
     {
-        public float Elasticity;
-        public float StaticRoughness;
-        public float DynamicRoughness;
-
         public MaterialProperties(float elasticity, float staticRoughness, float dynamicRoughness)
         {
-            Elasticity = elasticity;
-            StaticRoughness = staticRoughness;
-            DynamicRoughness = dynamicRoughness;
         }
     }
 
@@ -71,7 +65,6 @@ namespace JigLibX.Collision
         private static int nextId;
 
         private List<Primitive> primitives = new List<Primitive>();
-        private List<MaterialProperties> materials = new List<MaterialProperties>();
         private List<CollisionInfo> collisions = new List<CollisionInfo>();
 
         public int ID { get; private set; }
@@ -88,14 +81,12 @@ namespace JigLibX.Collision
         public int AddPrimitive(Primitive prim, MaterialProperties matProps)
         {
             primitives.Add(prim);
-            materials.Add(matProps);
             return primitives.Count - 1;
         }
 
         public void RemoveAllPrimitives()
         {
             primitives.Clear();
-            materials.Clear();
         }
 
         /// <summary>

@@ -286,14 +286,10 @@ namespace JigLibX.Geometry
             Density
         }
 
-        public MassDistributionEnum MassDistribution;
-        public MassTypeEnum MassType;
         public float MassOrDensity;
 
         public PrimitiveProperties(MassDistributionEnum massDistribution, MassTypeEnum massType, float massOrDensity)
         {
-            MassDistribution = massDistribution;
-            MassType = massType;
             MassOrDensity = massOrDensity;
         }
     }
