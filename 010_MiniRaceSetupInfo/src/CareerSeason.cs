@@ -264,11 +264,12 @@ namespace MiniRaceSetupInfo {
 				// Race was not finished
 				Log.WriteLine("Season mode race (" + eventType.ToString() + ") not finished. Quit reason = " + results.QuitReason);
 				if (eventType == EventType.ChallengeRace) {
-					// This penalty is computed and logged, but Points is not assigned here.
 					int pointsWon = -PointsPerPosition(currSeasonClass, 0);
 					int newPoints = this.Points + pointsWon;
 					
 					Log.WriteLine("Season mode results: Points: " + this.Points + " + " + pointsWon + " = " + newPoints);
+
+					this.Points = newPoints;
 				}
 			}
 		}

@@ -82,7 +82,7 @@ namespace MiniRace.Tests
         }
 
         [Fact]
-        public void WinningAChallengePromotesTheClassAndLosingCostsTheWinnersPoints()
+        public void WinningAChallengePromotesTheClassAndLosingOrLeavingItCostsTheWinnersPoints()
         {
             var season = new SeasonModeInfo { Points = 20 };
             var finishedClasses = new List<ClassLimitation>();
@@ -102,6 +102,11 @@ namespace MiniRace.Tests
             Assert.Equal(18, season.Points);
             Assert.Equal(5 * 7500, season.Money);
             Assert.Equal(ClassLimitation.ClassB, season.CurrentClass);
+
+            season.UpdateInfoWithResults(EventType.ChallengeRace, new RaceResultsInfo { QuitReason = EQuitRaceReason.ExitFromMenu });
+
+            Assert.Equal(12, season.Points);
+            Assert.Equal(5 * 7500, season.Money);
         }
 
         [Fact]
