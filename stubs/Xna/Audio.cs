@@ -1,5 +1,5 @@
 // Stands in for XNA 4.0's Microsoft.Xna.Framework.Audio (SoundEffect and XACT): silent, but it keeps the
-// settings put in it (looping, volume, pitch, category volume).
+// settings put in a sound instance (looping, volume, pitch).
 namespace Microsoft.Xna.Framework.Audio
 {
     public sealed class SoundEffect
@@ -39,37 +39,23 @@ namespace Microsoft.Xna.Framework.Audio
     {
         internal AudioCategory()
         {
-            Volume = 1.0f;
         }
-
-        // The volume last set (stand-in only: XACT does not read it back).
-        public float Volume { get; private set; }
 
         public void SetVolume(float volume)
         {
-            Volume = volume;
         }
     }
 
-    // The settings file is not read: any category name gives a category, the same name the same one.
+    // The settings file is not read: any category name gives a category.
     public class AudioEngine
     {
-        private readonly System.Collections.Generic.Dictionary<string, AudioCategory> categories =
-            new System.Collections.Generic.Dictionary<string, AudioCategory>();
-
         public AudioEngine(string settingsFile)
         {
         }
 
         public AudioCategory GetCategory(string name)
         {
-            AudioCategory category;
-            if (!categories.TryGetValue(name, out category))
-            {
-                category = new AudioCategory();
-                categories.Add(name, category);
-            }
-            return category;
+            return new AudioCategory();
         }
 
         public void Update()

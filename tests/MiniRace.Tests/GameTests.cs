@@ -14,7 +14,7 @@ namespace MiniRace.Tests
     public class GameTests
     {
         // The game as Program starts it; its first Update runs the test's frames and then exits.
-        class Game : MiniRaceGame
+        internal class Game : MiniRaceGame
         {
             public Action Body;
             TimeSpan total;
@@ -70,11 +70,11 @@ namespace MiniRace.Tests
                 }
             }
 
-            public void Until(Func<bool> done)
+            public void Until(Func<bool> done, int frames = 2000)
             {
                 for (int i = 0; !done(); i++)
                 {
-                    Assert.True(i < 2000, "timed out");
+                    Assert.True(i < frames, "timed out");
                     Frames(1);
                 }
             }
@@ -92,17 +92,46 @@ namespace MiniRace.Tests
                 Press(Keys.Enter);
                 Until(() => Race.MiniRace.RaceState == PlayerLogic.RaceState.Race);
             }
+
+            // A single race on the first track; the keys change the race settings from their first row.
+            public void StartSingleRace(params Keys[] settings)
+            {
+                ToMainMenu();
+                Press(Keys.Right, Keys.Enter, Keys.Enter);  // Single race, first track
+                Press(settings);
+                Press(Keys.Enter, Keys.Enter);  // Continue, ready
+                StartRace();
+            }
+
+            public PlayerLogic.Player Player(int index)
+            {
+                return Race.MiniRace.PlayerManager.GetPlayer(index);
+            }
         }
 
         // The profile as saved in the storage container the game opened.
         static string[] ProfileFiles()
         {
             string savedGames = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames");
-            return Directory.GetFiles(savedGames, Game.User + ".xml", SearchOption.AllDirectories);
+            return Directory.Exists(savedGames) ? Directory.GetFiles(savedGames, Game.User + ".xml", SearchOption.AllDirectories) : new string[0];
         }
 
-        static void Run(bool loop, Action<Game> body)
+        // Deletes the folder when nothing is left in it, then SavedGames in the same way.
+        internal static void DeleteIfEmpty(string folder)
         {
+            foreach (string path in new[] { folder, Path.GetDirectoryName(folder) })
+            {
+                if (Directory.Exists(path) && Directory.GetFileSystemEntries(path).Length == 0)
+                {
+                    Directory.Delete(path);
+                }
+            }
+        }
+
+        // The game's profile and metrics files go with the run; the folders go if they are left empty.
+        internal static void Run(bool loop, Action<Game> body)
+        {
+            DateTime start = DateTime.Now.AddSeconds(-1);
             using (Game game = new Game(loop))
             {
                 game.Body = () => body(game);
@@ -115,14 +144,27 @@ namespace MiniRace.Tests
                     Keyboard.SetPressedKeys();
                     foreach (string file in ProfileFiles())
                     {
+                        string metrics = Path.Combine(Path.GetDirectoryName(file), "Metrics");
                         File.Delete(file);
+                        foreach (string log in Directory.Exists(metrics) ? Directory.GetFiles(metrics) : new string[0])
+                        {
+                            if (File.GetLastWriteTime(log) >= start)
+                            {
+                                File.Delete(log);
+                            }
+                        }
+                        if (Directory.Exists(metrics) && Directory.GetFileSystemEntries(metrics).Length == 0)
+                        {
+                            Directory.Delete(metrics);
+                        }
+                        DeleteIfEmpty(Path.GetDirectoryName(file));
                     }
                 }
             }
         }
 
         [Fact]
-        public void CareerRaceDrivenToTheFinishGoesBackToTheFrontEndWithPointsMoneyAndMetricsSaved()
+        public void CareerRaceWonByTheLoneHumanTimesTheAIBehindAndGoesBackToTheFrontEndWithPointsMoneyAndMetricsSaved()
         {
             Run(false, game =>
             {
@@ -134,7 +176,12 @@ namespace MiniRace.Tests
                     game.Chord(Keys.LeftControl, Keys.LeftShift, Keys.L);
                 }
                 game.Until(() => game.Race.MiniRace.RaceState == PlayerLogic.RaceState.RaceFinished);
-                int place = game.Race.MiniRace.PlayerManager.GetPlayer(0).LeaderboardPosition;
+                PlayerLogic.Player human = game.Player(0);
+                int place = human.LeaderboardPosition;
+                // The lone human's finish ends the race: each AI is given a time behind.
+                Assert.Equal(0, place);
+                Assert.All(Enumerable.Range(1, game.Race.RaceSetupInfo.NumberOfPlayers - 1).Select(game.Player),
+                    ai => Assert.True(ai.RaceFinished && ai.Stats.RaceTime > human.Stats.RaceTime));
                 DateTime start = DateTime.Now.AddSeconds(-1);
                 game.Press(Keys.Escape);
                 game.Until(() => game.Machine.ActiveState == game.Menu && game.Menu.ContentReady);
@@ -151,7 +198,7 @@ namespace MiniRace.Tests
         }
 
         [Fact]
-        public void LoopModeWritesItsLoopInfoFileAfterEachRaceAndPreparesTheNext()
+        public void LoopModeAIRacesItsLapsOnTheRoadAndTheLoopInfoFileKeepsThemBeforeTheNextRace()
         {
             Run(true, game =>
             {
@@ -159,11 +206,23 @@ namespace MiniRace.Tests
                 LoopTracks loop = game.Race.RaceSetupInfo.LoopingTracks;
                 global::MiniRaceGame.MiniRace first = game.Race.MiniRace;
                 string firstCar = game.Race.RaceSetupInfo.PlayerInfos[0].Vehicle.Name;
+                PlayerLogic.Player ai = game.Player(0);
                 DateTime start = DateTime.Now.AddSeconds(-1);
-                for (int lap = 0; lap <= game.Race.RaceSetupInfo.TotalLaps; lap++)
+                int frames = 0, onRoad = 0;
+                game.Until(() =>
                 {
-                    game.Chord(Keys.LeftControl, Keys.LeftShift, Keys.L);
-                }
+                    frames++;
+                    if (ai.TrackPoint.U >= 0f && ai.TrackPoint.U <= 1f)
+                        onRoad++;
+                    return ai.RaceFinished;
+                }, 300 * 60);
+
+                Assert.Equal(2, ai.CurrentLap);
+                Assert.Equal(2, ai.Stats.LapTimes.Count);
+                Assert.All(ai.Stats.LapTimes, t => Assert.InRange(t, 20f, 120f));
+                Assert.Equal(ai.Stats.RaceTime, ai.Stats.LapTimes.Sum(), 2);
+                Assert.True(onRoad > 0.8f * frames, onRoad + " of " + frames + " frames on the road");
+
                 game.Until(() => game.Race.ContentReady && game.Race.MiniRace != first);
 
                 Assert.Equal(loop.Iterations[1].vehicle, game.Race.RaceSetupInfo.PlayerInfos[0].Vehicle.Name);
@@ -173,8 +232,8 @@ namespace MiniRace.Tests
                 string[] rows = File.ReadAllLines(file);
                 File.Delete(file);
                 Assert.Equal(loop.Iterations.Count + 1, rows.Length);
-                Assert.Equal(5 + 2, rows[1].Split('\t').Length);
-                Assert.StartsWith(loop.Iterations[0].track + "\t" + firstCar + "\t", rows[1]);
+                Assert.Equal(string.Join("\t", new[] { loop.Iterations[0].track, firstCar, "0", ai.Stats.RaceTime.ToString(), "2" }
+                    .Concat(ai.Stats.LapTimes.Select(t => t.ToString()))), rows[1]);
             });
         }
 
@@ -183,10 +242,7 @@ namespace MiniRace.Tests
         {
             Run(false, game =>
             {
-                game.ToMainMenu();
-                game.Press(Keys.Right, Keys.Enter, Keys.Enter);  // Single race, first track
-                game.Press(Keys.Down, Keys.Down, Keys.Enter, Keys.Enter);  // Continue, ready
-                game.StartRace();
+                game.StartSingleRace(Keys.Down, Keys.Down);
                 game.Chord(Keys.LeftControl, Keys.LeftAlt, Keys.LeftShift, Keys.D3);
                 game.Until(() => game.Machine.ActiveState == game.Menu && game.Menu.ContentReady);
 

@@ -13,10 +13,6 @@ namespace MiniRace.Tests
         public void WriteLogToFileWritesTheHeaderAndOneLinePerEventIntoTheContainer()
         {
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames", "MetricsTests");
-            if (Directory.Exists(folder))
-            {
-                Directory.Delete(folder, true);
-            }
             StorageDevice device = StorageDevice.EndShowSelector(StorageDevice.BeginShowSelector(null, null));
             StorageContainer container = device.EndOpenContainer(device.BeginOpenContainer("MetricsTests", null, null));
 
@@ -27,6 +23,8 @@ namespace MiniRace.Tests
             MetricsManager.Instance.WriteLogToFile(container);
 
             string text = File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "Metrics"), "Metrics_*.txt")[0]);
+            Directory.Delete(folder, true);
+            GameTests.DeleteIfEmpty(folder);
             Assert.Equal("Metrics File v0.1\r\nMetrics.RespotLog, playerIndex: 1, time: 3, newPosition: " + new Vector3(4, 5, 6)
                 + ", oldPosition: " + new Vector3(1, 2, 3) + "\r\n", text);
         }

@@ -46,34 +46,5 @@ namespace MiniRace.Tests
             Assert.InRange(car.Position.Y, 0.08f, 0.12f);
             Assert.InRange(car.Speed, 0.0f, 0.05f);
         }
-
-        [Fact]
-        public void ThrottleDrivesTheCarForward()
-        {
-            RacingCar car = DropDefaultCar();
-            car.Brake = 0.0f;
-            car.Throttle = 1.0f;
-            Run(3.0f);
-
-            Assert.InRange(car.LongitudinalSpeed, 10.0f, 30.0f);
-            Assert.InRange(car.Position.X, 10.0f, 60.0f);
-            Assert.InRange(car.Position.Y, 0.08f, 0.12f);
-        }
-
-        [Fact]
-        public void SteeringTurnsTheCarTheWayItsWheelsPoint()
-        {
-            RacingCar car = DropDefaultCar();
-            car.Brake = 0.0f;
-            car.Throttle = 1.0f;
-            Run(2.0f);
-            car.DestSteer = 1.0f;
-            Run(1.0f);
-
-            // A positive steer angle turns the front wheels from +X toward -Z about +Y.
-            Assert.True(car.Chassis.Body.AngularVelocity.Y > 0.5f);
-            Assert.True(car.Orientation.Right.Z < -0.3f);
-            Assert.Equal(4, car.NumWheelsOnFloor);
-        }
     }
 }

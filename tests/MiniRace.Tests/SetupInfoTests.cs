@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Storage;
 using MiniRaceSetupInfo;
@@ -9,13 +10,24 @@ using Xunit;
 
 namespace MiniRace.Tests
 {
-    public class SetupInfoTests
+    public class SetupInfoTests : IDisposable
     {
+        static readonly string ContainerFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames", "MiniRaceTests");
+
         static StorageContainer OpenContainer()
         {
             GUIAudioManager.Create("Content/SoundFX/MiniRace.xgs", "Content/SoundFX/Wave Bank.xwb", "Content/SoundFX/Sound Bank.xsb");
             StorageDevice device = StorageDevice.EndShowSelector(StorageDevice.BeginShowSelector(null, null));
             return device.EndOpenContainer(device.BeginOpenContainer("MiniRaceTests", null, null));
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(ContainerFolder))
+            {
+                Directory.Delete(ContainerFolder, true);
+            }
+            GameTests.DeleteIfEmpty(ContainerFolder);
         }
 
         [Fact]
@@ -112,6 +124,7 @@ namespace MiniRace.Tests
         [Fact]
         public void LoopTracksStepsThroughEveryCarOnEachTrackThenRaisesTheSkill()
         {
+            DateTime start = DateTime.Now.AddSeconds(-1);
             var loop = new LoopTracks();
             var setup = new RaceSetupInfo();
             int vehicles = AvailableVehicles.GetListOfVehicles(ClassLimitation.AnyCar).Count;
@@ -125,6 +138,13 @@ namespace MiniRace.Tests
                 loop.RaceFinished(60f, new List<float> { 30f, 30f });
             }
             loop.PrepareRaceSetupInfo(setup);
+            foreach (string file in Directory.GetFiles(".", "LoopInfo_*.txt"))
+            {
+                if (File.GetLastWriteTime(file) >= start)
+                {
+                    File.Delete(file);
+                }
+            }
 
             Assert.Equal(AvailableTracks.Tracks.Count * vehicles, new HashSet<string>(seen).Count);
             Assert.Equal(AvailableTracks.Tracks[0].TrackFilename + "|Harris Sport", seen[1]);

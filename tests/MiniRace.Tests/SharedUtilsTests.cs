@@ -87,6 +87,7 @@ namespace MiniRace.Tests
             Log.CloseLogFile();
 
             string text = File.ReadAllText(file);
+            Directory.Delete(Path.GetDirectoryName(file), true);
             Assert.Contains("kept", text);
             Assert.DoesNotContain("dropped", text);
         }
