@@ -1,11 +1,10 @@
 // Stands in for XNA 4.0's Microsoft.Xna.Framework.Color: 8 bits per channel, R, G, B, A.
 using System;
-using System.Globalization;
 
 namespace Microsoft.Xna.Framework
 {
     [Serializable]
-    public struct Color : IEquatable<Color>
+    public struct Color
     {
         private byte r;
         private byte g;
@@ -50,6 +49,7 @@ namespace Microsoft.Xna.Framework
         {
         }
 
+        // XmlSerializer reads and writes a Color through R, G, B and A (TrackLighting keeps colours in XML).
         public byte R
         {
             get { return r; }
@@ -244,38 +244,6 @@ namespace Microsoft.Xna.Framework
         public static Color operator *(Color value, float scale)
         {
             return new Color(value.r * scale / 255f, value.g * scale / 255f, value.b * scale / 255f, value.a * scale / 255f);
-        }
-
-        public static bool operator ==(Color a, Color b)
-        {
-            return a.r == b.r && a.g == b.g && a.b == b.b && a.a == b.a;
-        }
-
-        public static bool operator !=(Color a, Color b)
-        {
-            return !(a == b);
-        }
-
-        public bool Equals(Color other)
-        {
-            return this == other;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Color && this == (Color)obj;
-        }
-
-        public override int GetHashCode()
-        {
-            return r | (g << 8) | (b << 16) | (a << 24);
-        }
-
-        public override string ToString()
-        {
-            CultureInfo culture = CultureInfo.CurrentCulture;
-            return "{R:" + r.ToString(culture) + " G:" + g.ToString(culture) + " B:" + b.ToString(culture) +
-                   " A:" + a.ToString(culture) + "}";
         }
 
         private static byte ClampToByte(int value)
