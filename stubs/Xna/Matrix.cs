@@ -5,7 +5,7 @@ using System;
 namespace Microsoft.Xna.Framework
 {
     [Serializable]
-    public struct Matrix : IEquatable<Matrix>
+    public struct Matrix
     {
         public float M11;
         public float M12;
@@ -49,7 +49,6 @@ namespace Microsoft.Xna.Framework
         public Vector3 Left
         {
             get { return new Vector3(-M11, -M12, -M13); }
-            set { M11 = -value.X; M12 = -value.Y; M13 = -value.Z; }
         }
 
         public Vector3 Up
@@ -61,13 +60,11 @@ namespace Microsoft.Xna.Framework
         public Vector3 Down
         {
             get { return new Vector3(-M21, -M22, -M23); }
-            set { M21 = -value.X; M22 = -value.Y; M23 = -value.Z; }
         }
 
         public Vector3 Backward
         {
             get { return new Vector3(M31, M32, M33); }
-            set { M31 = value.X; M32 = value.Y; M33 = value.Z; }
         }
 
         public Vector3 Forward
@@ -282,37 +279,6 @@ namespace Microsoft.Xna.Framework
             result.M43 = a.M41 * b.M13 + a.M42 * b.M23 + a.M43 * b.M33 + a.M44 * b.M43;
             result.M44 = a.M41 * b.M14 + a.M42 * b.M24 + a.M43 * b.M34 + a.M44 * b.M44;
             return result;
-        }
-
-        public static bool operator ==(Matrix matrix1, Matrix matrix2)
-        {
-            return matrix1.M11 == matrix2.M11 && matrix1.M12 == matrix2.M12 && matrix1.M13 == matrix2.M13 && matrix1.M14 == matrix2.M14 &&
-                   matrix1.M21 == matrix2.M21 && matrix1.M22 == matrix2.M22 && matrix1.M23 == matrix2.M23 && matrix1.M24 == matrix2.M24 &&
-                   matrix1.M31 == matrix2.M31 && matrix1.M32 == matrix2.M32 && matrix1.M33 == matrix2.M33 && matrix1.M34 == matrix2.M34 &&
-                   matrix1.M41 == matrix2.M41 && matrix1.M42 == matrix2.M42 && matrix1.M43 == matrix2.M43 && matrix1.M44 == matrix2.M44;
-        }
-
-        public static bool operator !=(Matrix matrix1, Matrix matrix2)
-        {
-            return !(matrix1 == matrix2);
-        }
-
-        public bool Equals(Matrix other)
-        {
-            return this == other;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Matrix && this == (Matrix)obj;
-        }
-
-        public override int GetHashCode()
-        {
-            return M11.GetHashCode() ^ M12.GetHashCode() ^ M13.GetHashCode() ^ M14.GetHashCode() ^
-                   M21.GetHashCode() ^ M22.GetHashCode() ^ M23.GetHashCode() ^ M24.GetHashCode() ^
-                   M31.GetHashCode() ^ M32.GetHashCode() ^ M33.GetHashCode() ^ M34.GetHashCode() ^
-                   M41.GetHashCode() ^ M42.GetHashCode() ^ M43.GetHashCode() ^ M44.GetHashCode();
         }
     }
 }
