@@ -1,12 +1,11 @@
 // Stands in for XNA 4.0's Microsoft.Xna.Framework.BoundingBox (axis-aligned, Min and Max corners).
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 
 namespace Microsoft.Xna.Framework
 {
     [Serializable]
-    public struct BoundingBox : IEquatable<BoundingBox>
+    public struct BoundingBox
     {
         public const int CornerCount = 8;
 
@@ -65,36 +64,6 @@ namespace Microsoft.Xna.Framework
             corners[5] = new Vector3(Max.X, Max.Y, Min.Z);
             corners[6] = new Vector3(Max.X, Min.Y, Min.Z);
             corners[7] = new Vector3(Min.X, Min.Y, Min.Z);
-        }
-
-        public static bool operator ==(BoundingBox a, BoundingBox b)
-        {
-            return a.Min == b.Min && a.Max == b.Max;
-        }
-
-        public static bool operator !=(BoundingBox a, BoundingBox b)
-        {
-            return !(a == b);
-        }
-
-        public bool Equals(BoundingBox other)
-        {
-            return this == other;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is BoundingBox && this == (BoundingBox)obj;
-        }
-
-        public override int GetHashCode()
-        {
-            return Min.GetHashCode() ^ (Max.GetHashCode() * 397);
-        }
-
-        public override string ToString()
-        {
-            return "{Min:" + Min.ToString() + " Max:" + Max.ToString() + "}";
         }
     }
 }

@@ -5,7 +5,7 @@ using System.Globalization;
 namespace Microsoft.Xna.Framework
 {
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion
     {
         public float X;
         public float Y;
@@ -23,32 +23,6 @@ namespace Microsoft.Xna.Framework
         public static Quaternion Identity
         {
             get { return new Quaternion(0f, 0f, 0f, 1f); }
-        }
-
-        public static bool operator ==(Quaternion quaternion1, Quaternion quaternion2)
-        {
-            return quaternion1.X == quaternion2.X && quaternion1.Y == quaternion2.Y &&
-                   quaternion1.Z == quaternion2.Z && quaternion1.W == quaternion2.W;
-        }
-
-        public static bool operator !=(Quaternion quaternion1, Quaternion quaternion2)
-        {
-            return !(quaternion1 == quaternion2);
-        }
-
-        public bool Equals(Quaternion other)
-        {
-            return this == other;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Quaternion && this == (Quaternion)obj;
-        }
-
-        public override int GetHashCode()
-        {
-            return X.GetHashCode() ^ (Y.GetHashCode() * 397) ^ (Z.GetHashCode() * 7919) ^ (W.GetHashCode() * 104729);
         }
 
         public override string ToString()

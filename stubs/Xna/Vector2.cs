@@ -1,11 +1,10 @@
 // Stands in for XNA 4.0's Microsoft.Xna.Framework.Vector2.
 using System;
-using System.Globalization;
 
 namespace Microsoft.Xna.Framework
 {
     [Serializable]
-    public struct Vector2 : IEquatable<Vector2>
+    public struct Vector2
     {
         public float X;
         public float Y;
@@ -98,37 +97,6 @@ namespace Microsoft.Xna.Framework
         {
             float inv = 1f / divider;
             return new Vector2(value.X * inv, value.Y * inv);
-        }
-
-        public static bool operator ==(Vector2 value1, Vector2 value2)
-        {
-            return value1.X == value2.X && value1.Y == value2.Y;
-        }
-
-        public static bool operator !=(Vector2 value1, Vector2 value2)
-        {
-            return !(value1 == value2);
-        }
-
-        public bool Equals(Vector2 other)
-        {
-            return this == other;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Vector2 && this == (Vector2)obj;
-        }
-
-        public override int GetHashCode()
-        {
-            return X.GetHashCode() ^ (Y.GetHashCode() * 397);
-        }
-
-        public override string ToString()
-        {
-            CultureInfo culture = CultureInfo.CurrentCulture;
-            return "{X:" + X.ToString(culture) + " Y:" + Y.ToString(culture) + "}";
         }
     }
 }

@@ -1,11 +1,10 @@
 // Stands in for XNA 4.0's Microsoft.Xna.Framework.Vector4.
 using System;
-using System.Globalization;
 
 namespace Microsoft.Xna.Framework
 {
     [Serializable]
-    public struct Vector4 : IEquatable<Vector4>
+    public struct Vector4
     {
         public float X;
         public float Y;
@@ -58,38 +57,6 @@ namespace Microsoft.Xna.Framework
         public static Vector4 operator /(Vector4 value, float divider)
         {
             return value * (1f / divider);
-        }
-
-        public static bool operator ==(Vector4 value1, Vector4 value2)
-        {
-            return value1.X == value2.X && value1.Y == value2.Y && value1.Z == value2.Z && value1.W == value2.W;
-        }
-
-        public static bool operator !=(Vector4 value1, Vector4 value2)
-        {
-            return !(value1 == value2);
-        }
-
-        public bool Equals(Vector4 other)
-        {
-            return this == other;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Vector4 && this == (Vector4)obj;
-        }
-
-        public override int GetHashCode()
-        {
-            return X.GetHashCode() ^ (Y.GetHashCode() * 397) ^ (Z.GetHashCode() * 7919) ^ (W.GetHashCode() * 104729);
-        }
-
-        public override string ToString()
-        {
-            CultureInfo culture = CultureInfo.CurrentCulture;
-            return "{X:" + X.ToString(culture) + " Y:" + Y.ToString(culture) + " Z:" + Z.ToString(culture) +
-                   " W:" + W.ToString(culture) + "}";
         }
     }
 }
