@@ -29,11 +29,6 @@ namespace Microsoft.Xna.Framework
                 vector.X * matrix.M14 + vector.Y * matrix.M24 + vector.Z * matrix.M34 + vector.W * matrix.M44);
         }
 
-        public static Vector4 operator -(Vector4 value)
-        {
-            return new Vector4(-value.X, -value.Y, -value.Z, -value.W);
-        }
-
         public static Vector4 operator +(Vector4 value1, Vector4 value2)
         {
             return new Vector4(value1.X + value2.X, value1.Y + value2.Y, value1.Z + value2.Z, value1.W + value2.W);
@@ -52,11 +47,6 @@ namespace Microsoft.Xna.Framework
         public static Vector4 operator *(float scaleFactor, Vector4 value)
         {
             return value * scaleFactor;
-        }
-
-        public static Vector4 operator /(Vector4 value, float divider)
-        {
-            return value * (1f / divider);
         }
     }
 }
