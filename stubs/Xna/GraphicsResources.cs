@@ -1,6 +1,7 @@
-// Stands in for XNA 4.0's Microsoft.Xna.Framework.Graphics resources: buffers and textures keep what is
-// put in them (SetData/GetData round-trip), effects take any parameter or technique name, SpriteBatch
-// draws nothing, SpriteFont measures with a fixed glyph size, Model holds its meshes, parts and bones.
+// Stands in for XNA 4.0's Microsoft.Xna.Framework.Graphics resources: vertex and index buffers keep what
+// is put in them (SetData/GetData round-trip), textures keep only their size, effects take any parameter
+// or technique name, SpriteBatch draws nothing, SpriteFont measures with a fixed glyph size, Model holds
+// its meshes, parts and bones.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -22,7 +23,7 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
-    // Bytes of a buffer or texture; elements are copied in and out at a byte offset with a stride.
+    // Bytes of a vertex or index buffer; elements are copied in and out at a byte offset with a stride.
     internal sealed class ResourceData
     {
         private readonly byte[] bytes;
@@ -145,14 +146,11 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class Texture2D : Texture
     {
-        private readonly ResourceData data;
-
         public Texture2D(GraphicsDevice graphicsDevice, int width, int height)
             : base(graphicsDevice)
         {
             Width = width;
             Height = height;
-            data = new ResourceData(width * height * 4);
         }
 
         public int Width { get; private set; }
@@ -161,7 +159,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void SetData<T>(T[] data) where T : struct
         {
-            this.data.Set(0, data, 0, data.Length, 0);
         }
     }
 
