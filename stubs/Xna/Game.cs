@@ -196,10 +196,9 @@ namespace Microsoft.Xna.Framework
             // the game while one of its tool windows has the focus.
             Forms.Application.AddMessageFilter(keyFilter);
             form.Deactivate += (s, e) => Keyboard.SetPressedKeys();
-            form.MouseMove += (s, e) => SetMouse(e.X, e.Y, 0);
-            form.MouseDown += (s, e) => SetMouse(e.X, e.Y, 0);
-            form.MouseUp += (s, e) => SetMouse(e.X, e.Y, 0);
-            form.MouseWheel += (s, e) => SetMouse(e.X, e.Y, e.Delta);
+            form.MouseMove += (s, e) => SetMouse(e.X, e.Y);
+            form.MouseDown += (s, e) => SetMouse(e.X, e.Y);
+            form.MouseUp += (s, e) => SetMouse(e.X, e.Y);
             form.FormClosed += (s, e) => IsClosed = true;
             IsClosed = false;
             form.Show();
@@ -231,11 +230,10 @@ namespace Microsoft.Xna.Framework
             return (Keys)(int)code;
         }
 
-        private void SetMouse(int x, int y, int wheelDelta)
+        private void SetMouse(int x, int y)
         {
             Forms.MouseButtons b = Forms.Control.MouseButtons;
-            MouseState old = Mouse.GetState();
-            Mouse.Set(new MouseState(x, y, old.ScrollWheelValue + wheelDelta,
+            Mouse.Set(new MouseState(x, y,
                 (b & Forms.MouseButtons.Left) != 0 ? ButtonState.Pressed : ButtonState.Released,
                 (b & Forms.MouseButtons.Middle) != 0 ? ButtonState.Pressed : ButtonState.Released,
                 (b & Forms.MouseButtons.Right) != 0 ? ButtonState.Pressed : ButtonState.Released));

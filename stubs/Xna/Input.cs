@@ -110,11 +110,10 @@ namespace Microsoft.Xna.Framework.Input
 
     public struct MouseState
     {
-        public MouseState(int x, int y, int scrollWheel, ButtonState leftButton, ButtonState middleButton, ButtonState rightButton)
+        public MouseState(int x, int y, ButtonState leftButton, ButtonState middleButton, ButtonState rightButton)
         {
             X = x;
             Y = y;
-            ScrollWheelValue = scrollWheel;
             LeftButton = leftButton;
             MiddleButton = middleButton;
             RightButton = rightButton;
@@ -122,7 +121,6 @@ namespace Microsoft.Xna.Framework.Input
 
         public int X { get; }
         public int Y { get; }
-        public int ScrollWheelValue { get; }
         public ButtonState LeftButton { get; }
         public ButtonState MiddleButton { get; }
         public ButtonState RightButton { get; }
