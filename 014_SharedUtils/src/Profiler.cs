@@ -112,8 +112,8 @@ namespace Shared.Utils
         }
 
         /// <summary>
-        /// Sections opened inside an open one are one depth level deeper. The color is kept with
-        /// the item from its first start.
+        /// Sections opened inside an open one are one depth level deeper. The color is not kept:
+        /// ProfilerItem takes it and drops it.
         /// </summary>
         public void StartProfiling(string name, Color color)
         {
