@@ -19,12 +19,12 @@ namespace Shared.Graphics
 
         public void SetValue(Texture2D value)
         {
-            setValue = parameter => parameter.SetValue(value);
+            setValue = delegate(EffectParameter parameter) { parameter.SetValue(value); };
         }
 
         public void SetValue(Matrix value)
         {
-            setValue = parameter => parameter.SetValue(value);
+            setValue = delegate(EffectParameter parameter) { parameter.SetValue(value); };
         }
 
         /// <summary>

@@ -60,13 +60,13 @@ namespace Shared.LiveParamsEditor
 
         public void UnregisterObject(string name)
         {
-            objects.RemoveAll(entry => entry.Name == name);
+            objects.RemoveAll(delegate(LiveParamEntry entry) { return entry.Name == name; });
             UpdateForm();
         }
 
         public void UnregisterObject(object obj)
         {
-            objects.RemoveAll(entry => entry.Object == obj);
+            objects.RemoveAll(delegate(LiveParamEntry entry) { return entry.Object == obj; });
             UpdateForm();
         }
 
@@ -77,7 +77,7 @@ namespace Shared.LiveParamsEditor
 
         public void UnregisterCurve(string name)
         {
-            curves.RemoveAll(entry => entry.Name == name);
+            curves.RemoveAll(delegate(LiveParamEntry entry) { return entry.Name == name; });
             UpdateForm();
         }
 
@@ -97,7 +97,7 @@ namespace Shared.LiveParamsEditor
 
         private void Register(List<LiveParamEntry> entries, LiveParamEntry entry)
         {
-            entries.RemoveAll(old => old.Name == entry.Name);
+            entries.RemoveAll(delegate(LiveParamEntry old) { return old.Name == entry.Name; });
             entries.Add(entry);
             UpdateForm();
         }
