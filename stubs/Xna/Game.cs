@@ -195,11 +195,11 @@ namespace Microsoft.Xna.Framework
             // Keys are read for the whole thread, as XNA's Keyboard reads them, so they still reach
             // the game while one of its tool windows has the focus.
             Forms.Application.AddMessageFilter(keyFilter);
-            form.Deactivate += (s, e) => Keyboard.SetPressedKeys();
-            form.MouseMove += (s, e) => SetMouse(e.X, e.Y);
-            form.MouseDown += (s, e) => SetMouse(e.X, e.Y);
-            form.MouseUp += (s, e) => SetMouse(e.X, e.Y);
-            form.FormClosed += (s, e) => IsClosed = true;
+            form.Deactivate += OnDeactivate;
+            form.MouseMove += OnMouse;
+            form.MouseDown += OnMouse;
+            form.MouseUp += OnMouse;
+            form.FormClosed += OnFormClosed;
             IsClosed = false;
             form.Show();
         }
@@ -230,10 +230,20 @@ namespace Microsoft.Xna.Framework
             return (Keys)(int)code;
         }
 
-        private void SetMouse(int x, int y)
+        private void OnDeactivate(object sender, EventArgs e)
+        {
+            Keyboard.SetPressedKeys();
+        }
+
+        private void OnFormClosed(object sender, Forms.FormClosedEventArgs e)
+        {
+            IsClosed = true;
+        }
+
+        private void OnMouse(object sender, Forms.MouseEventArgs e)
         {
             Forms.MouseButtons b = Forms.Control.MouseButtons;
-            Mouse.Set(new MouseState(x, y,
+            Mouse.Set(new MouseState(e.X, e.Y,
                 (b & Forms.MouseButtons.Left) != 0 ? ButtonState.Pressed : ButtonState.Released,
                 (b & Forms.MouseButtons.Middle) != 0 ? ButtonState.Pressed : ButtonState.Released,
                 (b & Forms.MouseButtons.Right) != 0 ? ButtonState.Pressed : ButtonState.Released));
