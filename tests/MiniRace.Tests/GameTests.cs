@@ -109,11 +109,12 @@ namespace MiniRace.Tests
             }
         }
 
+        static readonly string SavedGames = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames");
+
         // The profile as saved in the storage container the game opened.
         static string[] ProfileFiles()
         {
-            string savedGames = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames");
-            return Directory.Exists(savedGames) ? Directory.GetFiles(savedGames, Game.User + ".xml", SearchOption.AllDirectories) : new string[0];
+            return Directory.Exists(SavedGames) ? Directory.GetFiles(SavedGames, Game.User + ".xml", SearchOption.AllDirectories) : new string[0];
         }
 
         // Deletes the folder when nothing is left in it, then SavedGames in the same way.
@@ -153,11 +154,11 @@ namespace MiniRace.Tests
                                 File.Delete(log);
                             }
                         }
-                        if (Directory.Exists(metrics) && Directory.GetFileSystemEntries(metrics).Length == 0)
-                        {
-                            Directory.Delete(metrics);
-                        }
-                        DeleteIfEmpty(Path.GetDirectoryName(file));
+                    }
+                    // The container is opened before anything is written to it.
+                    foreach (string folder in Directory.Exists(SavedGames) ? Directory.GetDirectories(SavedGames, "*", SearchOption.AllDirectories).Reverse() : new string[0])
+                    {
+                        DeleteIfEmpty(folder);
                     }
                 }
             }
