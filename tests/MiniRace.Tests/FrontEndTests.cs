@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -19,6 +18,7 @@ namespace MiniRace.Tests
         RaceSetupInfo setup;
         FrontEndState state;
         string profileName = "FrontEndTests" + Guid.NewGuid().ToString("N");
+        DateTime start = DateTime.Now.AddSeconds(-1);
 
         // The menu state as MiniRaceStateMachine builds it from its default setup, activated once.
         public FrontEndTests()
@@ -39,11 +39,7 @@ namespace MiniRace.Tests
         public void Dispose()
         {
             Keyboard.SetPressedKeys();
-            string saves = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames");
-            foreach (string file in Directory.GetFiles(saves, profileName + ".xml", SearchOption.AllDirectories))
-            {
-                File.Delete(file);
-            }
+            GameTests.DeleteProfile(profileName, start);
         }
 
         object Screen
@@ -90,7 +86,7 @@ namespace MiniRace.Tests
             Assert.IsType<MainMenuScreen>(Screen);
             Assert.Equal(profileName, state.UserProfile.Name);
             Assert.Equal(InputType.Keyboard, state.UserProfile.InputType);
-            Assert.NotEmpty(Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames"), profileName + ".xml", SearchOption.AllDirectories));
+            Assert.NotEmpty(GameTests.ProfileFiles(profileName));
         }
 
         [Fact]

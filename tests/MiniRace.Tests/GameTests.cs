@@ -109,12 +109,12 @@ namespace MiniRace.Tests
             }
         }
 
-        static readonly string SavedGames = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames");
+        internal static readonly string SavedGames = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames");
 
-        // The profile as saved in the storage container the game opened.
-        static string[] ProfileFiles()
+        // The user's profile as saved in the storage container the game opened.
+        internal static string[] ProfileFiles(string user)
         {
-            return Directory.Exists(SavedGames) ? Directory.GetFiles(SavedGames, Game.User + ".xml", SearchOption.AllDirectories) : new string[0];
+            return Directory.Exists(SavedGames) ? Directory.GetFiles(SavedGames, user + ".xml", SearchOption.AllDirectories) : new string[0];
         }
 
         // Deletes the folder when nothing is left in it, then SavedGames in the same way.
@@ -129,7 +129,28 @@ namespace MiniRace.Tests
             }
         }
 
-        // The game's profile and metrics files go with the run; the folders go if they are left empty.
+        // The user's profile and the metrics files written beside it since the start go, and so do
+        // the folders left empty: the container is opened before anything is written to it.
+        internal static void DeleteProfile(string user, DateTime start)
+        {
+            foreach (string file in ProfileFiles(user))
+            {
+                string metrics = Path.Combine(Path.GetDirectoryName(file), "Metrics");
+                File.Delete(file);
+                foreach (string log in Directory.Exists(metrics) ? Directory.GetFiles(metrics) : new string[0])
+                {
+                    if (File.GetLastWriteTime(log) >= start)
+                    {
+                        File.Delete(log);
+                    }
+                }
+            }
+            foreach (string folder in Directory.Exists(SavedGames) ? Directory.GetDirectories(SavedGames, "*", SearchOption.AllDirectories).Reverse() : new string[0])
+            {
+                DeleteIfEmpty(folder);
+            }
+        }
+
         internal static void Run(bool loop, Action<Game> body)
         {
             DateTime start = DateTime.Now.AddSeconds(-1);
@@ -143,23 +164,7 @@ namespace MiniRace.Tests
                 finally
                 {
                     Keyboard.SetPressedKeys();
-                    foreach (string file in ProfileFiles())
-                    {
-                        string metrics = Path.Combine(Path.GetDirectoryName(file), "Metrics");
-                        File.Delete(file);
-                        foreach (string log in Directory.Exists(metrics) ? Directory.GetFiles(metrics) : new string[0])
-                        {
-                            if (File.GetLastWriteTime(log) >= start)
-                            {
-                                File.Delete(log);
-                            }
-                        }
-                    }
-                    // The container is opened before anything is written to it.
-                    foreach (string folder in Directory.Exists(SavedGames) ? Directory.GetDirectories(SavedGames, "*", SearchOption.AllDirectories).Reverse() : new string[0])
-                    {
-                        DeleteIfEmpty(folder);
-                    }
+                    DeleteProfile(Game.User, start);
                 }
             }
         }
@@ -189,7 +194,7 @@ namespace MiniRace.Tests
 
                 Assert.Equal(EQuitRaceReason.RaceFinished, game.Race.RaceResults.QuitReason);
                 Assert.Equal(place, game.Race.RaceResults.PlayerFinishingPos);
-                string profileFile = ProfileFiles().Single();
+                string profileFile = ProfileFiles(Game.User).Single();
                 SeasonModeInfo saved = Shared.Utils.GenericIO<UserProfile>.Load(profileFile).SeasonModeInfo;
                 Assert.Equal(1, saved.CurrentWeek);
                 Assert.Equal(SeasonModeInfo.PointsPerPosition(ClassLimitation.ClassC, place), saved.Points);

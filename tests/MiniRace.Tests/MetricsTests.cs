@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Metrics;
 using Microsoft.Xna.Framework;
@@ -12,7 +11,7 @@ namespace MiniRace.Tests
         [Fact]
         public void WriteLogToFileWritesTheHeaderAndOneLinePerEventIntoTheContainer()
         {
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames", "MetricsTests");
+            string folder = Path.Combine(GameTests.SavedGames, "MetricsTests");
             StorageDevice device = StorageDevice.EndShowSelector(StorageDevice.BeginShowSelector(null, null));
             StorageContainer container = device.EndOpenContainer(device.BeginOpenContainer("MetricsTests", null, null));
 

@@ -12,7 +12,7 @@ namespace MiniRace.Tests
 {
     public class SetupInfoTests : IDisposable
     {
-        static readonly string ContainerFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SavedGames", "MiniRaceTests");
+        static readonly string ContainerFolder = Path.Combine(GameTests.SavedGames, "MiniRaceTests");
 
         static StorageContainer OpenContainer()
         {
