@@ -9,7 +9,6 @@ namespace Microsoft.Xna.Framework
         public const int CornerCount = 8;
 
         private Matrix matrix;
-        private readonly Plane[] planes = new Plane[6];
         private readonly Vector3[] corners = new Vector3[CornerCount];
 
         public BoundingFrustum(Matrix value)
@@ -23,7 +22,6 @@ namespace Microsoft.Xna.Framework
             set
             {
                 matrix = value;
-                CreatePlanes();
                 CreateCorners();
             }
         }
@@ -46,23 +44,6 @@ namespace Microsoft.Xna.Framework
                 throw new ArgumentOutOfRangeException("corners", "The array needs room for 8 corners.");
             }
             this.corners.CopyTo(corners, 0);
-        }
-
-        private void CreatePlanes()
-        {
-            // Clip coordinates are v * matrix: x = v . column 1, and so on. Each plane's normal points out of
-            // the frustum.
-            Matrix m = matrix;
-            planes[0] = new Plane(-m.M13, -m.M23, -m.M33, -m.M43);
-            planes[1] = new Plane(m.M13 - m.M14, m.M23 - m.M24, m.M33 - m.M34, m.M43 - m.M44);
-            planes[2] = new Plane(-m.M14 - m.M11, -m.M24 - m.M21, -m.M34 - m.M31, -m.M44 - m.M41);
-            planes[3] = new Plane(m.M11 - m.M14, m.M21 - m.M24, m.M31 - m.M34, m.M41 - m.M44);
-            planes[4] = new Plane(m.M12 - m.M14, m.M22 - m.M24, m.M32 - m.M34, m.M42 - m.M44);
-            planes[5] = new Plane(-m.M14 - m.M12, -m.M24 - m.M22, -m.M34 - m.M32, -m.M44 - m.M42);
-            for (int i = 0; i < planes.Length; ++i)
-            {
-                planes[i].Normalize();
-            }
         }
 
         private void CreateCorners()

@@ -15,19 +15,5 @@ namespace Microsoft.Xna.Framework
             Normal = normal;
             D = d;
         }
-
-        public Plane(float a, float b, float c, float d)
-        {
-            Normal = new Vector3(a, b, c);
-            D = d;
-        }
-
-        /// <summary>Scales Normal to unit length and D with it.</summary>
-        public void Normalize()
-        {
-            float inv = 1f / Normal.Length();
-            Normal *= inv;
-            D *= inv;
-        }
     }
 }
