@@ -3,15 +3,14 @@ using Microsoft.Xna.Framework;
 namespace Shared.Physics
 {
     /// <summary>
-    /// Gearbox tuning. GearRatio holds the forward gears first. In the default box, the value after
-    /// the six forward gears is 0 and the last value is negative.
+    /// Gearbox tuning. GearRatio is indexed by GearId: neutral first, then the forward gears, and
+    /// reverse last. In the default box neutral is 0 and reverse is negative.
     /// </summary>
     public class GearBoxDesc
     {
         private int numForwardGears = 1;
         /// <summary>
-        /// Eight slots: room for up to six forward gears plus the two extra entries seen in the
-        /// default box.
+        /// Eight slots, one per GearId: neutral, up to six forward gears and reverse.
         /// </summary>
         private float[] gearRatio = new float[8];
 
@@ -56,7 +55,7 @@ namespace Shared.Physics
             // A negative ratio makes the wheels turn opposite to the engine. With a differential
             // ratio of 3.42, first gear gives 2.66 x 3.42 ≈ 9.1 turns of the engine per wheel
             // turn.
-            desc.GearRatio = new float[] { 2.66f, 1.78f, 1.3f, 1.0f, 0.74f, 0.5f, 0.0f, -2.9f };
+            desc.GearRatio = new float[] { 0.0f, 2.66f, 1.78f, 1.3f, 1.0f, 0.74f, 0.5f, -2.9f };
             desc.DiferentialRatio = 3.42f;
             desc.TransmissionEfficiency = 0.7f;
             desc.GearChangeTime = 0.1f;

@@ -289,7 +289,7 @@ namespace Shared.Physics
                 var localVel = Vector3.Transform(worldVel, modelSpace);
                 
                 // Uses the same axis swap as the wheels so this arrow lines up with them.
-                var leftVel = new Vector2(localVel.Z, -localVel.X);
+                var leftVel = new Vector2(-localVel.Z, -localVel.X);
                 drawer.DrawArrow(centre, centre + 0.005f * leftVel, Color.Yellow);
             }
         }

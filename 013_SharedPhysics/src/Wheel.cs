@@ -336,7 +336,7 @@ namespace Shared.Physics
                         tempFraction = 0.0f;
                     }
 
-                    velAtWheel = carBody.GetVelocity(pos);
+                    velAtWheel = carBody.GetVelocity(Vector3.Transform(pos, carOrientation));
                     lastSpringForce = CalculateInverseSpringForce(worldAxis, tempFraction, velAtWheel);
 
 
@@ -593,11 +593,14 @@ namespace Shared.Physics
                         
             // calculate how the angle between the moving direction of the wheel and the fwddir
             Vector3 fwdSpeed = wheelVelocity;
-            // At zero velocity Normalize gives NaN, which then flows into Acos and the curve
-            // lookup.
-            fwdSpeed.Normalize();
+            // A wheel at rest has no direction of movement and so no slip: it counts as moving
+            // straight ahead. The clamp keeps rounding from taking Acos past 1.
+            if (fwdSpeed.LengthSquared() > 0.0f)
+                fwdSpeed.Normalize();
+            else
+                fwdSpeed = groundFwd;
 
-            float cos = Vector3.Dot(fwdSpeed, groundFwd);
+            float cos = MathHelper.Clamp(Vector3.Dot(fwdSpeed, groundFwd), -1.0f, 1.0f);
             // The slip angle is unsigned, from 0 to pi, so curve samples cover left and right slip
             // alike.
             slipAngle = (float)Math.Acos((double)cos);

@@ -119,10 +119,9 @@ namespace Shared.Utils
                             far = Math.Max(far, -p.Z);
                         }
 
-                        // x and y are tangent ratios, but Tan is applied to them rather than Atan,
-                        // unlike the four-argument constructor.
-                        fovX = (float)Math.Tan(x);
-                        fovY = (float)Math.Tan(y);
+                        // x and y are tangent ratios; Atan turns them into half-angles.
+                        fovX = (float)Math.Atan(x);
+                        fovY = (float)Math.Atan(y);
                     }
                 }
             }
@@ -156,12 +155,11 @@ namespace Shared.Utils
                 {
                     Vector3 p = v;
                     p = Vector3.Transform(p, totalMat);
-                    // Unlike the other constructors, this divides by p.Z without negating, so near
-                    // and far come out as raw view-space Z.
-                    fovAngleX = (Math.Max(fovAngleX, Math.Abs(p.X / p.Z)));
-                    fovAngleY = (Math.Max(fovAngleY, Math.Abs(p.Y / p.Z)));
-                    near = Math.Min(near, p.Z);
-                    far = Math.Max(far, p.Z);
+                    // View space looks down -Z, so -p.Z is the depth in front of the apex.
+                    fovAngleX = (Math.Max(fovAngleX, Math.Abs(p.X / -p.Z)));
+                    fovAngleY = (Math.Max(fovAngleY, Math.Abs(p.Y / -p.Z)));
+                    near = Math.Min(near, -p.Z);
+                    far = Math.Max(far, -p.Z);
                 }
             }
 
@@ -171,8 +169,7 @@ namespace Shared.Utils
         }
 
         /// <summary>
-        /// Same fit as the box constructor, but over single points, and without negating Z in view
-        /// space.
+        /// Same fit as the box constructor, but over single points.
         /// </summary>
         public BoundingCone(List<Vector3> points, Matrix projection, Vector3 _apex)
         {
@@ -236,14 +233,14 @@ namespace Shared.Utils
                         {
                             Vector3 p = p_;
                             p = Vector3.Transform(p, lookAt);
-                            x = (Math.Max(x, Math.Abs(p.X / p.Z)));
-                            y = (Math.Max(y, Math.Abs(p.Y / p.Z)));
-                            near = Math.Min(near, p.Z);
-                            far = Math.Max(far, p.Z);
+                            x = (Math.Max(x, Math.Abs(p.X / -p.Z)));
+                            y = (Math.Max(y, Math.Abs(p.Y / -p.Z)));
+                            near = Math.Min(near, -p.Z);
+                            far = Math.Max(far, -p.Z);
                         }
 
-                        fovX = (float)Math.Tan(x);
-                        fovY = (float)Math.Tan(y);
+                        fovX = (float)Math.Atan(x);
+                        fovY = (float)Math.Atan(y);
                     }
                 }
             }

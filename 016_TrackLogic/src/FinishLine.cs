@@ -92,7 +92,7 @@ namespace TrackLogic
 
         public void Release()
         {
-            if (texture != null) texture.Dispose();
+            // The texture belongs to the content manager's cache, so it is only dropped here.
             texture = null;
 
             if (effect != null) effect.Dispose();

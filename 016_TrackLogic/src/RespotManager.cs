@@ -217,9 +217,9 @@ namespace TrackLogic
 			playerStates[playerIndex].lastPos = input.pos;
 
 			bool facingWrongWay;
-			// This dereferences trackPos.Link, so a null link (which counts as off track above)
-			// must not reach this line.
-			Vector3 carRight = input.trackPos.Link.Orientation.Right;
+			// With no link (which counts as off track above) there is no track direction, so the
+			// car does not count as facing the wrong way.
+			Vector3 carRight = input.trackPos.Link != null ? input.trackPos.Link.Orientation.Right : input.orientation.Right;
 			Vector3 controlledVehicleRight = input.orientation.Right;
 			float dot = Vector3.Dot( carRight, controlledVehicleRight );
 			if( dot >= 0.0f )

@@ -141,6 +141,13 @@ namespace TrackLogic
 				max.Z = tmp;
 			}
 
+			// At angles other than multiples of 90 degrees the other two corners of the rotated
+			// grid stick out of that box, so it is grown to hold them too.
+			Vector3 corner1 = FirstCarPosition + Vector3.Transform( new Vector3( localEnd.X, 0, -forwardMargin ), rot );
+			Vector3 corner3 = FirstCarPosition + Vector3.Transform( new Vector3( rightMargin, 0, localEnd.Z ), rot );
+			min = Vector3.Min( min, Vector3.Min( corner1, corner3 ) );
+			max = Vector3.Max( max, Vector3.Max( corner1, corner3 ) );
+
 		}
 
 		public bool IsPointInGrid( Vector3 pos )

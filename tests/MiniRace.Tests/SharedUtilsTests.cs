@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -47,6 +48,27 @@ namespace MiniRace.Tests
             curve.AddPoint(new Vector2(60, 0.8f));
             Assert.Equal(new[] { 30f, 60f, 100f }, curve.Points.Select(p => p.X));
             Assert.Equal(0, new LinearCurve(0, 250, 0, 2).GetValue(10));
+        }
+
+        [Fact]
+        public void BoundingConesAroundABoxAheadOfTheApexTakeItsDepthsAndHalfAngles()
+        {
+            var box = new BoundingBox(new Vector3(-1, -1, -20), new Vector3(1, 1, -10));
+            var boxes = new List<BoundingBox> { box };
+            var cones = new[]
+            {
+                new BoundingCone(boxes, Matrix.Identity, Vector3.Zero),
+                new BoundingCone(boxes, Matrix.Identity, Vector3.Zero, new Vector3(0, 0, -1)),
+                new BoundingCone(box.GetCorners().ToList(), Matrix.Identity, Vector3.Zero),
+            };
+
+            Assert.All(cones, cone =>
+            {
+                Assert.Equal(10, cone.near, 3);
+                Assert.Equal(20, cone.far, 3);
+                Assert.Equal(Math.Atan(0.1), cone.fovX, 5);
+                Assert.Equal(Math.Atan(0.1), cone.fovY, 5);
+            });
         }
 
         [Fact]

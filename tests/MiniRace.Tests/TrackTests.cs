@@ -80,6 +80,10 @@ namespace MiniRace.Tests
                     Assert.Equal(1, slots.Count(s => Vector3.Distance(s.Translation, slot.Translation) < 4));
                 }
             }
+
+            // A grid turned by a quarter of a right angle still holds every car.
+            var turned = new StartGrid { GridOrientation = 45 };
+            Assert.All(Enumerable.Range(0, 8), i => Assert.True(turned.IsPointInGrid(turned.GetInitialPosition(i).Translation), "car " + i));
         }
     }
 }
