@@ -226,7 +226,8 @@ namespace MiniRaceGame
             }
             else
             {
-                bboxOrthoHeight *= 5.0f;
+                // Back to the track's own depth, without the ratio used for the comparison.
+                bboxOrthoHeight *= 5.0f / ratio;
                 bboxOrthoWidth = bboxOrthoHeight * ratio;
             }
             orthoWidth = bboxOrthoWidth * orthoMultiplier;

@@ -704,7 +704,7 @@ namespace MiniRaceGame
                 if (textureToRender != null)
                 {
                     Color alphaColor = new Color(1.0f, 1.0f, 1.0f, renderSettings.PartialPictureAlpha);
-                    renderer.SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);
+                    renderer.SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);
                     renderer.SpriteBatch.Draw(textureToRender, renderSettings.PartialPictureRect, alphaColor);
                     renderer.SpriteBatch.End();
                 }
@@ -882,9 +882,8 @@ namespace MiniRaceGame
         {
             SaveRaceResultsToProfile();
 
-            // This runs after the profile save and reads UserProfile without a null check, unlike
-            // the save above.
-            MetricsManager.Instance.WriteLogToFile(setupInfo.UserProfile.StorageContainer);
+            // Without a profile there is no container, and WriteLogToFile then writes nothing.
+            MetricsManager.Instance.WriteLogToFile(setupInfo.UserProfile != null ? setupInfo.UserProfile.StorageContainer : null);
 
             if (GoBackToMenuEvent != null)
             {
@@ -894,7 +893,7 @@ namespace MiniRaceGame
 
         public void OnRestartRace()
         {
-            MetricsManager.Instance.WriteLogToFile(setupInfo.UserProfile.StorageContainer);
+            MetricsManager.Instance.WriteLogToFile(setupInfo.UserProfile != null ? setupInfo.UserProfile.StorageContainer : null);
 
             if (RestartRaceEvent != null)
             {

@@ -259,6 +259,7 @@ namespace MiniRaceGame
             else
             {               
                 miniRace.GoBackToMenuEvent -= OnGoBackToMenu;
+                miniRace.RestartRaceEvent -= OnRestartRace;
             }
         }
         #endregion

@@ -161,6 +161,11 @@ namespace MiniRaceGame
                     }
                 }
             }
+            else
+            {
+                // Releasing up ends the hold, so the next tap toggles at once.
+                timePressingUp = 0;
+            }
 
             if (args.leftThumbStick.Y < -TimePressingUpOrDownToChange || args.DPadDown)
             {
@@ -181,6 +186,10 @@ namespace MiniRaceGame
                         timePressingDown = 0;
                     }
                 }
+            }
+            else
+            {
+                timePressingDown = 0;
             }
 
             // With only two buttons, up and down both just swap focus between them.

@@ -170,6 +170,7 @@ namespace MiniRaceGame
                 pauseMenuScreen.Deactivate();
             pauseMenuScreen = null;
 
+            spriteBatch.Dispose();
             spriteBatch = null;
             messagesFont = null;
             textFont = null;
@@ -710,8 +711,7 @@ namespace MiniRaceGame
                 // Any player can go back to the menu
                 if (args.key == Keys.Escape)
                 {
-                    if (this.GoBackToMenuEvent != null)
-                        this.GoBackToMenuEvent();
+                    OnGoBackToMenu(this);
                 }
                 else if (args.key == Keys.Space)
                 {
@@ -744,8 +744,7 @@ namespace MiniRaceGame
             }
             else if (game.RaceState == RaceState.RaceFinished)
             {
-                if (this.GoBackToMenuEvent != null)
-                    this.GoBackToMenuEvent();
+                OnGoBackToMenu(this);
             }
             else
             {
@@ -795,8 +794,7 @@ namespace MiniRaceGame
             {
                 if (game.RaceState == RaceState.RaceFinished)
                 {
-                    if (this.GoBackToMenuEvent != null)
-                        this.GoBackToMenuEvent();
+                    OnGoBackToMenu(this);
                 }
             }
         }

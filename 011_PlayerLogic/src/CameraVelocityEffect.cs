@@ -55,9 +55,8 @@ namespace PlayerLogic
 
                 float shakingRadius = factor * this.MaxShakingRadius;
 
-                // Divides by the speed in km/h, not by the vector length, so perp is not a unit
-                // vector; the offset scale depends on that conversion ratio.
-                vel *= (1f / speed);
+                // A unit direction, so the offset reaches the whole shaking radius.
+                vel.Normalize();
 
                 // A 90 degree turn of the horizontal velocity about the Y axis.
                 Vector3 perp = new Vector3(-vel.Z, 0, vel.X);

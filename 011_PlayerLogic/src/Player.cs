@@ -280,6 +280,7 @@ namespace PlayerLogic
                 var xmlReader = System.Xml.XmlReader.Create(fileStream, xmlSettings);
                 var serializer = new System.Xml.Serialization.XmlSerializer(typeof(CarDesc));
                 var obj = serializer.Deserialize(xmlReader);
+                fileStream.Close();
                 vehicleDesc = (CarDesc)obj;
             }
             catch (Exception)

@@ -83,8 +83,7 @@ namespace PlayerLogic
             set
             {
                 this.heightAt0 = value;
-                // Recomputes position at once; this needs a player, since CalculateIdealPos reads
-                // its vehicle.
+                // Recomputes position at once.
                 this.Update(0);
             }
         }
@@ -256,7 +255,8 @@ namespace PlayerLogic
 
         private void CalculateIdealPos()
         {
-            Vector3 carVelocity = player.Vehicle.Body.Velocity;
+            // With no player the camera looks at the origin, as from a car at rest.
+            Vector3 carVelocity = player != null ? player.Vehicle.Body.Velocity : Vector3.Zero;
             float speed = carVelocity.Length();
             // Example: speed 75 gives alpha 0.5 and height 112.5 between 100 and 125; above 150
             // the height stays at heightAt150.
@@ -276,6 +276,8 @@ namespace PlayerLogic
 
         private void UpdateCrashes(float deltaTime)
         {
+            if (player == null)
+                return;
             float intensity = 0;
             foreach (JigLibX.Collision.CollisionInfo info in player.Vehicle.Collision.Collisions)
             {

@@ -133,9 +133,10 @@ namespace PlayerLogic
                 // by AddSkidMark.
                 int startVertex = skidMarkIndex * 16;
                 // A triangle strip of n vertices gives n - 2 triangles, so a mark with fewer than
-                // 3 valid vertices yields a count below one.
+                // 3 valid vertices has nothing to draw.
                 int numPrimitives = skidMarks[skidMarkIndex].numValidVertices - 2;
-                graphics.DrawPrimitives(PrimitiveType.TriangleStrip, startVertex, numPrimitives);
+                if (numPrimitives > 0)
+                    graphics.DrawPrimitives(PrimitiveType.TriangleStrip, startVertex, numPrimitives);
             }
         }
 

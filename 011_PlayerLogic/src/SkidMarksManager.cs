@@ -81,13 +81,14 @@ namespace PlayerLogic
             skidMarksBuffer = new SkidMarkBuffer(vertexBuffer, numHumanPlayer);
             int vertexStride = vertexDeclaration.VertexStride;
             int offsetInBytes = 0;
-            // The offset is never advanced, so every pass writes at byte 0.
+            // Each skid mark fills its own slot of 16 vertices, as in SkidMarkBuffer.AddSkidMark.
             for (int i = 0; i < skidMarksBuffer.SkidMarks.Length; i++)
             {
                 vertexBuffer.SetData<VertexPositionColorTexture>(offsetInBytes,
                 skidMarksBuffer.SkidMarks[i].vertices,
                 0, 16, vertexDeclaration.VertexStride,
                 SetDataOptions.NoOverwrite);
+                offsetInBytes += 16 * vertexStride;
             }
 
             // Depth testing stays on so marks are hidden behind geometry, but depth writes are off
@@ -97,14 +98,15 @@ namespace PlayerLogic
         }
 
         /// <summary>
-        /// This only drops references. Nothing is disposed, and after this call Update or Render
-        /// would use null fields.
+        /// The vertex buffer made here is disposed; the rest is only dropped. After this call Update
+        /// or Render would use null fields.
         /// </summary>
         public void UnloadContent()
         {
             input = null;
             graphics = null;
             effect = null;
+            vertexBuffer.Dispose();
             vertexBuffer = null;
             skidMarkTexture = null;
             skidMarksBuffer = null;
@@ -140,6 +142,7 @@ namespace PlayerLogic
 
             effect.CurrentTechnique = effect.Techniques[techniqueName];
 
+            graphics.BlendState = blendState;
             graphics.RasterizerState = rasterizerState;
             graphics.DepthStencilState = depthStencilState;
 

@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using MiniRaceFrontEnd;
 using MiniRaceSetupInfo;
+using Shared.Input;
 using Xunit;
 using MiniRaceState = MiniRaceGame.MiniRaceState;
 
@@ -177,11 +178,7 @@ namespace MiniRace.Tests
                 game.ToMainMenu();
                 game.Press(Keys.Enter, Keys.Enter, Keys.Enter);  // Career mode, Go To Race, Start Race
                 game.StartRace();
-                for (int lap = 0; lap <= game.Race.RaceSetupInfo.TotalLaps; lap++)
-                {
-                    game.Chord(Keys.LeftControl, Keys.LeftShift, Keys.L);
-                }
-                game.Until(() => game.Race.MiniRace.RaceState == PlayerLogic.RaceState.RaceFinished);
+                DriveAllLaps(game);
                 PlayerLogic.Player human = game.Player(0);
                 int place = human.LeaderboardPosition;
                 // The lone human's finish ends the race: each AI is given a time behind.
@@ -240,6 +237,52 @@ namespace MiniRace.Tests
                 Assert.Equal(loop.Iterations.Count + 1, rows.Length);
                 Assert.Equal(string.Join("\t", new[] { loop.Iterations[0].track, firstCar, "0", ai.Stats.RaceTime.ToString(), "2" }
                     .Concat(ai.Stats.LapTimes.Select(t => t.ToString()))), rows[1]);
+            });
+        }
+
+        // Each chord completes a lap of player 0, the first one crossing the start line.
+        static void DriveAllLaps(Game game)
+        {
+            for (int lap = 0; lap <= game.Race.RaceSetupInfo.TotalLaps; lap++)
+            {
+                game.Chord(Keys.LeftControl, Keys.LeftShift, Keys.L);
+            }
+            game.Until(() => game.Race.MiniRace.RaceState == PlayerLogic.RaceState.RaceFinished);
+        }
+
+        [Fact]
+        public void SingleRacePausesRestartsWithSpaceAndIsLeftWithEscapeWithThePlaceRecordedEvenWithoutAProfile()
+        {
+            Run(false, game =>
+            {
+                game.StartSingleRace(Keys.Down, Keys.Right, Keys.Right, Keys.Right, Keys.Down);  // No AI
+
+                // Two taps of the pad's up move the pause menu's focus away and back, so Enter resumes.
+                game.Press(Keys.Escape);
+                object pause = typeof(global::MiniRaceGame.RaceHud)
+                    .GetField("pauseMenuScreen", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.Race.MiniRace.RaceHud);
+                Action<bool> pad = dPadUp => pause.GetType().GetMethod("OnGamePadUpdateEvent")
+                    .Invoke(pause, new object[] { null, new GamePadEventArgs { inputType = InputType.Keyboard, timeElapsed = 0.1f, DPadUp = dPadUp } });
+                pad(true);
+                pad(false);
+                pad(true);
+                game.Press(Keys.Enter);
+                Assert.False(game.Race.MiniRace.RaceHud.Paused);
+
+                DriveAllLaps(game);
+                global::MiniRaceGame.MiniRace first = game.Race.MiniRace;
+                game.Press(Keys.Space);
+                game.Until(() => game.Race.MiniRace != first);
+                game.StartRace();
+
+                // Saving and the metrics allow leaving a race with no profile.
+                game.Race.RaceSetupInfo.UserProfile = null;
+                DriveAllLaps(game);
+                game.Press(Keys.Escape);
+                game.Until(() => game.Machine.ActiveState == game.Menu && game.Menu.ContentReady);
+
+                Assert.Equal(EQuitRaceReason.RaceFinished, game.Race.RaceResults.QuitReason);
+                Assert.Equal(0, game.Race.RaceResults.PlayerFinishingPos);
             });
         }
 
