@@ -41,6 +41,10 @@ namespace AI
                 UnregisterTweakParams();
             }
 
+            foreach (AIPlayer player in this.players)
+            {
+                player.Release();
+            }
             this.players = null;
             this.output = null;
             this.input = null;

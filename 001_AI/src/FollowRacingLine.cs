@@ -507,7 +507,9 @@ namespace AI
             {
                 prevTotalDist = totalDist;
                 totalDist += Vector3.Distance(predictedPoints[index - 1].pos, predictedPoints[index].pos);
-                index++;
+                // The index stays on the segment that reaches the distance.
+                if (totalDist < distance)
+                    index++;
             }
 
             // Distance runs past the end of the points: aim at the last point with no speed limit.
@@ -584,8 +586,8 @@ namespace AI
             targetDir.Normalize();
             vehicleRight.Normalize();
             
-            // Dot with the car's right vector is the cosine of the angle from the right side, so a
-            // target straight ahead reads as 90 degrees.
+            // The car drives along its right vector, so the dot is the cosine of the angle between
+            // its heading and the target: a target straight ahead reads as 0 degrees.
             float dot = Vector3.Dot(vehicleRight, targetDir);
             dot = MathHelper.Clamp(dot, -1.0f, 1.0f);
 

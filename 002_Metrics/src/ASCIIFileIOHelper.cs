@@ -31,9 +31,10 @@ namespace Metrics
         {
             string str = ASCIIFileIOHelper.WriteFileFirstLine();
 
-            if (line[line.Length - 1] != '\n')
+            // A line read without its line break is compared without the header's "\r\n".
+            if (line.Length == 0 || line[line.Length - 1] != '\n')
             {
-                str.Remove(10, 1);
+                str = str.TrimEnd('\r', '\n');
             }
 
             return str == line;

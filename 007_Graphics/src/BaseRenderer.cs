@@ -571,6 +571,7 @@ namespace Graphics
             direction.Normalize();
 
             effect.Parameters["NormalDepthTexture"].SetValue(normalDepthRenderTarget);
+            effect.Parameters["ShadowMapTexture"].SetValue(shadowMapTexture);
             effect.Parameters["LightDirection"].SetValue(direction);
 
             this.Graphics.RasterizerState = RasterizerState.CullNone;

@@ -207,6 +207,12 @@ namespace Graphics
                 this.shadowMapBlurredRenderTarget = null;
             }
 
+            if (this.randomValuesTexture != null)
+            {
+                this.randomValuesTexture.Dispose();
+                this.randomValuesTexture = null;
+            }
+
             this.blurEffect = null;
             this.squareVertices = null;
             this.lightCamera = null;
@@ -384,9 +390,9 @@ namespace Graphics
                 lightCameraPosition,
                 Matrix.Invert(lightView));
 
-            // Reuses the existing light camera, so CreateLightCamera must have run first;
-            // Direction is not reset here, so a changed Direction only reaches the camera through
-            // its own setter.
+            // Reuses the existing light camera, so CreateLightCamera must have run first. Its
+            // direction is set again, so a changed Direction reaches the camera.
+            this.lightCamera.Direction = lightDir;
             this.lightCamera.Center = lightCameraPosition + halfBBSize.Z * lightDir;
             this.lightCamera.Width = bboxSize.X;
             this.lightCamera.Height = bboxSize.Y;
@@ -426,6 +432,7 @@ namespace Graphics
                 Matrix.Invert(lightView));
 
             OrthographicCamera shadowMapCamera = this.lightCamera;
+            shadowMapCamera.Direction = lightDir;
             shadowMapCamera.Center = lightCameraPosition + halfBBSize.Z * lightDir;
             shadowMapCamera.Width = bboxSize.X;
             shadowMapCamera.Height = bboxSize.Y;

@@ -235,11 +235,11 @@ namespace MiniRaceFrontEnd
                 int accelerationLevel = vehicleDesc.AccelerationLevel;
                 int gripLevel = vehicleDesc.GripLevel;
 
-                // Positions are rounded to whole pixels. The y order is velocity, acceleration,
-                // grip, while the labels at 0.35, 0.40 and 0.45 read acceleration, velocity, grip.
+                // Positions are rounded to whole pixels, each beside its label: acceleration at
+                // 0.35, velocity at 0.40 and grip at 0.45.
                 float posX = (float)Math.Round(0.83f * WindowRect.Width);
-                float velPosY = (float)Math.Round(0.35f * WindowRect.Height);
-                float accPosY = (float)Math.Round(0.40f * WindowRect.Height);
+                float velPosY = (float)Math.Round(0.40f * WindowRect.Height);
+                float accPosY = (float)Math.Round(0.35f * WindowRect.Height);
                 float gripPosY = (float)Math.Round(0.45f * WindowRect.Height);
                 this.SpriteBatch.Begin();
                 {

@@ -240,7 +240,7 @@ public class CreditsScreen : MiniRaceScreen
         pos.Y += DistFromTitleToText;
         credits[3].Pos = pos;
 
-        pos.Y += DistBetweenLines;
+        pos.Y += DistFromTitleToText;
         credits[4].Pos = pos;
 
         pos.Y += DistBetweenLines;

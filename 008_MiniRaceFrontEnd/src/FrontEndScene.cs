@@ -225,6 +225,7 @@ namespace MiniRaceFrontEnd
             renderer.UpdateLightCameraOnRender = true;
             renderer.OnUpdateRenderSettings();
             ChangeEffectToModels();
+            AssignColorIds();
         }
 
         public void SetUpCamera()

@@ -140,8 +140,7 @@ namespace MiniRaceFrontEnd
             // Register to sign out event to show the login screen when that event occurs. Note this means
             // that once a player signs out, he must sign in again.
             Log.WriteLine("Registering the signed out callback");
-            // The handler is added here but never removed in this class, so it stays attached for
-            // as long as the event source holds it.
+            // The handler is removed again in UnloadContent.
             Microsoft.Xna.Framework.GamerServices.SignedInGamer.SignedOut += OnSignedOutGamer;
 
             // Get a couple of graphics and input managers, we will need them to initialise the screens.
@@ -332,6 +331,7 @@ namespace MiniRaceFrontEnd
         public virtual void UnloadContent()
         {
             // Get rid of everything!
+            Microsoft.Xna.Framework.GamerServices.SignedInGamer.SignedOut -= OnSignedOutGamer;
             this.SpriteBatch = null;
 
             userProfile = null;

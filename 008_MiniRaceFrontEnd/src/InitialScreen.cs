@@ -358,8 +358,10 @@ namespace MiniRaceFrontEnd
 
 		public void OnGamePadBButtonReleased( object sender, GamePadEventArgs args )
 		{
-			// Unlike the Escape path, there is no Active check here and the state is not changed
-			// while the box is open.
+			if( !Active )
+				return;
+
+			// As on the Escape path, the state leaves WaitingForButtonPress while the box is open.
 			if( (state == ScreenState.WaitingForButtonPress) 
 				&& timerToAllowAnotherExitMessageBox >= MinTimeToAllowAnotherExitMessageBox && confirmExitMsgBox == null) // This avoids double messageboxes because of this event being raised twice in a row sometimes.
 			{
@@ -370,6 +372,7 @@ namespace MiniRaceFrontEnd
 				AddControl( confirmExitMsgBox );
 				
 				confirmExitMsgBox.ExitMessageBoxEvent += new OnExitMessageBox( OnExitConfirmed );
+				state = ScreenState.ConfirmingExitToDashboard;
 			}
 		}
 

@@ -79,7 +79,7 @@ namespace MiniRaceFrontEnd
             bool hasClassCTrophy = !(this.UserProfile.SeasonModeInfo.CurrentClass == MiniRaceSetupInfo.ClassLimitation.ClassC);
             bool hasClassBTrophy = !(this.UserProfile.SeasonModeInfo.CurrentClass == MiniRaceSetupInfo.ClassLimitation.ClassC ||
                                    this.UserProfile.SeasonModeInfo.CurrentClass == MiniRaceSetupInfo.ClassLimitation.ClassB);
-            bool hasClassATrophy = (this.UserProfile.SeasonModeInfo.CurrentClass == MiniRaceSetupInfo.ClassLimitation.ClassA);
+            bool hasClassATrophy = (this.UserProfile.SeasonModeInfo.CurrentClass == MiniRaceSetupInfo.ClassLimitation.AnyCar);
 
             // Icons sit 27.5% down the window; at 1280 wide they start at x 102, 153 and 204, each
             // 40 pixels square.

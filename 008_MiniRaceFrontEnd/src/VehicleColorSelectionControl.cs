@@ -34,9 +34,7 @@ namespace MiniRaceFrontEnd
 
 		public override void Activate(InputType inputType)
 		{
-			// As in VehicleSelectionControl, input is ignored until the screen assigns the
-			// player's input type.
-			this.inputType = (InputType)(-1);
+			this.inputType = inputType;
 			pressingUpTimer = 0.0f;
 			pressingDownTimer = 0.0f;
 

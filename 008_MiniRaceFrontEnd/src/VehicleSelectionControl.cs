@@ -74,9 +74,7 @@ namespace MiniRaceFrontEnd
 
 		public override void Activate( InputType inputType )
 		{
-			// No keyboard or pad type equals -1, so input is ignored until inputType is assigned
-			// elsewhere.
-			this.inputType = (InputType)(-1);
+			this.inputType = inputType;
 			pressingLeftTimer = 0.0f;
 			pressingRightTimer = 0.0f;
 

@@ -475,12 +475,14 @@ public class VehicleSelectionScreen : MiniRaceScreen
         if ( isReady )
         {
             this.playerReadyText[playerIndex].Text = PlayerReadyString;
-            // Colour is locked while the player is ready; the vehicle control stays enabled.
+            // Vehicle and colour are locked while the player is ready.
+            this.playerVehicles[playerIndex].Enabled = false;
             this.playerColors[playerIndex].Enabled = false;
         }
         else
         {
             this.playerReadyText[playerIndex].Text = PlayerNotReadyString;
+            this.playerVehicles[playerIndex].Enabled = true;
             this.playerColors[playerIndex].Enabled = true;
         }
     }

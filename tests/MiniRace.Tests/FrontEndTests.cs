@@ -90,6 +90,21 @@ namespace MiniRace.Tests
         }
 
         [Fact]
+        public void PadBOnTheTitleScreenAsksToQuitAndPadAStartsNoSignInBehindTheBox()
+        {
+            Frames(260);
+            var title = Assert.IsType<InitialScreen>(Screen);
+            var pad = new GamePadEventArgs { playerIndex = InputType.GamePadOne };
+
+            title.OnGamePadBButtonReleased(null, pad);
+            title.OnGamePadAButtonReleased(null, pad);
+            Frames(3);
+
+            Assert.Same(title, Screen);
+            Assert.Equal(InitialScreen.ScreenState.ConfirmingExitToDashboard, title.State);
+        }
+
+        [Fact]
         public void SingleRaceWithTrackLapsAndAReadyPlayerEndsTheStateWithTheSetup()
         {
             ToMainMenu();

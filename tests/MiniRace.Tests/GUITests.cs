@@ -105,6 +105,18 @@ namespace MiniRace.Tests
         }
 
         [Fact]
+        public void VehicleControlActivatedForTheKeyboardStepsToTheNextCar()
+        {
+            var control = new MiniRaceFrontEnd.VehicleSelectionControl(NewScreen(), Vector2.Zero, new Vector2(0.08f, 0.08f), 0, MiniRaceSetupInfo.ClassLimitation.AnyCar);
+            control.Activate(InputType.Keyboard);
+
+            Tap(Keys.Right);
+            control.Deactivate();
+
+            Assert.Equal(1, control.SelectionIndex);
+        }
+
+        [Fact]
         public void MessageBoxShownForAPadIgnoresTheKeyboard()
         {
             var screen = NewScreen();

@@ -26,6 +26,10 @@ namespace MiniRace.Tests
             GameTests.DeleteIfEmpty(folder);
             Assert.Equal("Metrics File v0.1\r\nMetrics.RespotLog, playerIndex: 1, time: 3, newPosition: " + new Vector3(4, 5, 6)
                 + ", oldPosition: " + new Vector3(1, 2, 3) + "\r\n", text);
+            // The header is recognised with its line break and as a reader returns it, without.
+            Assert.True(ASCIIFileIOHelper.IsFirstLineValid(ASCIIFileIOHelper.WriteFileFirstLine()));
+            Assert.True(ASCIIFileIOHelper.IsFirstLineValid(new StringReader(text).ReadLine()));
+            Assert.False(ASCIIFileIOHelper.IsFirstLineValid(""));
         }
     }
 }

@@ -48,6 +48,33 @@ namespace MiniRace.Tests
         }
 
         [Fact]
+        public void LightingPassGetsTheShadowMapAndTheLightCameraFollowsAChangedLightDirection()
+        {
+            GameTests.Run(false, game =>
+            {
+                game.StartSingleRace(Keys.Down, Keys.Right, Keys.Right, Keys.Right, Keys.Down);  // No AI
+                Graphics.DirectionalLight light = game.Race.MiniRace.Light;
+                Vector3 direction = Vector3.Normalize(new Vector3(1, -2, 1));
+                light.Direction = direction;
+                game.Frames(1);
+
+                Assert.NotNull(light.ShadowMapBlurredTexture);
+                Assert.Same(light.ShadowMapBlurredTexture, light.LightEffect.Parameters["ShadowMapTexture"].GetValueTexture2D());
+                Assert.True(Vector3.Dot(Matrix.Invert(light.LightCamera.ViewMatrix).Forward, direction) > 0.999f);
+            });
+        }
+
+        [Fact]
+        public void PlayerCameraWithNoPlayerLooksDownOnTheOriginFromItsHeight()
+        {
+            var camera = new PlayerCamera(null, new PlayerCameraConfig(), 16 / 9f);
+            camera.HeightAt0 = 120;
+            camera.Update(1 / 60f);
+
+            Assert.Equal(new Vector3(0, 120, 0), Matrix.Invert(camera.ViewMatrix).Translation);
+        }
+
+        [Fact]
         public void HumanCarFollowsTheArrowKeys()
         {
             GameTests.Run(false, game =>
