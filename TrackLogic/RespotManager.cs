@@ -219,9 +219,9 @@ namespace TrackLogic
 			bool facingWrongWay;
 			// With no link (which counts as off track above) there is no track direction, so the
 			// car does not count as facing the wrong way.
-			Vector3 carRight = input.trackPos.Link != null ? input.trackPos.Link.Orientation.Right : input.orientation.Right;
+			Vector3 trackRight = input.trackPos.Link != null ? input.trackPos.Link.Orientation.Right : input.orientation.Right;
 			Vector3 controlledVehicleRight = input.orientation.Right;
-			float dot = Vector3.Dot( carRight, controlledVehicleRight );
+			float dot = Vector3.Dot( trackRight, controlledVehicleRight );
 			if( dot >= 0.0f )
 			{
 				facingWrongWay = false;

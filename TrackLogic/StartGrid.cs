@@ -47,20 +47,18 @@ namespace TrackLogic
 
 		public Matrix GetInitialPosition( int index )
 		{
-			// These names are swapped: "row" is the slot within a row (index % NumCarsPerRow) and
-			// "column" is the row number.
-			int row = index % NumCarsPerRow;
-			int column = index / NumCarsPerRow;
+			int slotInRow = index % NumCarsPerRow;
+			int rowIndex = index / NumCarsPerRow;
 
 			float orientation = MathUtils.Deg2Rad( GridOrientation );
 			Matrix rot = Matrix.CreateRotationY( orientation );
 
 			// Each slot in a row is set back further to stagger the grid. With 2 per row and V
 			// distance 10, slot 1 is 10/3 ≈ 3.33 behind slot 0.
-			float stride = VDistBetweenCars * row / ( NumCarsPerRow + 1 );
+			float stride = VDistBetweenCars * slotInRow / ( NumCarsPerRow + 1 );
 			// Rows run along local -X, spaced VDistBetweenCars apart; slots in a row run along +Z,
 			// spaced UDistBetweenCars apart.
-			Vector3 localStart = new Vector3( -column * VDistBetweenCars - stride, 0, row * UDistBetweenCars );
+			Vector3 localStart = new Vector3( -rowIndex * VDistBetweenCars - stride, 0, slotInRow * UDistBetweenCars );
 			Vector3 originStart = Vector3.Transform( localStart, rot );
 			rot.Translation = FirstCarPosition + originStart;
 			return rot;
