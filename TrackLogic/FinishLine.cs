@@ -59,19 +59,19 @@ namespace TrackLogic
         {
             vertices = new VertexPositionColorTexture[4];
 
-            float length = -0.01f * width;
-            float length2 = 0.01f * width;
+            float backLength = -0.01f * width;
+            float frontLength = 0.01f * width;
             if (texture != null)
             {
-                length = -0.9f * width;
-                length2 = 0.1f * width;
+                backLength = -0.9f * width;
+                frontLength = 0.1f * width;
             }
 
             Vector3 offset = new Vector3(0, 0.025f, 0);
-            vertices[0].Position = transform.Translation + width * transform.Right + length2 * transform.Forward + offset;
-            vertices[1].Position = transform.Translation + width * transform.Right + length * transform.Forward + offset;
-            vertices[2].Position = transform.Translation - width * transform.Right + length2 * transform.Forward + offset;
-            vertices[3].Position = transform.Translation - width * transform.Right + length * transform.Forward + offset;
+            vertices[0].Position = transform.Translation + width * transform.Right + frontLength * transform.Forward + offset;
+            vertices[1].Position = transform.Translation + width * transform.Right + backLength * transform.Forward + offset;
+            vertices[2].Position = transform.Translation - width * transform.Right + frontLength * transform.Forward + offset;
+            vertices[3].Position = transform.Translation - width * transform.Right + backLength * transform.Forward + offset;
             vertices[0].TextureCoordinate = new Vector2(1, 0);
             vertices[1].TextureCoordinate = new Vector2(1, 1);
             vertices[2].TextureCoordinate = new Vector2(0, 0);
