@@ -455,8 +455,8 @@ namespace TrackLogic
             Vector3 intersection = pos;
             Vector3 normaLIntersection;
             Vector3 from = pos + new Vector3(0, 1000.0f, 0);
-            // Built as an absolute point, not offset from pos.
-            Vector3 to = new Vector3(0, -2000.0f, 0);
+            // Segment takes an origin and a delta, so this runs from 1000 above pos to 1000 below it.
+            Vector3 delta = new Vector3(0, -2000.0f, 0);
 
             bool collided = false;
             if (collisionObject != null && collisionObject.Collision != null)
@@ -465,7 +465,7 @@ namespace TrackLogic
                            out fractionAlongSegment,
                            out intersection,
                            out normaLIntersection,
-                           new Segment(from, to));
+                           new Segment(from, delta));
             }
 
             Vector3 respotPos;
