@@ -530,8 +530,7 @@ namespace TrackLogic
                     // of an exception.
                     if (serializer.CanDeserialize(reader))
                     {
-                        object loaded = serializer.Deserialize(reader);
-                        desc = loaded as TrackDesc;
+                        desc = serializer.Deserialize(reader) as TrackDesc;
                     }
                 }
             }

@@ -337,8 +337,7 @@ namespace TrackLogic
                     XmlSerializer xmlSer = new XmlSerializer(typeof(TrackLogic));
                     if (xmlSer.CanDeserialize(xmlReader))
                     {
-                        object obj = xmlSer.Deserialize(xmlReader);
-                        track = obj as TrackLogic;
+                        track = xmlSer.Deserialize(xmlReader) as TrackLogic;
                         track.LinkNodes();
                         track.CheckStartLine();
                     }
