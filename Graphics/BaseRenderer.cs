@@ -327,8 +327,7 @@ namespace Graphics
             float totalWeight = 0;
             foreach (float f in sampleWeights)
             {
-                float sum = (float)f;
-                totalWeight += sum;
+                totalWeight += f;
             }
 
             this.blurEffect.Parameters["sampleWeights"].SetValue(sampleWeights);
@@ -419,8 +418,7 @@ namespace Graphics
                 ModelMesh mesh = data.mesh;
                 // Apply is called after World and the extra parameters are set for this mesh,
                 // because it is Apply that sends the current values to the device.
-                EffectPass pass = effect.CurrentTechnique.Passes[0];
-                pass.Apply();
+                effect.CurrentTechnique.Passes[0].Apply();
 
                 foreach (ModelMeshPart part in mesh.MeshParts)
                 {

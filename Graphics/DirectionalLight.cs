@@ -169,8 +169,7 @@ namespace Graphics
             float totalWeight = 0;
             foreach (float w in weights)
             {
-                float nw = (float)w;
-                totalWeight += nw;
+                totalWeight += w;
             }
 
             this.blurEffect.Parameters["sampleWeights"].SetValue(weights);
@@ -480,9 +479,7 @@ namespace Graphics
 
         private void RenderLightView(string techniqueName, List<PairMeshTransform> visibleMeshes)
         {
-            Matrix lightProj = this.GetLightViewProjMatrix();
-
-            lightEffect.Parameters["LightViewProj"].SetValue(lightProj);
+            lightEffect.Parameters["LightViewProj"].SetValue(this.GetLightViewProjMatrix());
 
             //  Clear the render target to the maximum depth value representable
             if (Graphics.GraphicsProfile == GraphicsProfile.HiDef)
@@ -522,8 +519,7 @@ namespace Graphics
             lightViewTexture.SetValue(this.LightViewBlurredTexture);
 
             Shared.Graphics.PairParameterName lightViewProjTexture = new PairParameterName("LightViewProj");
-            Matrix lightProj = this.GetLightViewProjMatrix();
-            lightViewProjTexture.SetValue(lightProj);
+            lightViewProjTexture.SetValue(this.GetLightViewProjMatrix());
 
             List<PairParameterName> parametersList = new List<PairParameterName>();
             parametersList.Add(lightViewTexture);
