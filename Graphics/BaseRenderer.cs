@@ -640,41 +640,41 @@ namespace Graphics
             {
                 // Two players split the screen left and right, each taking the full height. A
                 // 1280-wide screen gives two 640-wide halves.
-                int m = screenWidth / 2;
-                int n = screenHeight;
+                int viewWidth = screenWidth / 2;
+                int viewHeight = screenHeight;
 
                 spriteBatch.Begin();
-                spriteBatch.Draw(multiScreenTarget[0], new Rectangle(0, 0, m, n), Color.White);
-                spriteBatch.Draw(multiScreenTarget[1], new Rectangle(m, 0, m, n), Color.White);
-                // The divider is 4 pixels wide, starting at m - 2, so it is centred on the split
+                spriteBatch.Draw(multiScreenTarget[0], new Rectangle(0, 0, viewWidth, viewHeight), Color.White);
+                spriteBatch.Draw(multiScreenTarget[1], new Rectangle(viewWidth, 0, viewWidth, viewHeight), Color.White);
+                // The divider is 4 pixels wide, starting at viewWidth - 2, so it is centred on the split
                 // line. It is drawn last so it covers the edges of both views.
-                spriteBatch.Draw(blankSeparatorTexture, new Rectangle(m - 2, 0, 4, n), Color.Black);
+                spriteBatch.Draw(blankSeparatorTexture, new Rectangle(viewWidth - 2, 0, 4, viewHeight), Color.Black);
                 spriteBatch.End();
             }
             else
             {
                 // Any count other than two uses a 2x2 grid and reads at least three targets.
-                int m = screenWidth / 2;
-                int n = screenHeight / 2;
+                int viewWidth = screenWidth / 2;
+                int viewHeight = screenHeight / 2;
                 spriteBatch.Begin();
-                spriteBatch.Draw(multiScreenTarget[0], new Rectangle(0, 0, m, n), Color.White);
-                spriteBatch.Draw(multiScreenTarget[1], new Rectangle(m, 0, m, n), Color.White);
-                spriteBatch.Draw(multiScreenTarget[2], new Rectangle(0, n, m, n), Color.White);
+                spriteBatch.Draw(multiScreenTarget[0], new Rectangle(0, 0, viewWidth, viewHeight), Color.White);
+                spriteBatch.Draw(multiScreenTarget[1], new Rectangle(viewWidth, 0, viewWidth, viewHeight), Color.White);
+                spriteBatch.Draw(multiScreenTarget[2], new Rectangle(0, viewHeight, viewWidth, viewHeight), Color.White);
                 if (numViewports == 4)
                 {
-                    spriteBatch.Draw(multiScreenTarget[3], new Rectangle(m, n, m, n), Color.White);
+                    spriteBatch.Draw(multiScreenTarget[3], new Rectangle(viewWidth, viewHeight, viewWidth, viewHeight), Color.White);
                 }
                 else
                 {
                     // With three players, the empty fourth quadrant shows a placeholder image
                     // instead of being left blank.
-                    spriteBatch.Draw(emptyPlayerTexture, new Rectangle(m, n, m, n), Color.White);
+                    spriteBatch.Draw(emptyPlayerTexture, new Rectangle(viewWidth, viewHeight, viewWidth, viewHeight), Color.White);
                     
                 }
                 // Both dividers span the full screen and are drawn after all the views, so they
                 // overlap at the centre on top of every quadrant.
-                spriteBatch.Draw(blankSeparatorTexture, new Rectangle(m - 2, 0, 4, 2 * n), Color.Black);
-                spriteBatch.Draw(blankSeparatorTexture, new Rectangle(0, n - 2, 2 * m, 4), Color.Black);
+                spriteBatch.Draw(blankSeparatorTexture, new Rectangle(viewWidth - 2, 0, 4, 2 * viewHeight), Color.Black);
+                spriteBatch.Draw(blankSeparatorTexture, new Rectangle(0, viewHeight - 2, 2 * viewWidth, 4), Color.Black);
                 spriteBatch.End();
             }
         }
