@@ -518,12 +518,12 @@ namespace Graphics
             Shared.Graphics.PairParameterName lightViewTexture = new PairParameterName("LightViewTexture");
             lightViewTexture.SetValue(this.LightViewBlurredTexture);
 
-            Shared.Graphics.PairParameterName lightViewProjTexture = new PairParameterName("LightViewProj");
-            lightViewProjTexture.SetValue(this.GetLightViewProjMatrix());
+            Shared.Graphics.PairParameterName lightViewProjParameter = new PairParameterName("LightViewProj");
+            lightViewProjParameter.SetValue(this.GetLightViewProjMatrix());
 
             List<PairParameterName> parametersList = new List<PairParameterName>();
             parametersList.Add(lightViewTexture);
-            parametersList.Add(lightViewProjTexture);
+            parametersList.Add(lightViewProjParameter);
 
             // The render target stays bound on return; the caller must reset it.
             this.Graphics.SetRenderTarget(this.shadowMapRenderTarget);
@@ -532,21 +532,21 @@ namespace Graphics
 
         public void RenderShadowMapWithGBuffer(Texture2D depthTexture)
         {
-            Matrix lightProj = this.GetLightViewProjMatrix();
+            Matrix lightViewProj = this.GetLightViewProjMatrix();
 
             Matrix viewProjMatrix = camera.ViewMatrix * camera.ProjMatrix;
             Matrix invertViewProj = Matrix.Invert(viewProjMatrix);
             // Texel size of the back buffer, for example 1/1280 for a 1280-wide buffer, used by
             // the shader to step between neighbouring depth samples.
-            float width = 1.0f / Graphics.PresentationParameters.BackBufferWidth;
-            float height = 1.0f / Graphics.PresentationParameters.BackBufferHeight;
+            float texelSizeX = 1.0f / Graphics.PresentationParameters.BackBufferWidth;
+            float texelSizeY = 1.0f / Graphics.PresentationParameters.BackBufferHeight;
 
             lightEffect.Parameters["LightViewTexture"].SetValue(this.LightViewBlurredTexture);
-            lightEffect.Parameters["LightViewProj"].SetValue(lightProj);
+            lightEffect.Parameters["LightViewProj"].SetValue(lightViewProj);
             lightEffect.Parameters["DepthTexture"].SetValue(depthTexture);
             lightEffect.Parameters["InvertViewProjection"].SetValue(invertViewProj);
-            lightEffect.Parameters["TexelSizeX"].SetValue(width);
-            lightEffect.Parameters["TexelSizeY"].SetValue(height);
+            lightEffect.Parameters["TexelSizeX"].SetValue(texelSizeX);
+            lightEffect.Parameters["TexelSizeY"].SetValue(texelSizeY);
 
             this.Graphics.SetRenderTarget(this.shadowMapRenderTarget);
             // The quad is drawn without culling and the previous rasterizer state is restored
