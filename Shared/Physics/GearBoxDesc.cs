@@ -12,7 +12,7 @@ namespace Shared.Physics
         /// <summary>
         /// Eight slots, one per GearId: neutral, up to six forward gears and reverse.
         /// </summary>
-        private float[] gearRatio = new float[8];
+        private float[] gearRatio = new float[(int)GearId.TotalNumberOfGears];
 
         public int NumForwardGears
         {

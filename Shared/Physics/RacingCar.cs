@@ -566,7 +566,7 @@ namespace Shared.Physics
 
         private float CalculateDriftingFactor() {
             // ignore the state when reverse gear is enabled
-            if (gearBox.CurrentGear == 7 || gearBox.CurrentGear == 0) {
+            if (gearBox.CurrentGear == (int)GearId.Back || gearBox.CurrentGear == (int)GearId.None) {
                 return 0;
             }
 

@@ -550,9 +550,9 @@ namespace Shared.Physics
 
                 ptInSs = drawer.ConvertToScreenSpaceStretched(extraInfos);
 
-                // Eight slots are walked, drawing gears up to NumForwardGears and always slot 7;
+                // Eight slots are walked, drawing gears up to NumForwardGears and always Back;
                 // empty slots still take a 16 pixel row so positions stay fixed.
-                for (var i=0; i < 8; ++i)
+                for (var i=0; i < (int)GearId.TotalNumberOfGears; ++i)
                 {
                     var color = notInGearColor;
                     // Red marks the current gear while a change is under way, light green once it
@@ -562,7 +562,7 @@ namespace Shared.Physics
                         color = (gearBox.ChangingGear) ? drivingGearColor : inGearColor;
                     }
 
-                    if ((i <= gearBox.NumForwardGears) || (i == 7)) 
+                    if ((i <= gearBox.NumForwardGears) || (i == (int)GearId.Back)) 
                     { 
                         text = string.Format("{0}: {1:0.###}", ((GearId)i).ToString(), gearBox.GearRatio[i]);
                         drawer.DrawShadowText(new PosText2DDesc(ptInSs, text, color));
