@@ -86,7 +86,7 @@ namespace Shared.Physics
                 // it.
                 if (!wheel.OnFloor)
                 {
-                    var center = wheelOffsets[i] + (Vector2)offset;
+                    var center = wheelOffsets[i] + offset;
                     drawer.Draw2DCircle(center, 0.01875f, 16, Color.Red);
                     continue;
                 }
@@ -115,24 +115,24 @@ namespace Shared.Physics
                 }
                 
 
-                var center2d = wheelOffsets[i] + (Vector2)offset;
+                var center2d = wheelOffsets[i] + offset;
                 drawer.Draw2DEllipse(center2d, Vector2.UnitY, xRadius, yRadius, 16, new Color(0.5f, 0.5f, 0.5f));
 
                 // The wheel index is cast to the WheelId enum for its label, so the wheel order
                 // must match that enum.
                 var s2 = ((RacingCar.WheelId)i).ToString();
-                var tp = wheelOffsets[i] + new Vector2(-0.05f, 0.075f) + (Vector2)offset;
+                var tp = wheelOffsets[i] + new Vector2(-0.05f, 0.075f) + offset;
                 tp = drawer.ConvertToScreenSpaceStretched(tp);
                 drawer.DrawShadowText(new PosText2DDesc(tp, s2, Color.White));
 
                 // Both forces use the same scale s as the ellipse, so an arrow ending on the
                 // ellipse means the force is at its grip limit.
-                var beforeLimiting = s * (Vector2) wheel.GroundForceBeforeLimiting;
+                var beforeLimiting = s * wheel.GroundForceBeforeLimiting;
                 // Screen Y grows downwards, so Y is negated to draw positive force upwards.
                 beforeLimiting.Y = -beforeLimiting.Y;
                 drawer.DrawArrow(center2d, center2d + beforeLimiting, Color.Green);
 
-                var groundForce = s * (Vector2)wheel.GroundForce;
+                var groundForce = s * wheel.GroundForce;
                 groundForce.Y = -groundForce.Y;
                 drawer.DrawArrow(center2d, center2d + groundForce, Color.Red);
 

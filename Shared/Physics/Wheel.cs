@@ -603,7 +603,7 @@ namespace Shared.Physics
             float cos = MathHelper.Clamp(Vector3.Dot(fwdSpeed, groundFwd), -1.0f, 1.0f);
             // The slip angle is unsigned, from 0 to pi, so curve samples cover left and right slip
             // alike.
-            slipAngle = (float)Math.Acos((double)cos);
+            slipAngle = (float)Math.Acos(cos);
 
             // here we get the grip value for this slip angle
             float grip = slipAngleCurve.GetValue(slipAngle);
@@ -611,7 +611,7 @@ namespace Shared.Physics
 
             // if the car is not accelerating or stopping the wheel its grip diminishes, right now a 20% reduction is
             // the curve factor equivalent
-            float linearFactor = (float)Math.Max(0, 1 - Math.Abs(car.Brake + car.Throttle));
+            float linearFactor = Math.Max(0, 1 - Math.Abs(car.Brake + car.Throttle));
             float notAccelerateFactor = (linearFactor * (gripFactorWhenNotAccelerating)) + ((1 - linearFactor) * 1.0f);
             grip *= notAccelerateFactor;
 
