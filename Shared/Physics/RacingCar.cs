@@ -130,8 +130,8 @@ namespace Shared.Physics
         public float SideSpeed {
             get {
                 var right = Orientation.Backward;
-                var longSpeed = Vector3.Dot(right, Velocity);
-                return longSpeed;
+                var sideSpeed = Vector3.Dot(right, Velocity);
+                return sideSpeed;
             }
         }
 
@@ -199,9 +199,9 @@ namespace Shared.Physics
             
             var wheelAxisDir = Vector3.Up;
 
-            // Radius scales with chassis mass: mass 50 gives 1.5. Set the mass first; changing it
-            // later leaves the radii as they are until this runs again.
-            var wheelRadius = 0.03f * chassis.Body.Mass;
+            // Wheel mass scales with chassis mass: mass 50 gives 1.5. Set the mass first; changing it
+            // later leaves the wheel masses as they are until this runs again.
+            var wheelMass = 0.03f * chassis.Body.Mass;
             
             Vector3 rrPos, rlPos, frPos, flPos;
             CalculateWheelsPositions(out rrPos, out rlPos, out frPos, out flPos);
@@ -220,16 +220,16 @@ namespace Shared.Physics
             }
             
             wheels[(int)WheelId.RearRight].Setup(this, rrPos, wheelAxisDir, 
-                vehicleDesc.RearWheelsDesc, wheelRadius);
+                vehicleDesc.RearWheelsDesc, wheelMass);
             
             wheels[(int) WheelId.RearLeft].Setup(this, rlPos, wheelAxisDir, 
-                vehicleDesc.RearWheelsDesc, wheelRadius);
+                vehicleDesc.RearWheelsDesc, wheelMass);
             
             wheels[(int) WheelId.FrontalRight].Setup(this, frPos, wheelAxisDir, 
-                vehicleDesc.FrontalWheelsDesc, wheelRadius);
+                vehicleDesc.FrontalWheelsDesc, wheelMass);
             
             wheels[(int) WheelId.FrontalLeft].Setup(this, flPos, wheelAxisDir, 
-                vehicleDesc.FrontalWheelsDesc, wheelRadius);
+                vehicleDesc.FrontalWheelsDesc, wheelMass);
         }
 
         private void CalculateWheelsPositions(out Vector3 RRPos, 
@@ -693,11 +693,11 @@ namespace Shared.Physics
             // Front share runs from 0.5 + MaxFrontalWheelsDriftForceFactor with no drift down to
             // 0.5 at |factor| 1. With max 0.3 and factor 0.5, fronts take 0.65 and rears 0.35,
             // halved per wheel.
-            var MaxFrontalWheelsForceFactor =
+            var frontalWheelsForceFactor =
                 0.5f + vehicleDesc.MaxFrontalWheelsDriftForceFactor * t;
             
-            var frontalForce = MaxFrontalWheelsForceFactor * force;
-            var rearForce = (1f - MaxFrontalWheelsForceFactor) * force;
+            var frontalForce = frontalWheelsForceFactor * force;
+            var rearForce = (1f - frontalWheelsForceFactor) * force;
 
             // Total forces of wheelForces should be equal to force
             for (var i = 0; i < (int)WheelId.MaxWheels; ++i) {

@@ -120,10 +120,10 @@ namespace Shared.Physics
 
                 // The wheel index is cast to the WheelId enum for its label, so the wheel order
                 // must match that enum.
-                var s2 = ((RacingCar.WheelId)i).ToString();
+                var wheelName = ((RacingCar.WheelId)i).ToString();
                 var tp = wheelOffsets[i] + new Vector2(-0.05f, 0.075f) + offset;
                 tp = drawer.ConvertToScreenSpaceStretched(tp);
-                drawer.DrawShadowText(new PosText2DDesc(tp, s2, Color.White));
+                drawer.DrawShadowText(new PosText2DDesc(tp, wheelName, Color.White));
 
                 // Both forces use the same scale s as the ellipse, so an arrow ending on the
                 // ellipse means the force is at its grip limit.
@@ -137,12 +137,12 @@ namespace Shared.Physics
                 drawer.DrawArrow(center2d, center2d + groundForce, Color.Red);
 
 
-                var ss = string.Format("X: {0:0.#}, Y: {1:0.#}", rSide, rLong);
+                var valuesText = string.Format("X: {0:0.#}, Y: {1:0.#}", rSide, rLong);
                 // These offsets are added after conversion to screen space, so 12 and 24 are pixel
                 // steps below the label.
-                drawer.DrawShadowText(new PosText2DDesc(tp + new Vector2(0.0f, 12.0f), ss));
-                ss = string.Format("X: {0:0.#}, Y: {1:0.#}", wheel.GroundForce.X, wheel.GroundForce.Y);
-                drawer.DrawShadowText(new PosText2DDesc(tp + new Vector2(0.0f, 24.0f), ss));
+                drawer.DrawShadowText(new PosText2DDesc(tp + new Vector2(0.0f, 12.0f), valuesText));
+                valuesText = string.Format("X: {0:0.#}, Y: {1:0.#}", wheel.GroundForce.X, wheel.GroundForce.Y);
+                drawer.DrawShadowText(new PosText2DDesc(tp + new Vector2(0.0f, 24.0f), valuesText));
 
             }
         }
@@ -317,11 +317,11 @@ namespace Shared.Physics
             drawer.DrawShadowText(new PosText2DDesc(ptInSs, "Velocity"));
 
             var vel = car.Car.Speed;
-            var velTons = MathUtils.ToKmh(vel);
+            var speedKmh = MathUtils.ToKmh(vel);
 
             // 150 km/h fills the bar; faster speeds give a value above 1.
-            value = velTons / 150.0f;
-            text = String.Format("{0:0.##}", velTons);
+            value = speedKmh / 150.0f;
+            text = String.Format("{0:0.##}", speedKmh);
 
 
             DebugHudGUIHelper.DrawVerticalBarWithText(drawer, leftmost + textScale, barScale, value, Color.Gray, Color.Red, text);
@@ -330,10 +330,10 @@ namespace Shared.Physics
             drawer.DrawShadowText(new PosText2DDesc(ptInSs, "Long Vel"));
 
             var longSpeed = car.Car.LongitudinalSpeed;
-            var tons = MathUtils.ToKmh(longSpeed);
+            var longSpeedKmh = MathUtils.ToKmh(longSpeed);
 
-            value = tons / 150.0f;
-            text = String.Format("{0:0.##}", tons);
+            value = longSpeedKmh / 150.0f;
+            text = String.Format("{0:0.##}", longSpeedKmh);
 
 
             DebugHudGUIHelper.DrawVerticalBarWithText(drawer, left + textScale, barScale, value, Color.Gray, Color.Red, text);
