@@ -32,11 +32,11 @@ namespace Shared.Utils
 
             // |d × (p - a)| with unit d is the perpendicular distance; a zero lineDir leaves NaN
             // after normalizing.
-            Vector3 params0 = point - linePos;
-            Vector3 params1 = lineDir;
+            Vector3 pointOffset = point - linePos;
+            Vector3 unitDir = lineDir;
 
-            params1.Normalize();
-            return Vector3.Cross(params1, params0).Length();
+            unitDir.Normalize();
+            return Vector3.Cross(unitDir, pointOffset).Length();
         }
 
         /// <summary>
