@@ -414,10 +414,10 @@ namespace Shared.Physics
             totalTorque = driveTorque + brakeTorque + tractionTorque;
 
             // Torque that would stop the current spin within a single step.
-            float currentAngVel = angVel * inertia / dt;
+            float stoppingTorque = angVel * inertia / dt;
 
             // this is where we clip the brake torque is it is overbraking (blocking the wheel before it is time to)
-            if (Math.Abs(brakeTorque) > Math.Abs(currentAngVel))
+            if (Math.Abs(brakeTorque) > Math.Abs(stoppingTorque))
             {
                 totalTorque = 0.0f;
                 angVel = 0.0f;
