@@ -37,7 +37,7 @@ namespace MiniRaceSetupInfo {
             }
             set {
                 this.fxVolume = value;
-                ((AudioManager)GUIAudioManager.Instance).SetFXVolume(fxVolume/100f);
+                GUIAudioManager.Instance.SetFXVolume(fxVolume/100f);
                 if (OptionsChanged != null)
                     OptionsChanged();
             }
