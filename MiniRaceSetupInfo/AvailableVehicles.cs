@@ -174,12 +174,10 @@ namespace MiniRaceSetupInfo
 			{	
 				int colorIndex = playerInfo.Vehicle.ColorIndex;
 
-				// The name is reversed from its meaning. This is true when the colour is still
-				// free.
-				bool colorIndexAlreadyUsed = 
+				bool colorIndexAvailable = 
 					availableColors.Exists(delegate(int index){ return index == colorIndex; });
 
-				if (!colorIndexAlreadyUsed && !playerInfo.IsHumanPlayer)
+				if (!colorIndexAvailable && !playerInfo.IsHumanPlayer)
 				{
 					colorIndex = availableColors[0];
 					playerInfo.Vehicle.ColorIndex = colorIndex;
