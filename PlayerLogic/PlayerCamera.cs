@@ -75,11 +75,11 @@ namespace PlayerLogic
             if (player != null)
             {
                 // The view is 48 units tall, and the width is scaled by the aspect ratio.
-                SetCamera(player.Position, (float)aspectRatio * 48f, 48f);
+                SetCamera(player.Position, aspectRatio * 48f, 48f);
             }
             else
             {
-                SetCamera(Vector3.Zero, (float)aspectRatio * 48f, 48f);
+                SetCamera(Vector3.Zero, aspectRatio * 48f, 48f);
             }
         }
 

@@ -121,7 +121,7 @@ namespace PlayerLogic
                  if (valid && distanceSqToLastTrack >= SkidMarkWheelInfo.MinDistanceToAddMarkSq && !forceSlidingStop)
                  {
                      // check for fade in and fade out effects
-                     float alpha = (float)Math.Min(1.0f, timeSliding / FadeInTime);
+                     float alpha = Math.Min(1.0f, timeSliding / FadeInTime);
 
                      // add new mark position and rebuild skid mark
                      markPositions.Add(transform);
