@@ -129,9 +129,8 @@ namespace PlayerLogic
             for (int i = 0; i < numVisible; i++)
             {
                 int skidMarkIndex = visibleSkidMarks[i];
-                // The 16 here must match SkidMark.MaxVerticesPerSkidMark and the slot layout used
-                // by AddSkidMark.
-                int startVertex = skidMarkIndex * 16;
+                // The slot layout matches the one used by AddSkidMark.
+                int startVertex = skidMarkIndex * SkidMark.MaxVerticesPerSkidMark;
                 // A triangle strip of n vertices gives n - 2 triangles, so a mark with fewer than
                 // 3 valid vertices has nothing to draw.
                 int numPrimitives = skidMarks[skidMarkIndex].numValidVertices - 2;

@@ -75,7 +75,7 @@ namespace PlayerLogic
             vertexDeclaration = VertexPositionColorTexture.VertexDeclaration;
             // The buffer size is sized for every skid mark slot, 2048 * 16 = 32768 vertices, to
             // match the offsets that SkidMarkBuffer computes.
-            vertexBuffer = new DynamicVertexBuffer(graphics, typeof(VertexPositionColorTexture), SkidMarkBuffer.MaxSkidMarks * 16, BufferUsage.WriteOnly);
+            vertexBuffer = new DynamicVertexBuffer(graphics, typeof(VertexPositionColorTexture), SkidMarkBuffer.MaxSkidMarks * SkidMark.MaxVerticesPerSkidMark, BufferUsage.WriteOnly);
 
             //Create the skidmarks
             skidMarksBuffer = new SkidMarkBuffer(vertexBuffer, numHumanPlayer);
@@ -86,9 +86,9 @@ namespace PlayerLogic
             {
                 vertexBuffer.SetData<VertexPositionColorTexture>(offsetInBytes,
                 skidMarksBuffer.SkidMarks[i].vertices,
-                0, 16, vertexDeclaration.VertexStride,
+                0, SkidMark.MaxVerticesPerSkidMark, vertexDeclaration.VertexStride,
                 SetDataOptions.NoOverwrite);
-                offsetInBytes += 16 * vertexStride;
+                offsetInBytes += SkidMark.MaxVerticesPerSkidMark * vertexStride;
             }
 
             // Depth testing stays on so marks are hidden behind geometry, but depth writes are off
