@@ -333,7 +333,7 @@ namespace PlayerLogic
         //--------------------------------------------------------------------
         public void LoadConfig()
         {
-            config = GenericIO<PlayerSoundConfig>.Load("Content/SoundFX/PlayerSoundConfig.xml");
+            config = GenericIO<PlayerSoundConfig>.Load(PlayerSoundConfig.ConfigFilename);
             // A missing or unreadable config file falls back to default settings.
             if (config == null)
                 config = new PlayerSoundConfig();
@@ -346,7 +346,7 @@ namespace PlayerLogic
         {
             if (config == null)
                 return;
-            GenericIO<PlayerSoundConfig>.Save(config, "Content/SoundFX/PlayerSoundConfig.xml");
+            GenericIO<PlayerSoundConfig>.Save(config, PlayerSoundConfig.ConfigFilename);
         }
     }
 }
