@@ -101,16 +101,16 @@ namespace PlayerLogic
             float maxIntensity = this.CurrentMaxIntensity;
             // Step length scales with frame time, so the shake speed does not depend on frame
             // rate. Example: 10 per second, 0.016 s, intensity 2 gives up to 0.32 per frame.
-            float maxMova = MaxIntensityMovementRatioPerSec * deltaTime * maxIntensity;
-            float mova = (float)random.NextDouble() * maxMova;
+            float maxMovement = MaxIntensityMovementRatioPerSec * deltaTime * maxIntensity;
+            float movement = (float)random.NextDouble() * maxMovement;
 
-            float x2 = mova * (float)Math.Cos(angle);
-            float z2 = mova * (float)Math.Sin(angle);
+            float offsetX = movement * (float)Math.Cos(angle);
+            float offsetZ = movement * (float)Math.Sin(angle);
 
-            this.cameraOffset.X += x2;
+            this.cameraOffset.X += offsetX;
             // The shake stays in the horizontal plane; height is never shaken.
             this.cameraOffset.Y = 0;
-            this.cameraOffset.Z += z2;
+            this.cameraOffset.Z += offsetZ;
 
             // Keeps the accumulated random walk within a circle of the current intensity, so the
             // offset shrinks as the effect fades.
