@@ -279,9 +279,9 @@ namespace PlayerLogic
                 xmlSettings.IgnoreComments = true;
                 var xmlReader = System.Xml.XmlReader.Create(fileStream, xmlSettings);
                 var serializer = new System.Xml.Serialization.XmlSerializer(typeof(CarDesc));
-                var obj = serializer.Deserialize(xmlReader);
+                var deserialized = serializer.Deserialize(xmlReader);
                 fileStream.Close();
-                vehicleDesc = (CarDesc)obj;
+                vehicleDesc = (CarDesc)deserialized;
             }
             catch (Exception)
             {
@@ -637,8 +637,8 @@ namespace PlayerLogic
                 float addTime = (1 - progressInLap) / timeEst;
 
                 // random factor between 0.95 and 1.05
-                float temp = 0.95f + (((float)random.NextDouble()) * 0.1f);
-                addTime = addTime * temp;
+                float randomFactor = 0.95f + (((float)random.NextDouble()) * 0.1f);
+                addTime = addTime * randomFactor;
 
                 // finally add to race time...
                 stats.RaceTime += addTime;
