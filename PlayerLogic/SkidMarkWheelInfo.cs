@@ -296,9 +296,9 @@ namespace PlayerLogic
                  int lastVertex = skidMark.numValidVertices - 1;
                  // The final vertex pair becomes fully transparent, so the trace fades out across
                  // its last segment.
-                 int lastButOnePair = skidMark.numValidVertices - 2;
+                 int lastButOneVertex = skidMark.numValidVertices - 2;
                  skidMark.vertices[lastVertex].Color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
-                 skidMark.vertices[lastButOnePair].Color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
+                 skidMark.vertices[lastButOneVertex].Color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
              }
          }
      }
