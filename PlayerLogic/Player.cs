@@ -731,9 +731,8 @@ namespace PlayerLogic
                         {
                             // finally compute the needed force...
                             Vector3 trackForward = trackPoint.Link.Node2Pos - trackPoint.Link.Node1Pos;
-                            // The car's right axis is compared with the track direction, so a car
-                            // aligned with the track gives a factor near 1 and a car crossways
-                            // gives 0.
+                            // The car's forward axis is its local Right vector. A car aligned with
+                            // the track gives a factor near 0 and a car crossways gives 1.
                             Vector3 playerForPos = orientation.Right;
                             trackForward.Y = 0.0f;
                             trackForward.Normalize();

@@ -12,7 +12,7 @@ namespace PlayerLogic
         public void Reset(int numPlayers)
         {
             deltaTime = 0f;
-            // PlayerLogicInput is assigned field by field on array elements, so it is a struct;
+            // PlayerLogicInput is a struct, so its fields are set on the array elements directly;
             // the player input is left null and must be set before Player.Update reads it.
             playerInput = new PlayerLogicInput[numPlayers];
             for (int i = 0; i < numPlayers; ++i)

@@ -241,8 +241,8 @@ namespace PlayerLogic
              int startNumber = skidMark.numValidVertices / 2;
              for (int i = startNumber; i < markPositions.Count; i++)
              {
-                 // Width is taken along the car's forward axis, applied on both sides of the
-                 // wheel, so the mark is 0.3 wide.
+                 // Width is taken along the matrix's Forward vector, the car's sideways axis,
+                 // applied on both sides of the wheel, so the mark is 0.3 wide.
                  Vector3 right = markPositions[i].Translation + SkidMarkWidth * markPositions[i].Forward;
                  Vector3 left = markPositions[i].Translation - SkidMarkWidth * markPositions[i].Forward;
 

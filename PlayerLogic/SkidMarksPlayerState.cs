@@ -34,7 +34,7 @@ namespace PlayerLogic
                 float sliding = input.wheelsSliding[i] ? 2.0f : 0.0f;
                 Matrix orientation = input.orientation;
                 // Every wheel shares the car orientation; only the translation is per wheel, so
-                // marks are widened along the car's forward axis.
+                // all marks are widened along the same sideways axis of the car.
                 orientation.Translation = input.wheelsPos[i];
                 bool valid = input.wheelsValid[i];
 
