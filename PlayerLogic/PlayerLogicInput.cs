@@ -3,17 +3,13 @@ using PlayerInput;
 
 namespace PlayerLogic
 {
-    public delegate void PlayerEventDelegate(Player player);
-
     /// <summary>
-    /// Race phases; PlayerStats counts time only in Race.
+    /// Per-frame logic input; respotPos is the placement used when mustRespot is set.
     /// </summary>
-    public enum RaceState
+    public struct PlayerLogicInput
     {
-        PreRace,
-        Countdown,
-        Race,
-        PlayerFinished,
-        RaceFinished
+        public bool mustRespot;
+        public Matrix respotPos;
+        public PlayerInput.PlayerInput playerInput;
     }
 }
