@@ -262,7 +262,7 @@ namespace MiniRaceGame
             for (int h = 0; h < numHumanPlayers; ++h)
             {
                 // playersIndex maps each human slot to that player's index in PlayerManager.
-                int p = (int)playersIndex[h];
+                int p = playersIndex[h];
                 PlayerCamera playerCamera = new PlayerCamera(race.PlayerManager.GetPlayer(p), playerCameraConfig, screenAspectRatio);
                 this.playerCameras[h] = playerCamera;
 

@@ -94,7 +94,7 @@ namespace MiniRaceGame
 
             // Initialize the frame rate array
             for (int i = 0; i < FRAME_RATE_ARRAY_SIZE; i++)
-            lastFrameDurations[i] = ((float)1.0);
+            lastFrameDurations[i] = 1.0f;
         }
 
         /// <summary>
@@ -179,8 +179,7 @@ namespace MiniRaceGame
             float frameTimeAverage = 0.0f;
             foreach (float currentFrameTime in lastFrameDurations)
             {
-                float frTime = ((float)currentFrameTime);
-                frameTimeAverage += frTime;
+                frameTimeAverage += currentFrameTime;
             }
             // Divides by the full array size rather than the samples seen, which is correct
             // because the array is pre-filled with 1.0 s values; until ten frames have run the
@@ -220,7 +219,7 @@ namespace MiniRaceGame
             {
                 // Releasing resets the timer, so the next press moves the row at once instead of
                 // waiting out the remaining repeat interval.
-                timePressingDown = ((float)0.0);
+                timePressingDown = 0.0f;
             }
 
             if (args.DPadUp)
@@ -240,7 +239,7 @@ namespace MiniRaceGame
             }
             else
             {
-                timePressingUp = ((float)0.0);
+                timePressingUp = 0.0f;
             }
 
             // The profiler is moved only while it is shown and its renderer exists; otherwise the
