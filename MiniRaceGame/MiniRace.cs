@@ -409,7 +409,6 @@ namespace MiniRaceGame
         public virtual void Render(float elapsedTimeInSecs, RenderTarget2D finalRenderTarget)
         {
             Profiler profiler = Profiler.Instance;
-            var device = GraphicsDevice;
 
             profiler.StartProfiling("Scene Visibility", Color.LightBlue);
 

@@ -237,13 +237,11 @@ namespace MiniRaceGame
         #region Pause/Resume Support...
         public void Pause()
         {
-            bool oldState = paused;
             paused = true;
         }
 
         public void Resume()
         {
-            bool oldState = paused;
             paused = false;
         }
         #endregion

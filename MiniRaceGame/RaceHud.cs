@@ -537,7 +537,6 @@ namespace MiniRaceGame
             // Negative laps are shown as lap 1 after the 1-based shift below.
             playerLap = Math.Max(0, playerLap);
             int numberOfPlayers = game.PlayerManager.NumberOfPlayers;
-            int numberOfLaps = game.PlayerManager.NumberOfLaps;
 
             // Leaderboard order
             playerPos++;
