@@ -124,8 +124,7 @@ namespace MiniRaceGame
 
                 if (vehiclesVisible[i])
                 {
-                    PlayerLogic.Player player1 = playerManager.GetPlayer(i);
-                    AddVehicleMeshesToVisibleMeshes(player1);
+                    AddVehicleMeshesToVisibleMeshes(player);
                 }
             }
         }
