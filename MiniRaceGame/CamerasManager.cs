@@ -85,13 +85,13 @@ namespace MiniRaceGame
             //
             // Run track camera
             //
-            OrthographicCamera tempCamera = new OrthographicCamera();
+            OrthographicCamera trackCamera = new OrthographicCamera();
             // Looks straight down the -Y axis with Z as up, giving a top-down view of the track.
-            tempCamera.Up = Vector3.UnitZ;
-            tempCamera.Direction = -Vector3.UnitY;
+            trackCamera.Up = Vector3.UnitZ;
+            trackCamera.Direction = -Vector3.UnitY;
             // Centred on the origin with a 256 by 192 view volume, a 4:3 shape.
-            tempCamera.SetCamera(Vector3.Zero, 256f, 192f);
-            TrackCamera = tempCamera;
+            trackCamera.SetCamera(Vector3.Zero, 256f, 192f);
+            TrackCamera = trackCamera;
 
             //
             // Debug First Car camera

@@ -189,10 +189,10 @@ namespace MiniRaceGame
             TrackNode startNode = track.TrackLogic.Nodes[0];
             // This is the vector from the centre to the left edge, which is not normalised.
             // Scaling it by 1.5 makes the start line reach 1.5 half-widths past each edge.
-            Vector3 unitPerpVector = startNode.LeftPos - startNode.Position;
+            Vector3 halfWidthVector = startNode.LeftPos - startNode.Position;
 
-            startLineVertices[0].Position = startNode.Position + 1.5f * unitPerpVector;
-            startLineVertices[1].Position = startNode.Position - 1.5f * unitPerpVector;
+            startLineVertices[0].Position = startNode.Position + 1.5f * halfWidthVector;
+            startLineVertices[1].Position = startNode.Position - 1.5f * halfWidthVector;
             startLineVertices[0].Color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
             startLineVertices[1].Color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
         }

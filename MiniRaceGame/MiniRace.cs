@@ -207,9 +207,9 @@ namespace MiniRaceGame
                 int halfScreenWidth = setupInfo.GraphicsQualitySetup.backBufferWidth / 2;
                 // Two players split the screen side by side at full height. Three or four players
                 // use quarters; for example, 1280x720 gives 640x360 per view.
-                int halfScreenHeight = playerInputManager.NumHumanPlayers > 2 ? setupInfo.GraphicsQualitySetup.backBufferHeight / 2 : setupInfo.GraphicsQualitySetup.backBufferHeight;
+                int viewHeight = playerInputManager.NumHumanPlayers > 2 ? setupInfo.GraphicsQualitySetup.backBufferHeight / 2 : setupInfo.GraphicsQualitySetup.backBufferHeight;
 
-                renderer.CreateMultiScreenRenderTargets(playerInputManager.NumHumanPlayers, halfScreenWidth, halfScreenHeight);
+                renderer.CreateMultiScreenRenderTargets(playerInputManager.NumHumanPlayers, halfScreenWidth, viewHeight);
             }
             else
             {
@@ -520,15 +520,15 @@ namespace MiniRaceGame
                 ++meshCounter;
 
                 // This will make different colors per mesh allowing us to make a selection later on
-                int aux = meshCounter;
+                int remainingId = meshCounter;
                 // The mesh index is split into three base-32 digits, each scaled by 8 to span 0 to
                 // 248 per channel. For example, mesh 33 gives red 8, green 8, blue 0. Track ids
                 // therefore repeat after 32768 meshes.
-                byte red = (byte)(aux % 32 * 8);
-                aux /= 32;
-                byte green = (byte)(aux % 32 * 8);
-                aux /= 32;
-                byte blue = (byte)(aux % 32 * 8);
+                byte red = (byte)(remainingId % 32 * 8);
+                remainingId /= 32;
+                byte green = (byte)(remainingId % 32 * 8);
+                remainingId /= 32;
+                byte blue = (byte)(remainingId % 32 * 8);
 
                 Color meshColor = new Color(red, green, blue);
 
@@ -548,14 +548,14 @@ namespace MiniRaceGame
                     ++meshCounter;
 
                     // This will make different colors per mesh allowing us to make a selection later on
-                    int aux = meshCounter;
+                    int remainingId = meshCounter;
                     // Vehicle meshes reuse the counter from 1 with blue fixed at 255, which keeps
                     // them apart from track meshes as long as the track has fewer than 32*32*31
                     // meshes, the count at which a track id first reaches blue 248. Only 1024
                     // vehicle meshes get distinct ids before red and green wrap.
-                    byte red = (byte)(aux % 32 * 8);
-                    aux /= 32;
-                    byte green = (byte)(aux % 32 * 8);
+                    byte red = (byte)(remainingId % 32 * 8);
+                    remainingId /= 32;
+                    byte green = (byte)(remainingId % 32 * 8);
                     byte blue = 255;
 
                     Color meshColor = new Color(red, green, blue);

@@ -37,8 +37,8 @@ namespace MiniRaceGame
                 }
             }
 
-            string[] resumeNormalPath = { "InGamePause\\ResumeGame_Normal", "InGamePause\\ResumeGame_Focused", "InGamePause\\ResumeGame_Pressed" };
-            resumeGame = new Button(this, resumeNormalPath, new Vector2(0.05f, 0.325f));
+            string[] resumeGamePath = { "InGamePause\\ResumeGame_Normal", "InGamePause\\ResumeGame_Focused", "InGamePause\\ResumeGame_Pressed" };
+            resumeGame = new Button(this, resumeGamePath, new Vector2(0.05f, 0.325f));
             resumeGame.ButtonPressSound = "BeepSound";
             resumeGame.ValidInputTypes = allInputs;
             AddControl(resumeGame);

@@ -409,8 +409,8 @@ namespace MiniRaceGame
         {
             // Rounds up so the count never shows 0 while time remains. Example: 4.2s left shows 5.
             float timeLeft = (float)Math.Ceiling((double)game.PlayerManager.FinishTimer);
-            int floorTimeLeft = (int)timeLeft;
-            string message = string.Format("Waiting for the other players to finish - " + floorTimeLeft.ToString()) ;
+            int secondsLeft = (int)timeLeft;
+            string message = string.Format("Waiting for the other players to finish - " + secondsLeft.ToString()) ;
 
             Viewport vp = game.GraphicsDevice.Viewport;
             Vector2 messagePos = new Vector2(vp.X + 0.5f * vp.Width, vp.Y + 0.50f * vp.Height);
@@ -614,15 +614,15 @@ namespace MiniRaceGame
 
             Vector2 size = raceHudFont.MeasureString(name);
             Vector2 namePos = new Vector2(position.X - 0.5f * size.X, position.Y - 0.5f * size.Y);
-            Color shadowColor = new Color(0.2f, 0.4f, 0.9f);
-            Color color = new Color(0.0f, 0.05f, 0.2f);
-            shadowColor *= colorT;
+            Color color = new Color(0.2f, 0.4f, 0.9f);
+            Color shadowColor = new Color(0.0f, 0.05f, 0.2f);
             color *= colorT;
+            shadowColor *= colorT;
 
             // The darker color is drawn offset by 2 pixels as the outline, and the lighter one
             // goes on top.
-            spriteBatch.DrawString(raceHudFont, name, namePos + new Vector2(2, 2), color);
-            spriteBatch.DrawString(raceHudFont, name, namePos, shadowColor);
+            spriteBatch.DrawString(raceHudFont, name, namePos + new Vector2(2, 2), shadowColor);
+            spriteBatch.DrawString(raceHudFont, name, namePos, color);
         }
 
         private void StartMessage(string message)

@@ -159,11 +159,11 @@ namespace MiniRaceGame
             {
                 // The bone transform is applied before the car's world matrix, so each non-wheel
                 // mesh is placed in the car's space first.
-                Matrix wordTransform = boneTransformMtxs[mesh.ParentBone.Index] * cTransWorldMtx;
+                Matrix worldTransform = boneTransformMtxs[mesh.ParentBone.Index] * cTransWorldMtx;
                 
                 PairMeshTransform pair;
                 pair.mesh = mesh;
-                pair.transform = wordTransform;
+                pair.transform = worldTransform;
                 visibleMeshes.Add(pair);
             }
         }
