@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using TrackLogic;
 using PlayerLogic;
+using MiniRaceSetupInfo;
 using Shared.Input;
 
 
@@ -212,7 +213,7 @@ namespace MiniRaceGame
                                        trackCenter,
                                        Vector3.UnitZ);
             float orthoWidth, orthoHeight;
-            float ratio = 1280.0f / 720.0f;
+            float ratio = (float)GameConstants.NativeGameWidth / GameConstants.NativeGameHeight;
             float bboxOrthoWidth = trackBBox.Max.X - trackBBox.Min.X;
             // The depth is scaled by the 16:9 ratio so the wider of the two dimensions, in screen
             // terms, drives the fit. The view is then widened 5x, which keeps the map small on
@@ -291,11 +292,11 @@ namespace MiniRaceGame
         public void Render(int x, int y, int playerIndex)
         {
             // Let's set the x, y position in the projection matrix
-            float xFloat = (float)x / 1280.0f;
+            float xFloat = (float)x / GameConstants.NativeGameWidth;
             // Converts pixel coordinates on a 1280x720 screen to clip space: x=640 gives 0, and
             // y=0 gives +1 at the top.
             float orthoCenterX = 2.0f * xFloat - 1.0f;
-            float yFloat = (float)y / 720.0f;
+            float yFloat = (float)y / GameConstants.NativeGameHeight;
             float orthoCenterY = 1.0f - 2.0f * yFloat;
 
             // Setting Translation moves the whole map in clip space, placing it at the given

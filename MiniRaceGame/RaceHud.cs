@@ -129,8 +129,8 @@ namespace MiniRaceGame
             spriteBatch = new SpriteBatch(game.SetupInfo.Graphics);
 
             // The pause menu area uses a fixed 1280x720 size, not the current viewport.
-            int gameWidth = 1280;
-            int gameHeight = 720;
+            int gameWidth = MiniRaceSetupInfo.GameConstants.NativeGameWidth;
+            int gameHeight = MiniRaceSetupInfo.GameConstants.NativeGameHeight;
 
             // Preparing list of human controlled inputs (used to fill up a list of messages in the pauseMenuScreen)
             System.Collections.Generic.List<InputType> humanPlayersInputTypeList = new System.Collections.Generic.List<InputType>();
@@ -214,8 +214,8 @@ namespace MiniRaceGame
 
         private void CalculatePlayerViewports()
         {
-            int gameWidth = 1280;
-            int gameHeight = 720;
+            int gameWidth = MiniRaceSetupInfo.GameConstants.NativeGameWidth;
+            int gameHeight = MiniRaceSetupInfo.GameConstants.NativeGameHeight;
 
             // Three humans also get the four-quadrant layout, leaving one quadrant unused. Any
             // count other than 1 or 2 falls to the default.
