@@ -139,8 +139,8 @@ namespace MiniRaceGame
             Player player = race.PlayerManager.GetPlayer(index);
 
             TrackPoint trackPoint = player.TrackPoint;
-            // Advances the player's own track point in place. Velocities are never written in the
-            // code shown, so they stay at zero.
+            // Advances the player's own track point in place. Velocities are never written, so
+            // they stay at zero.
             trackPoint.MoveForwardInTrack(deltaTime * velocities[index]);
             
             Vector3 playerPos = trackPoint.Pos;
