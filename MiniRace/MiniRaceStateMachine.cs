@@ -172,7 +172,7 @@ namespace MiniRace
 			}
 			else
 			{
-				loadingScreen.Render((float)elapsedTimeInSecs);
+				loadingScreen.Render(elapsedTimeInSecs);
 				loadingScreenRendered = true;
 			}
 		}
