@@ -102,13 +102,13 @@ namespace MiniRace
 			AddState(menuState);
 		}
 
-		public override void Update(GameTime elapsedTimeInSecs)
+		public override void Update(GameTime gameTime)
 		{
 			// States whose content is still loading are not updated, but the transition logic
 			// below still runs.
 			if (activeState.ContentReady)
 			{
-				base.Update(elapsedTimeInSecs);
+				base.Update(gameTime);
 			}
 
 			// do change state after we've rendered the loading screen
