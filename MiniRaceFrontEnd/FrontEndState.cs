@@ -544,79 +544,79 @@ namespace MiniRaceFrontEnd
         /// </summary>
         void RegisterCallbacks(bool register)
         {
-            InitialScreen is0 = (InitialScreen)this.screens[(int)ScreenNames.InitialScreen];
-            CompanyLogoScreen cs0 = (CompanyLogoScreen)this.screens[(int)ScreenNames.CompanyLogoScreen];
-            MainMenuScreen ms0 = (MainMenuScreen)this.screens[(int)ScreenNames.MainMenu];
-            SelectTrackScreen sts0 = (SelectTrackScreen)this.screens[(int)ScreenNames.SelectTrackScreen];
-            RaceConfigScreen rcs0 = (RaceConfigScreen)this.screens[(int)ScreenNames.RaceConfigScreen];
-            VehicleSelectionScreen vss0 = (VehicleSelectionScreen)this.screens[(int)ScreenNames.VehicleSelectionScreen];
-            OptionsScreen os0 = (OptionsScreen)this.screens[(int)ScreenNames.OptionsScreen];
+            InitialScreen initialScreen = (InitialScreen)this.screens[(int)ScreenNames.InitialScreen];
+            CompanyLogoScreen logoScreen = (CompanyLogoScreen)this.screens[(int)ScreenNames.CompanyLogoScreen];
+            MainMenuScreen mainMenuScreen = (MainMenuScreen)this.screens[(int)ScreenNames.MainMenu];
+            SelectTrackScreen selectTrackScreen = (SelectTrackScreen)this.screens[(int)ScreenNames.SelectTrackScreen];
+            RaceConfigScreen raceConfigScreen = (RaceConfigScreen)this.screens[(int)ScreenNames.RaceConfigScreen];
+            VehicleSelectionScreen vehicleSelectionScreen = (VehicleSelectionScreen)this.screens[(int)ScreenNames.VehicleSelectionScreen];
+            OptionsScreen optionsScreen = (OptionsScreen)this.screens[(int)ScreenNames.OptionsScreen];
 
-            SeasonMainScreen sms0 = (SeasonMainScreen)this.screens[(int)ScreenNames.SeasonMainScreen];
-            SelectCarScreen scs0 = (SelectCarScreen)this.screens[(int)ScreenNames.SelectCarScreen];
-            BuyNewCarScreen bncs0 = (BuyNewCarScreen)this.screens[(int)ScreenNames.BuyNewCarScreen];
-            SeasonSelectTrackScreen ssts0 = (SeasonSelectTrackScreen)this.screens[(int)ScreenNames.SeasonSelectTrackScreen];
-            CreditsScreen cs1 = (CreditsScreen)this.screens[(int)ScreenNames.CreditsScreen];
+            SeasonMainScreen seasonMainScreen = (SeasonMainScreen)this.screens[(int)ScreenNames.SeasonMainScreen];
+            SelectCarScreen selectCarScreen = (SelectCarScreen)this.screens[(int)ScreenNames.SelectCarScreen];
+            BuyNewCarScreen buyNewCarScreen = (BuyNewCarScreen)this.screens[(int)ScreenNames.BuyNewCarScreen];
+            SeasonSelectTrackScreen seasonSelectTrackScreen = (SeasonSelectTrackScreen)this.screens[(int)ScreenNames.SeasonSelectTrackScreen];
+            CreditsScreen creditsScreen = (CreditsScreen)this.screens[(int)ScreenNames.CreditsScreen];
 
             if (register)
             {
-                cs0.ScreenFinishedEvent += this.OnLogoScreenFinished;
-                is0.ScreenFinishedEvent += new ScreenEventDelegate(OnInitialScreenFinished);
-                is0.QuitGameEvent += this.OnQuitGame;
-                ms0.CareerModeSelectedEvent += new ScreenEventDelegate(OnCareerModeSelected);
-                ms0.SingleRaceSelectedEvent += new ScreenEventDelegate(OnSingleRaceSelected);
-                ms0.OptionsSelectedEvent += this.OnOptionsSelected;
-                ms0.CreditsSelectedEvent += this.OnCreditsSelected;
-                ms0.GoBackToInitialScreenEvent += this.OnMainMenuGoBackToInitialScreen;
-                sts0.TrackSelectedEvent += new ScreenEventDelegate(OnTrackSelected);
-                sts0.GoBackToMainMenuEvent += new ScreenEventDelegate(OnGoBackToMainMenu);
-                rcs0.NextScreenEvent += new ScreenEventDelegate(OnRaceConfigFinished);
+                logoScreen.ScreenFinishedEvent += this.OnLogoScreenFinished;
+                initialScreen.ScreenFinishedEvent += new ScreenEventDelegate(OnInitialScreenFinished);
+                initialScreen.QuitGameEvent += this.OnQuitGame;
+                mainMenuScreen.CareerModeSelectedEvent += new ScreenEventDelegate(OnCareerModeSelected);
+                mainMenuScreen.SingleRaceSelectedEvent += new ScreenEventDelegate(OnSingleRaceSelected);
+                mainMenuScreen.OptionsSelectedEvent += this.OnOptionsSelected;
+                mainMenuScreen.CreditsSelectedEvent += this.OnCreditsSelected;
+                mainMenuScreen.GoBackToInitialScreenEvent += this.OnMainMenuGoBackToInitialScreen;
+                selectTrackScreen.TrackSelectedEvent += new ScreenEventDelegate(OnTrackSelected);
+                selectTrackScreen.GoBackToMainMenuEvent += new ScreenEventDelegate(OnGoBackToMainMenu);
+                raceConfigScreen.NextScreenEvent += new ScreenEventDelegate(OnRaceConfigFinished);
                 // Going back from race config goes through OnSingleRaceSelected, which also resets
                 // EventType to QuickRace.
-                rcs0.GoBackEvent += new ScreenEventDelegate(OnSingleRaceSelected);
-                vss0.AllPlayersReady += new ScreenEventDelegate(OnStartRace);
+                raceConfigScreen.GoBackEvent += new ScreenEventDelegate(OnSingleRaceSelected);
+                vehicleSelectionScreen.AllPlayersReady += new ScreenEventDelegate(OnStartRace);
                 // Going back from vehicle selection reuses OnTrackSelected, which returns to the
                 // race config screen.
-                vss0.GoBackEvent += new ScreenEventDelegate(OnTrackSelected);
-                os0.GoBackEvent += new ScreenEventDelegate(OnGoBackToMainMenu);
+                vehicleSelectionScreen.GoBackEvent += new ScreenEventDelegate(OnTrackSelected);
+                optionsScreen.GoBackEvent += new ScreenEventDelegate(OnGoBackToMainMenu);
 
-                sms0.GoBackToMainMenuEvent += new ScreenEventDelegate(OnGoBackToMainMenu);
-                sms0.SelectDifferentCarEvent += new ScreenEventDelegate(OnSelectCarScreen);
-                sms0.BuyNewCarEvent += new ScreenEventDelegate(OnBuyNewCarScreen);
-                sms0.GoToRaceScreenEvent += new ScreenEventDelegate(OnGoToRaceSelectScreen);
-                scs0.GoBackToGarageEvent += new ScreenEventDelegate(OnCareerModeSelected);
-                bncs0.GoBackToGarageEvent += new ScreenEventDelegate(OnCareerModeSelected);
-                ssts0.GoBackToSeasonMenuEvent += new ScreenEventDelegate(OnCareerModeSelected);
-                ssts0.StartSeasonRaceEvent += new ScreenEventDelegate(OnStartSeasonModeRace);
-                cs1.GoBackToMenuEvent += new ScreenEventDelegate(OnGoBackToMainMenu);
+                seasonMainScreen.GoBackToMainMenuEvent += new ScreenEventDelegate(OnGoBackToMainMenu);
+                seasonMainScreen.SelectDifferentCarEvent += new ScreenEventDelegate(OnSelectCarScreen);
+                seasonMainScreen.BuyNewCarEvent += new ScreenEventDelegate(OnBuyNewCarScreen);
+                seasonMainScreen.GoToRaceScreenEvent += new ScreenEventDelegate(OnGoToRaceSelectScreen);
+                selectCarScreen.GoBackToGarageEvent += new ScreenEventDelegate(OnCareerModeSelected);
+                buyNewCarScreen.GoBackToGarageEvent += new ScreenEventDelegate(OnCareerModeSelected);
+                seasonSelectTrackScreen.GoBackToSeasonMenuEvent += new ScreenEventDelegate(OnCareerModeSelected);
+                seasonSelectTrackScreen.StartSeasonRaceEvent += new ScreenEventDelegate(OnStartSeasonModeRace);
+                creditsScreen.GoBackToMenuEvent += new ScreenEventDelegate(OnGoBackToMainMenu);
             }
             else
             {
-                cs0.ScreenFinishedEvent -= this.OnLogoScreenFinished;
-                is0.ScreenFinishedEvent -= new ScreenEventDelegate(OnInitialScreenFinished);
-                is0.QuitGameEvent -= this.OnQuitGame;
-                ms0.CareerModeSelectedEvent -= new ScreenEventDelegate(OnCareerModeSelected);
-                ms0.SingleRaceSelectedEvent -= new ScreenEventDelegate(OnSingleRaceSelected);
-                ms0.OptionsSelectedEvent -= this.OnOptionsSelected;
-                ms0.CreditsSelectedEvent -= this.OnCreditsSelected;
-                ms0.GoBackToInitialScreenEvent -= this.OnMainMenuGoBackToInitialScreen;
-                sts0.TrackSelectedEvent -= new ScreenEventDelegate(OnTrackSelected);
-                sts0.GoBackToMainMenuEvent -= new ScreenEventDelegate(OnGoBackToMainMenu);
-                rcs0.NextScreenEvent -= new ScreenEventDelegate(OnRaceConfigFinished);
-                rcs0.GoBackEvent -= new ScreenEventDelegate(OnSingleRaceSelected);
-                vss0.AllPlayersReady -= new ScreenEventDelegate(OnStartRace);
-                vss0.GoBackEvent -= new ScreenEventDelegate(OnTrackSelected);
-                os0.GoBackEvent -= new ScreenEventDelegate(OnGoBackToMainMenu);
+                logoScreen.ScreenFinishedEvent -= this.OnLogoScreenFinished;
+                initialScreen.ScreenFinishedEvent -= new ScreenEventDelegate(OnInitialScreenFinished);
+                initialScreen.QuitGameEvent -= this.OnQuitGame;
+                mainMenuScreen.CareerModeSelectedEvent -= new ScreenEventDelegate(OnCareerModeSelected);
+                mainMenuScreen.SingleRaceSelectedEvent -= new ScreenEventDelegate(OnSingleRaceSelected);
+                mainMenuScreen.OptionsSelectedEvent -= this.OnOptionsSelected;
+                mainMenuScreen.CreditsSelectedEvent -= this.OnCreditsSelected;
+                mainMenuScreen.GoBackToInitialScreenEvent -= this.OnMainMenuGoBackToInitialScreen;
+                selectTrackScreen.TrackSelectedEvent -= new ScreenEventDelegate(OnTrackSelected);
+                selectTrackScreen.GoBackToMainMenuEvent -= new ScreenEventDelegate(OnGoBackToMainMenu);
+                raceConfigScreen.NextScreenEvent -= new ScreenEventDelegate(OnRaceConfigFinished);
+                raceConfigScreen.GoBackEvent -= new ScreenEventDelegate(OnSingleRaceSelected);
+                vehicleSelectionScreen.AllPlayersReady -= new ScreenEventDelegate(OnStartRace);
+                vehicleSelectionScreen.GoBackEvent -= new ScreenEventDelegate(OnTrackSelected);
+                optionsScreen.GoBackEvent -= new ScreenEventDelegate(OnGoBackToMainMenu);
 
-                sms0.GoBackToMainMenuEvent -= new ScreenEventDelegate(OnGoBackToMainMenu);
-                sms0.SelectDifferentCarEvent -= new ScreenEventDelegate(OnSelectCarScreen);
-                sms0.BuyNewCarEvent -= new ScreenEventDelegate(OnBuyNewCarScreen);
-                sms0.GoToRaceScreenEvent -= new ScreenEventDelegate(OnGoToRaceSelectScreen);
-                scs0.GoBackToGarageEvent -= new ScreenEventDelegate(OnCareerModeSelected);
-                bncs0.GoBackToGarageEvent -= new ScreenEventDelegate(OnCareerModeSelected);
-                ssts0.GoBackToSeasonMenuEvent -= new ScreenEventDelegate(OnCareerModeSelected);
-                ssts0.StartSeasonRaceEvent -= new ScreenEventDelegate(OnStartSeasonModeRace);
-                cs1.GoBackToMenuEvent -= new ScreenEventDelegate(OnGoBackToMainMenu);
+                seasonMainScreen.GoBackToMainMenuEvent -= new ScreenEventDelegate(OnGoBackToMainMenu);
+                seasonMainScreen.SelectDifferentCarEvent -= new ScreenEventDelegate(OnSelectCarScreen);
+                seasonMainScreen.BuyNewCarEvent -= new ScreenEventDelegate(OnBuyNewCarScreen);
+                seasonMainScreen.GoToRaceScreenEvent -= new ScreenEventDelegate(OnGoToRaceSelectScreen);
+                selectCarScreen.GoBackToGarageEvent -= new ScreenEventDelegate(OnCareerModeSelected);
+                buyNewCarScreen.GoBackToGarageEvent -= new ScreenEventDelegate(OnCareerModeSelected);
+                seasonSelectTrackScreen.GoBackToSeasonMenuEvent -= new ScreenEventDelegate(OnCareerModeSelected);
+                seasonSelectTrackScreen.StartSeasonRaceEvent -= new ScreenEventDelegate(OnStartSeasonModeRace);
+                creditsScreen.GoBackToMenuEvent -= new ScreenEventDelegate(OnGoBackToMainMenu);
             }
         }
         #endregion
@@ -695,8 +695,7 @@ namespace MiniRaceFrontEnd
                 if (this.activeScreen == this.screens[(int)ScreenNames.VehicleSelectionScreen])
                 {
                     VehicleSelectionScreen vss = (VehicleSelectionScreen)this.activeScreen;
-                    InputType isPlayerIndex = (InputType)args.Gamer.PlayerIndex;
-                    vss.SignOutPlayer(isPlayerIndex);
+                    vss.SignOutPlayer((InputType)args.Gamer.PlayerIndex);
                 }
                 // else... nothing has to be done since this sign out is producing no changes to this front end.
             }
