@@ -656,7 +656,7 @@ namespace MiniRaceFrontEnd
                     MediaPlayer.Play(this.frontendSong);
                     if (this.userProfile != null && this.userProfile.Options != null)
                     {
-                        MediaPlayer.Volume = (float)this.userProfile.Options.MusicVolume / 100.0f;
+                        MediaPlayer.Volume = this.userProfile.Options.MusicVolume / 100.0f;
                     }
                 }
                 catch (Exception e)
