@@ -48,10 +48,10 @@ public class CreditsScreen : MiniRaceScreen
         : base(content, graphics, spriteBatch, inputManager, windowRect, "Credits Screen", scene)
     {
         // Prepare colors
-        Color textColorFinal1 = new Color(0.5f, 0.75f, 1f);
+        Color shadowColor1 = new Color(0.5f, 0.75f, 1f);
         // The first colour of each ShadowTextLabel is the text and the second is its shadow, so
         // these lighter colours sit behind the dark text.
-        Color textColorFinal2 = new Color(1f, 0.4f, 0.2f);
+        Color shadowColor2 = new Color(1f, 0.4f, 0.2f);
 
         Color textColor1 = new Color(0.05f, 0.1f, 0.2f);
         Color textColor2 = new Color(0.2f, 0.05f, 0.1f);
@@ -70,29 +70,29 @@ public class CreditsScreen : MiniRaceScreen
         // Second format
         currentPos.Y += DistFromTitleToText;
         credits[1] = new ShadowTextLabel(
-            this, "Fonts/FormalFontNormal", "Game Idea, Code and Art by Sam Porter", textColor1, textColorFinal1, 1, currentPos, GUILocation.Center);
+            this, "Fonts/FormalFontNormal", "Game Idea, Code and Art by Sam Porter", textColor1, shadowColor1, 1, currentPos, GUILocation.Center);
 
         // These offsets must stay in step with UpdatePositionOfCredits, which repositions each
         // line every frame; a mismatch makes lines jump on the first update.
         currentPos.Y += DistBetweenLines;
         credits[2] = new ShadowTextLabel(
-            this, "Fonts/FormalFontNormal", "PR, QA and some design by Jordan Blake", textColor1, textColorFinal1, 1, currentPos, GUILocation.Center);
+            this, "Fonts/FormalFontNormal", "PR, QA and some design by Jordan Blake", textColor1, shadowColor1, 1, currentPos, GUILocation.Center);
 
         currentPos.Y += DistFromTitleToText;
         credits[3] = new ShadowTextLabel(
-            this, "Fonts/FormalFontNormal", "Music by Casey Morgan", textColor1, textColorFinal1, 1, currentPos, GUILocation.Center);
+            this, "Fonts/FormalFontNormal", "Music by Casey Morgan", textColor1, shadowColor1, 1, currentPos, GUILocation.Center);
 
         currentPos.Y += DistFromTitleToText;
         credits[4] = new ShadowTextLabel(
-            this, "Fonts/FormalFontNormal", "Special Thanks to", textColor2, textColorFinal2, 1, currentPos, GUILocation.Center);
+            this, "Fonts/FormalFontNormal", "Special Thanks to", textColor2, shadowColor2, 1, currentPos, GUILocation.Center);
 
         currentPos.Y += DistBetweenLines;
         credits[5] = new ShadowTextLabel(
-            this, "Fonts/FormalFontNormal", "Robin Hale, Kit", textColor2, textColorFinal2, 1, currentPos, GUILocation.Center);
+            this, "Fonts/FormalFontNormal", "Robin Hale, Kit", textColor2, shadowColor2, 1, currentPos, GUILocation.Center);
 
         currentPos.Y += DistBetweenLines;
         credits[6] = new ShadowTextLabel(
-            this, "Fonts/FormalFontNormal", "and Anyone Else that Helped with their Feedback on the Game", textColor2, textColorFinal2, 1, currentPos, GUILocation.Center);
+            this, "Fonts/FormalFontNormal", "and Anyone Else that Helped with their Feedback on the Game", textColor2, shadowColor2, 1, currentPos, GUILocation.Center);
 
         // The prompt is placed from the title, not from the previous line, so it sits 0.75 below
         // the title however many lines come between.
