@@ -420,7 +420,7 @@ namespace MiniRaceFrontEnd
 
             // Only the pad whose index matches the profile's input type is handled. This relies on
             // those two enums sharing numeric values.
-            if ((int)UserProfile.InputType != (int)args.playerIndex)
+            if (UserProfile.InputType != args.playerIndex)
                 return;
 
             if (confirmSellMsgBox != null)
@@ -493,7 +493,7 @@ namespace MiniRaceFrontEnd
             if (!this.Active)
                 return;
 
-            if ((int)UserProfile.InputType != (int)args.playerIndex)
+            if (UserProfile.InputType != args.playerIndex)
                 return;
 
             if (confirmSellMsgBox != null)
@@ -511,7 +511,7 @@ namespace MiniRaceFrontEnd
             if (!this.Active)
                 return;
 
-            if ((int)UserProfile.InputType != (int)args.playerIndex)
+            if (UserProfile.InputType != args.playerIndex)
                 return;
 
             if (confirmSellMsgBox != null)

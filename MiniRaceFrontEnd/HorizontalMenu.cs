@@ -418,7 +418,7 @@ namespace MiniRaceFrontEnd
 		public virtual void OnAGamePadButtonReleased(Object sender, GamePadEventArgs args)
 		{
 			// Ignore events if not enabled/focused or GamePad isn't the input device
-			if (!enabled || !focused || (int)inputType != (int)args.playerIndex)
+			if (!enabled || !focused || inputType != args.playerIndex)
 			{
 				return;
 			}
@@ -440,7 +440,7 @@ namespace MiniRaceFrontEnd
 		public virtual void OnGamePadUpdate(Object sender, GamePadEventArgs args)
 		{
 			// Ignore events if not enabled/focused or GamePad isn't the input device
-			if (!enabled || !focused || (int)inputType != (int)args.playerIndex)
+			if (!enabled || !focused || inputType != args.playerIndex)
 			{
 				return;
 			}

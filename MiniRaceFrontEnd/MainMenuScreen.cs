@@ -180,7 +180,7 @@ namespace MiniRaceFrontEnd
                 return;
 
             //check that it has come from the active player
-            if ((int)UserProfile.InputType != (int)args.playerIndex)
+            if (UserProfile.InputType != args.playerIndex)
                 return;
 
             //go back

@@ -229,7 +229,7 @@ namespace MiniRaceFrontEnd
 
             // Only the gamepad whose index matches the profile's input type may back out; other
             // pads are ignored.
-            if ((int)UserProfile.InputType != (int)args.playerIndex)
+            if (UserProfile.InputType != args.playerIndex)
                 return;
 
             if (goBackEvent != null)

@@ -111,7 +111,7 @@ namespace MiniRaceFrontEnd
             if (!Active)
                 return;
 
-            if ((int)UserProfile.InputType != (int)args.playerIndex)
+            if (UserProfile.InputType != args.playerIndex)
                 return;
 
             if (GoBackEvent != null)

@@ -89,10 +89,8 @@ namespace MiniRaceFrontEnd
             {
                 return;
             }
-            // Only B presses from the pad that belongs to the profile's input type count; the
-            // numeric comparison assumes the pad entries of InputType line up with the player
-            // indices.
-            if ((int)UserProfile.InputType != (int)args.playerIndex)
+            // Only B presses from the pad that belongs to the profile's input type count.
+            if (UserProfile.InputType != args.playerIndex)
             {
                 return;
             }

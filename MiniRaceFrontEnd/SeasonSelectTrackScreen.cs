@@ -447,7 +447,7 @@ namespace MiniRaceFrontEnd
             }
             // The human's InputType is compared to the pad's player index by numeric value. This
             // counts on the pad entries of InputType sharing the numbers of the player indices.
-            if ((int)UserProfile.InputType != (int)args.playerIndex)
+            if (UserProfile.InputType != args.playerIndex)
             {
                 return;
             }

@@ -301,7 +301,7 @@ namespace MiniRaceFrontEnd
 			if (!Active) return;
 			// Only the gamepad whose index matches the profile's input type drives this screen;
 			// the enum values are compared as integers.
-			if ((int)UserProfile.InputType != (int)args.playerIndex) return;
+			if (UserProfile.InputType != args.playerIndex) return;
 			if (vehicleSelected < 0) return;
 
 			int lastVehicle = vehicleSelected;
@@ -368,7 +368,7 @@ namespace MiniRaceFrontEnd
 		public override void OnGamePadBButtonReleasedEvent(object sender, GamePadEventArgs args)
 		{
 			if (!Active) return;
-			if ((int)UserProfile.InputType != (int)args.playerIndex) return;
+			if (UserProfile.InputType != args.playerIndex) return;
 
 			if (GoBackToGarageEvent != null)
 				GoBackToGarageEvent(this);
@@ -377,7 +377,7 @@ namespace MiniRaceFrontEnd
 		public void OnGamePadYButtonReleasedEvent(object sender, GamePadEventArgs args)
 		{
 			if (!Active) return;
-			if ((int)UserProfile.InputType != (int)args.playerIndex) return;
+			if (UserProfile.InputType != args.playerIndex) return;
 			if (vehicleSelected < 0) return;
 
 			// Cycles through the available colors, wrapping to the first after the last.

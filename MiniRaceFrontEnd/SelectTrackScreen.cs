@@ -165,7 +165,7 @@ namespace MiniRaceFrontEnd
 
             // Compares numeric values, so only the pad whose PlayerIndex number matches the
             // profile's InputType number goes back.
-            if ((int)UserProfile.InputType != (int)args.playerIndex)
+            if (UserProfile.InputType != args.playerIndex)
             {
                 return;
             }
