@@ -86,20 +86,20 @@ namespace MiniRaceFrontEnd
             int y = WindowRect.Y + (int)(0.275f * WindowRect.Height);
             int size = 40;
 
-            Rectangle normalIconDstRect = new Rectangle((int)(0.08f * WindowRect.Width), y, size, size);
-            Rectangle SelectedIconDstRect = new Rectangle((int)(0.12f * WindowRect.Width), y, size, size);
-            Rectangle FocusedIconDstRect = new Rectangle((int)(0.16f * WindowRect.Width), y, size, size);
+            Rectangle classCTrophyDstRect = new Rectangle((int)(0.08f * WindowRect.Width), y, size, size);
+            Rectangle classBTrophyDstRect = new Rectangle((int)(0.12f * WindowRect.Width), y, size, size);
+            Rectangle classATrophyDstRect = new Rectangle((int)(0.16f * WindowRect.Width), y, size, size);
 
             this.SpriteBatch.Begin();
 
             if (hasClassCTrophy)
-                this.SpriteBatch.Draw(classCTrophyImage, normalIconDstRect, Color.White);
+                this.SpriteBatch.Draw(classCTrophyImage, classCTrophyDstRect, Color.White);
 
             if (hasClassBTrophy)
-                this.SpriteBatch.Draw(classBTrophyImage, SelectedIconDstRect, Color.White);
+                this.SpriteBatch.Draw(classBTrophyImage, classBTrophyDstRect, Color.White);
 
             if (hasClassATrophy)
-                this.SpriteBatch.Draw(classATrophyImage, FocusedIconDstRect, Color.White);
+                this.SpriteBatch.Draw(classATrophyImage, classATrophyDstRect, Color.White);
 
             this.SpriteBatch.End();
         }
