@@ -154,11 +154,11 @@ namespace MiniRaceFrontEnd
 
                         // Volume changes are copied into the profile every frame while the row is
                         // focused, but saving waits until "Go Back".
-                        int volumeSaved;
-                        StringUtils.AtoI(this.fxVolume.SelectedElement, out volumeSaved);
-                        if (volumeSaved != this.UserProfile.Options.FXVolume)
+                        int selectedVolume;
+                        StringUtils.AtoI(this.fxVolume.SelectedElement, out selectedVolume);
+                        if (selectedVolume != this.UserProfile.Options.FXVolume)
                         {
-                            this.UserProfile.Options.FXVolume = (float)volumeSaved;
+                            this.UserProfile.Options.FXVolume = (float)selectedVolume;
 
                         }
 
@@ -172,11 +172,11 @@ namespace MiniRaceFrontEnd
                         this.musicVolume.GainFocus();
                         this.aiDifficulty.LoseFocus();
 
-                        int volumeSaved;
-                        StringUtils.AtoI(this.musicVolume.SelectedElement, out volumeSaved);
-                        if (volumeSaved != this.UserProfile.Options.MusicVolume)
+                        int selectedVolume;
+                        StringUtils.AtoI(this.musicVolume.SelectedElement, out selectedVolume);
+                        if (selectedVolume != this.UserProfile.Options.MusicVolume)
                         {
-                            this.UserProfile.Options.MusicVolume = (float)volumeSaved;
+                            this.UserProfile.Options.MusicVolume = (float)selectedVolume;
 
                         }
 
