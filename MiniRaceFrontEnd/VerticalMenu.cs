@@ -311,7 +311,7 @@ namespace MiniRaceFrontEnd
 			} while (!menuItems[index].Enabled && counter < menuItems.Length);
 			if (FocusedItemChangedSound != null && GUIAudioManager.Instance != null)
 			{
-				 ((AudioManager)GUIAudioManager.Instance).PlayCue(FocusedItemChangedSound);
+				 GUIAudioManager.Instance.PlayCue(FocusedItemChangedSound);
 			}
 			FocusedItemIndex = index;
 		}
@@ -327,7 +327,7 @@ namespace MiniRaceFrontEnd
 			} while (!menuItems[index].Enabled && counter < menuItems.Length);
 			if (FocusedItemChangedSound != null && GUIAudioManager.Instance != null)
 			{
-				 ((AudioManager)GUIAudioManager.Instance).PlayCue(FocusedItemChangedSound);
+				 GUIAudioManager.Instance.PlayCue(FocusedItemChangedSound);
 			}
 			FocusedItemIndex = index;
 		}
@@ -349,7 +349,7 @@ namespace MiniRaceFrontEnd
 				case Keys.Enter:					// Item selected
 					if (SelectedItemSound != null && GUIAudioManager.Instance != null)
 					{
-						 ((AudioManager)GUIAudioManager.Instance).PlayCue(SelectedItemSound);
+						 GUIAudioManager.Instance.PlayCue(SelectedItemSound);
 					}
 					if (MenuItemSelectedEvent != null)
 					{
@@ -363,14 +363,14 @@ namespace MiniRaceFrontEnd
 
 		public virtual void OnAGamePadButtonReleased(object sender, GamePadEventArgs args)
 		{
-			// The gamepad handlers react only when inputType, cast from the sending pad's player
-			// index, matches.
-			if(!enabled || !focused || inputType != (InputType)args.playerIndex)
+			// The gamepad handlers react only when inputType matches the sending pad's player
+			// index.
+			if(!enabled || !focused || inputType != args.playerIndex)
 				return;
 
 			if (SelectedItemSound != null && GUIAudioManager.Instance != null)
 			{
-				 ((AudioManager)GUIAudioManager.Instance).PlayCue(SelectedItemSound);
+				 GUIAudioManager.Instance.PlayCue(SelectedItemSound);
 			}
 
 			if (MenuItemSelectedEvent != null)
@@ -381,7 +381,7 @@ namespace MiniRaceFrontEnd
 
 		public virtual void OnGamePadUpdate(object sender, GamePadEventArgs args)
 		{
-			if (!enabled || !focused || inputType != (InputType)args.playerIndex)
+			if (!enabled || !focused || inputType != args.playerIndex)
 				return;
 
 			bool focusNext;
