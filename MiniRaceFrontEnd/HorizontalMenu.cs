@@ -248,10 +248,10 @@ namespace MiniRaceFrontEnd
 						vel = Math.Min(-30, vel);
 					}
 
-					bool slowDown = Math.Abs(vel) > Math.Abs(cursorVel);
+					bool speedingUp = Math.Abs(vel) > Math.Abs(cursorVel);
 					// The speed may change by up to 3000 pixels per second squared when gaining
 					// speed and 10000 when losing it, which keeps the stop short.
-					float maxAccel = slowDown ? 3000 * elapsedInSecs : 10000 * elapsedInSecs;
+					float maxAccel = speedingUp ? 3000 * elapsedInSecs : 10000 * elapsedInSecs;
 
 					if (Math.Abs(cursorVel - vel) < maxAccel)
 					{
@@ -334,14 +334,14 @@ namespace MiniRaceFrontEnd
 		{
 			// Moving for left to right
 			// Focus the next enabled item
-			int _totalUntimelyConsideredMenuItems = 0;
+			int itemsTried = 0;
 			int nextFocusedItemIndex = focusedItemIndex;
 			do
 			{
 				nextFocusedItemIndex = (nextFocusedItemIndex + 1) % menuItems.Length;
-				_totalUntimelyConsideredMenuItems++;
+				itemsTried++;
 			} while (!menuItems[nextFocusedItemIndex].Enabled &&
-				_totalUntimelyConsideredMenuItems < menuItems.Length);
+				itemsTried < menuItems.Length);
 
 			// Play selection sound
 			if (FocusedItemChangedSound != null && 
@@ -357,14 +357,14 @@ namespace MiniRaceFrontEnd
 		{
 			// Moving 	from right to left
 			// Focus the previous enabled item
-			int _totalUntimelyConsideredMenuItems = 0;
+			int itemsTried = 0;
 			int nextFocusedItemIndex = focusedItemIndex;
 			do
 			{
 				nextFocusedItemIndex = (nextFocusedItemIndex != 0) ? nextFocusedItemIndex - 1 : (menuItems.Length - 1);
-				_totalUntimelyConsideredMenuItems++;
+				itemsTried++;
 			} while (!menuItems[nextFocusedItemIndex].Enabled &&
-				_totalUntimelyConsideredMenuItems < menuItems.Length);
+				itemsTried < menuItems.Length);
 
 			// Play selection sound
 			if (FocusedItemChangedSound != null &&
@@ -445,19 +445,19 @@ namespace MiniRaceFrontEnd
 				return;
 			}
 
-			bool gamePadDirectionMoved;
+			bool movingRight;
 			// The stick and the D-pad both move the focus; a true flag means a move to the right.
 			if (args.leftThumbStick.X > 0.5f || args.DPadRight)
 			{
 				// Move to the right
 				this.timePressingDirectionInGamePadStick += args.timeElapsed;
-				gamePadDirectionMoved = true;
+				movingRight = true;
 			}
 			else if (args.leftThumbStick.X < -0.5f || args.DPadLeft)
 			{
 				// Move to the left
 				this.timePressingDirectionInGamePadStick += args.timeElapsed;
-				gamePadDirectionMoved = false;
+				movingRight = false;
 			}
 			else
 			{
@@ -465,7 +465,7 @@ namespace MiniRaceFrontEnd
 				// delay again.
 				timePressingDirectionInGamePadStick = 0;
 				hasAlreadyStartedMovingBecauseOfGamePad = false;
-				gamePadDirectionMoved = false;
+				movingRight = false;
 			}
 
 			// Adjust the time to increment automatically
@@ -475,7 +475,7 @@ namespace MiniRaceFrontEnd
 
 			if (this.timePressingDirectionInGamePadStick > timeToIncrementValue) 
 			{
-				if (gamePadDirectionMoved)
+				if (movingRight)
 				{
 					FocusNextItem();
 				}

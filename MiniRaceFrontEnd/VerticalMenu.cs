@@ -274,10 +274,10 @@ namespace MiniRaceFrontEnd
 		/// </summary>
 		public void EnableMenuItem(string name)
 		{
-			string specialName = name.ToLower();
+			string lowerCaseName = name.ToLower();
 			foreach(MenuItem item in menuItems)
 			{
-				if (item.Text.ToLower() == specialName)
+				if (item.Text.ToLower() == lowerCaseName)
 				{
 					item.Enabled = true;
 					return;
@@ -287,10 +287,10 @@ namespace MiniRaceFrontEnd
 
 		public void DisableMenuItem(string name)
 		{
-			string specialName = name.ToLower();
+			string lowerCaseName = name.ToLower();
 			foreach(MenuItem item in menuItems)
 			{
-				if (item.Text.ToLower() == specialName)
+				if (item.Text.ToLower() == lowerCaseName)
 				{
 					item.Enabled = false;
 					return;
@@ -384,22 +384,22 @@ namespace MiniRaceFrontEnd
 			if (!enabled || !focused || inputType != args.playerIndex)
 				return;
 
-			bool focusNext;
+			bool movingUp;
 			if (args.leftThumbStick.Y > 0.5f || args.DPadUp)
 			{
 				timePressingDirectionInGamePadStick += args.timeElapsed;
-				focusNext = true;
+				movingUp = true;
 			}
 			else if (args.leftThumbStick.Y < -0.5f || args.DPadDown)
 			{
 				timePressingDirectionInGamePadStick += args.timeElapsed;
-				focusNext = false;
+				movingUp = false;
 			}
 			else
 			{
 				timePressingDirectionInGamePadStick = 0.0f;
 				hasAlreadyStartedMovingBecauseOfGamePad = false;
-				focusNext = false;
+				movingUp = false;
 			}
 
 			// The first step fires after 0.05 seconds of holding a direction, and later steps
@@ -407,9 +407,9 @@ namespace MiniRaceFrontEnd
 			float timePressingDirToPassToNextItem = hasAlreadyStartedMovingBecauseOfGamePad ? TimePressingDirToPassToNextItem : TimePressingDirToPassToNextItemFirstTime;
 			if (timePressingDirectionInGamePadStick > timePressingDirToPassToNextItem)
 			{
-				// Here focusNext is set when pushing up, so up moves to the previous item and down
-				// to the next, matching the Up and Down keys.
-				if (focusNext)
+				// Up moves to the previous item and down to the next, matching the Up and Down
+				// keys.
+				if (movingUp)
 				{
 					FocusPrevItem();
 				}
