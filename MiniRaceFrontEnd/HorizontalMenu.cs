@@ -160,7 +160,7 @@ namespace MiniRaceFrontEnd
 
 			for (int i = 0; i < menuItems.Length; i++)
 			{
-				menuItems[i].Focused = (i == focusedItemIndex) ? true : false;
+				menuItems[i].Focused = (i == focusedItemIndex);
 				
 				menuItems[i].TimeInNewState = 0.25f;
 			}
