@@ -418,8 +418,7 @@ namespace MiniRaceFrontEnd
             if (!this.Active)
                 return;
 
-            // Only the pad whose index matches the profile's input type is handled. This relies on
-            // those two enums sharing numeric values.
+            // Only the pad whose index matches the profile's input type is handled.
             if (UserProfile.InputType != args.playerIndex)
                 return;
 

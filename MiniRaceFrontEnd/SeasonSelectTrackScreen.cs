@@ -445,8 +445,7 @@ namespace MiniRaceFrontEnd
             {
                 return;
             }
-            // The human's InputType is compared to the pad's player index by numeric value. This
-            // counts on the pad entries of InputType sharing the numbers of the player indices.
+            // Only the pad whose player index matches the human's InputType is handled.
             if (UserProfile.InputType != args.playerIndex)
             {
                 return;

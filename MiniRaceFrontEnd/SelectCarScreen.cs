@@ -299,8 +299,7 @@ namespace MiniRaceFrontEnd
 		public override void OnGamePadUpdateEvent(object sender, GamePadEventArgs args)
 		{
 			if (!Active) return;
-			// Only the gamepad whose index matches the profile's input type drives this screen;
-			// the enum values are compared as integers.
+			// Only the gamepad whose index matches the profile's input type drives this screen.
 			if (UserProfile.InputType != args.playerIndex) return;
 			if (vehicleSelected < 0) return;
 

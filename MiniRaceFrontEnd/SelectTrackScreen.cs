@@ -163,8 +163,7 @@ namespace MiniRaceFrontEnd
                 return;
             }
 
-            // Compares numeric values, so only the pad whose PlayerIndex number matches the
-            // profile's InputType number goes back.
+            // Only the pad that matches the profile's InputType goes back.
             if (UserProfile.InputType != args.playerIndex)
             {
                 return;
