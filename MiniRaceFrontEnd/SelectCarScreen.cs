@@ -61,7 +61,7 @@ namespace MiniRaceFrontEnd
 				VerticalMenuItemsAlingment.Center,
 				new Rectangle(140, 650, 1000, 100),
 				new Color(0, 0, 0, 0f)
-				) as VerticalMenu;
+				);
 			
 			AddControl(selectCarScreenOptions);
 
