@@ -335,8 +335,7 @@ namespace MiniRaceFrontEnd
                 Color color = AvailableVehicles.AvailableColorsToSelect[colorSelected];
                 this.frontEndScene.SetFocusedCar(listVehiclesNotOwned[vehicleSelected], color);
 
-                GUIAudioManager guiManager = GUIAudioManager.Instance;
-                guiManager.PlayCue("BeepSound");
+                GUIAudioManager.Instance.PlayCue("BeepSound");
 
                 UpdateTextLabels();
             }
@@ -355,8 +354,7 @@ namespace MiniRaceFrontEnd
                 // later shows the same colour, and a purchase keeps it.
                 vehicleDesc.ColorIndex = colorSelected;
 
-                GUIAudioManager guiManager = GUIAudioManager.Instance;
-                guiManager.PlayCue("BeepSound");
+                GUIAudioManager.Instance.PlayCue("BeepSound");
 
                 UpdateTextLabels();
             }
@@ -619,8 +617,7 @@ namespace MiniRaceFrontEnd
                     }
                     else
                     {
-                        GUIAudioManager guiManager = GUIAudioManager.Instance;
-                        guiManager.PlayCue("WrongSound");
+                        GUIAudioManager.Instance.PlayCue("WrongSound");
                     }
 
                     // Returning here means the Go Back branch is never reached for the Buy option.
