@@ -370,7 +370,6 @@ namespace MiniRaceFrontEnd
         public void FillNormalRaceSetupInfo()
         {
             ClassLimitation currClass = UserProfile.SeasonModeInfo.CurrentClass;
-            TrackDesc currTrack = this.currTrack;
 
             raceSetupInfo.AIDifficulty = UserProfile.PlayerDesc.CareerModeDifficulty;
             // The starting AI skill is the difficulty's base skill plus the season's DCB value.
@@ -412,7 +411,6 @@ namespace MiniRaceFrontEnd
         public void FillChallengeRaceSetupInfo()
         {
             ClassLimitation currClass = UserProfile.SeasonModeInfo.CurrentClass;
-            TrackDesc currTrack = this.currTrack;
 
             raceSetupInfo.AIDifficulty = UserProfile.PlayerDesc.CareerModeDifficulty;
             raceSetupInfo.InitialSkill =
