@@ -294,15 +294,15 @@ public class VehicleSelectionScreen : MiniRaceScreen
 
         for ( int i = 0; i < 4; ++i )
         {
-            // (InputType)(-1) marks an empty slot throughout this class; empty rows are tinted red
+            // InputType.Invalid marks an empty slot throughout this class; empty rows are tinted red
             // and joined rows blue.
-            frameColor = this.playersInput[i] == (InputType)(-1) ?
+            frameColor = this.playersInput[i] == InputType.Invalid ?
                 new Color(0.2f, 0.1f, 0.1f) :
                 new Color(0.05f, 0.1f, 0.2f);
             frameColor.A = 128;
             SpriteBatch.Draw(pixel, this.playerBackgroundFrames[i], frameColor);
 
-            backgroundColor = this.playersInput[i] == (InputType)(-1) ?
+            backgroundColor = this.playersInput[i] == InputType.Invalid ?
                 new Color(0.4f, 0.2f, 0.2f) :
                 new Color(0.25f, 0.5f, 0.8f);
             backgroundColor.A = 128;
@@ -340,7 +340,7 @@ public class VehicleSelectionScreen : MiniRaceScreen
     {
         for ( int i = 0; i < this.playersInput.Length; ++i )
         {
-            this.playersInput[i] = (InputType)(-1);
+            this.playersInput[i] = InputType.Invalid;
             this.playerReady[i] = false;
             // Empty slots hide and disable their controls so no input reaches a row that has no
             // owner; only the join prompt stays visible.
@@ -351,8 +351,8 @@ public class VehicleSelectionScreen : MiniRaceScreen
 
             this.playerVehicles[i].Enabled = false;
             this.playerVehicles[i].Visible = false;
-            this.playerVehicles[i].InputType = (InputType)(-1);
-            this.playerColors[i].InputType = (InputType)(-1);
+            this.playerVehicles[i].InputType = InputType.Invalid;
+            this.playerColors[i].InputType = InputType.Invalid;
             this.playerColors[i].Enabled = false;
             this.playerColors[i].Visible = false;
         }
@@ -371,7 +371,7 @@ public class VehicleSelectionScreen : MiniRaceScreen
         // fills.
         for ( ; playerIndex < this.playersInput.Length; ++playerIndex )
         {
-            if ( this.playersInput[playerIndex] == (InputType)(-1) )
+            if ( this.playersInput[playerIndex] == InputType.Invalid )
             {
                 break;
             }
@@ -406,7 +406,7 @@ public class VehicleSelectionScreen : MiniRaceScreen
     /// <returns>The player's slot index</returns>
     public int FindIndexOfPlayer(InputType playerInput)
     {
-        // Returns -1 when the input is not in any slot, including when it is (InputType)(-1) and
+        // Returns -1 when the input is not in any slot, including when it is InputType.Invalid and
         // no slot is empty.
         for ( int i = 0; i < this.playersInput.Length; ++i )
         {
@@ -434,7 +434,7 @@ public class VehicleSelectionScreen : MiniRaceScreen
             return;
         }
 
-        this.playersInput[playerIndex] = (InputType)(-1);
+        this.playersInput[playerIndex] = InputType.Invalid;
         this.playerReady[playerIndex] = false;
         this.playerNames[playerIndex].Enabled = false;
         this.playerNames[playerIndex].Visible = false;
@@ -444,10 +444,10 @@ public class VehicleSelectionScreen : MiniRaceScreen
 
         this.playerVehicles[playerIndex].Enabled = false;
         this.playerVehicles[playerIndex].Visible = false;
-        this.playerVehicles[playerIndex].InputType = (InputType)(-1);
+        this.playerVehicles[playerIndex].InputType = InputType.Invalid;
         this.playerColors[playerIndex].Enabled = false;
         this.playerColors[playerIndex].Visible = false;
-        this.playerColors[playerIndex].InputType = (InputType)(-1);
+        this.playerColors[playerIndex].InputType = InputType.Invalid;
     }
 
     /// <summary>
@@ -498,7 +498,7 @@ public class VehicleSelectionScreen : MiniRaceScreen
         bool allPlayersReady = true;
         for ( int i = 0; i < 4; ++i )
         {
-            if ( this.playersInput[i] != (InputType)(-1) )
+            if ( this.playersInput[i] != InputType.Invalid )
             {
                 allPlayersReady = allPlayersReady && this.playerReady[i];
             }
@@ -547,7 +547,7 @@ public class VehicleSelectionScreen : MiniRaceScreen
             int backIndex = 0;
             for ( int i = 0; i < 4; ++i )
             {
-                if ( this.playersInput[i] != (InputType)(-1) )
+                if ( this.playersInput[i] != InputType.Invalid )
                 {
                     raceSetupInfo.PlayerInfos[backIndex] = new PlayerDesc();
                     UpdatePlayerSetupInfo(raceSetupInfo.PlayerInfos[backIndex], i);
@@ -571,7 +571,7 @@ public class VehicleSelectionScreen : MiniRaceScreen
         // The index check comes first, so grid slots 4 to 7 never read past the four-element
         // playersInput array.
         bool isHumanPlayer = playerIndex < 4 && 
-            this.playersInput[playerIndex] != (InputType)(-1);
+            this.playersInput[playerIndex] != InputType.Invalid;
         playerDesc.IsHumanPlayer = isHumanPlayer;
 
         // If player is human, assign data of the user
@@ -594,7 +594,7 @@ public class VehicleSelectionScreen : MiniRaceScreen
             VehicleDesc vehicleDesc = AvailableVehicles.PickRandomVehicle(raceSetupInfo.ClassLimitation).Clone();
             vehicleDesc.ColorIndex = AvailableVehicles.PickRandomColorIndex();
             playerDesc.Vehicle = vehicleDesc;
-            playerDesc.InputType = (InputType)(-1);
+            playerDesc.InputType = InputType.Invalid;
             playerDesc.Name = MiniRaceUtils.PickUpRandomAIPlayerName();
         }
     }
@@ -608,7 +608,7 @@ public class VehicleSelectionScreen : MiniRaceScreen
         int numHumanPlayers = 0;
         for ( int i = 0; i < 4; ++i )
         {
-            if ( this.playersInput[i] != (InputType)(-1) )
+            if ( this.playersInput[i] != InputType.Invalid )
             {
                 ++numHumanPlayers;
             }
