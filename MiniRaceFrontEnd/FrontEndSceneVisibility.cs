@@ -20,7 +20,7 @@ namespace MiniRaceFrontEnd
         /// The squared limit is compared against LengthSquared, which avoids a square root for each
         /// car.
         /// </summary>
-        public const float MaxDistanceToRenderCarSq = 20.0f * 20.0f;
+        public const float MaxDistanceToRenderCarSq = MaxDistanceToRenderCar * MaxDistanceToRenderCar;
         public const float MaxHeightDiffToRenderCar = 4.0f;
 
         #region Properties
@@ -72,7 +72,7 @@ namespace MiniRaceFrontEnd
                             // Every car gets the same Y rotation of about 60 degrees (pi/3
                             // radians), then is moved to its own position. The rotation is applied
                             // after the bone transform, in world space.
-                            Matrix tmp = Matrix.CreateRotationY(1.0471976f);
+                            Matrix tmp = Matrix.CreateRotationY(FrontEndScene.VehiclesYRotation);
                             tmp.Translation = thisCarInfo.pos;
                             boneTransforms[i] *= tmp; // Rotation on the Y axis;
                         }
