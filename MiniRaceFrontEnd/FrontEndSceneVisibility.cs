@@ -48,19 +48,18 @@ namespace MiniRaceFrontEnd
             foreach (FrontEndScene.FrontEndCarInfo carInfo in this.Scene.VehiclesInfo)
             {
                 // Meshes for all cars
-                FrontEndScene.FrontEndCarInfo thisCarInfo = carInfo;
 
                 // First step, see if the car is not too far from 
-                float distanceSq = (thisCarInfo.pos - focusedPosition).LengthSquared();
+                float distanceSq = (carInfo.pos - focusedPosition).LengthSquared();
                 if (distanceSq <= MaxDistanceToRenderCarSq)
                 {
                     // Only height above the focus is limited; a car any distance below passes this
                     // test, provided it is within the distance limit.
-                    float heightDiff = thisCarInfo.pos.Y - focusedPosition.Y;
+                    float heightDiff = carInfo.pos.Y - focusedPosition.Y;
                     if (heightDiff <= MaxHeightDiffToRenderCar)
                     {
                         // Now add the meshes for the car
-                        Model model = thisCarInfo.model;
+                        Model model = carInfo.model;
 
                         // Copy the bone transforms
                         Matrix[] boneTransforms = new Matrix[model.Bones.Count];
@@ -72,9 +71,9 @@ namespace MiniRaceFrontEnd
                             // Every car gets the same Y rotation of about 60 degrees (pi/3
                             // radians), then is moved to its own position. The rotation is applied
                             // after the bone transform, in world space.
-                            Matrix tmp = Matrix.CreateRotationY(FrontEndScene.VehiclesYRotation);
-                            tmp.Translation = thisCarInfo.pos;
-                            boneTransforms[i] *= tmp; // Rotation on the Y axis;
+                            Matrix carWorld = Matrix.CreateRotationY(FrontEndScene.VehiclesYRotation);
+                            carWorld.Translation = carInfo.pos;
+                            boneTransforms[i] *= carWorld; // Rotation on the Y axis;
                         }
 
                         // Draw the mesh of each vehicle
