@@ -146,7 +146,7 @@ namespace MiniRaceFrontEnd
             }
             renderer.CreateRenderTargets();
 
-            camera = new OrbitModelCamera(NormalCameraDistance, MathHelper.ToRadians(LongTransitionCamDistance),
+            camera = new OrbitModelCamera(NormalCameraDistance, MathHelper.ToRadians(30),
                                           MathHelper.ToRadians(-20), new Vector3(0, 1, 0));
             light = null;
             cameraTarget = camera.Focus;
