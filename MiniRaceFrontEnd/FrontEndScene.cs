@@ -280,11 +280,11 @@ namespace MiniRaceFrontEnd
                     //Set car color
                     foreach (ModelMesh modelMesh in model.Meshes)
                     {
-                        foreach (Effect meshPart in modelMesh.Effects)
+                        foreach (Effect effect in modelMesh.Effects)
                         {
                             // The colour is set just before each car is drawn, so each car gets
                             // its own colour.
-                            meshPart.Parameters["DiffuseColor"].SetValue(vehiclesInfo[i].color.ToVector4());
+                            effect.Parameters["DiffuseColor"].SetValue(vehiclesInfo[i].color.ToVector4());
                         }
                     }
 
@@ -319,12 +319,12 @@ namespace MiniRaceFrontEnd
                 {
                     continue;
                 }
-                foreach (Effect meshPart in modelMesh.Effects)
+                foreach (Effect effect in modelMesh.Effects)
                 {
-                    meshPart.Parameters["World"].SetValue(bones[modelMesh.ParentBone.Index]);
-                    meshPart.Parameters["ViewProj"].SetValue(viewProj);
-                    string techName = BaseRenderer.UpdateTechniqueName(techniqueName, meshPart);
-                    meshPart.CurrentTechnique = meshPart.Techniques[techName];
+                    effect.Parameters["World"].SetValue(bones[modelMesh.ParentBone.Index]);
+                    effect.Parameters["ViewProj"].SetValue(viewProj);
+                    string techName = BaseRenderer.UpdateTechniqueName(techniqueName, effect);
+                    effect.CurrentTechnique = effect.Techniques[techName];
                 }
                 modelMesh.Draw();
             }
@@ -595,15 +595,14 @@ namespace MiniRaceFrontEnd
                 if (name.StartsWith("Dummy"))
                 {
                     // look for the node name
-                    string intval = name[5].ToString();
-                    int num = -1;
+                    string digit = name[5].ToString();
+                    int dummyNumber = -1;
 
-                    bool ok = StringUtils.AtoI(intval, out num);
-                    if (ok)
+                    if (StringUtils.AtoI(digit, out dummyNumber))
                     {
                         Vector3 pos = bones[mesh.ParentBone.Index].Translation;
 
-                        switch (num)
+                        switch (dummyNumber)
                         {
                             case 0: ownedCarsPos = pos; break;
                             case 1: buyCarsPos = pos; break;
@@ -624,19 +623,19 @@ namespace MiniRaceFrontEnd
             ReadOnlyCollection<VehicleDesc> vehicleList = AvailableVehicles.GetListOfVehicles(ClassLimitation.AnyCar);
             string nameLower = name.ToLower();
 
-            int search = -1;
-            for (int i = 0; i < vehicleList.Count && search < 0; i++)
+            int foundIndex = -1;
+            for (int i = 0; i < vehicleList.Count && foundIndex < 0; i++)
             {
                 string carname = vehicleList[i].Name.ToLower();
                 if (nameLower == carname)
                 {
-                    search = i;
+                    foundIndex = i;
                 }
             }
 
-            if (search >= 0 && search < vehicleModels.Count)
+            if (foundIndex >= 0 && foundIndex < vehicleModels.Count)
             {
-                focusedVehicleIndex = search;
+                focusedVehicleIndex = foundIndex;
             }
 
             if (focusedVehicleIndex>=0)
