@@ -397,9 +397,8 @@ namespace MiniRaceFrontEnd
                 // Compute square distance of the object from the camera focus
                 float distSquared = (camFocus - vehiclesInfo[i].pos).LengthSquared();
 
-                // The distance is compared squared, to avoid a square root: 20 * 20 means a 20
-                // unit radius.
-                if (distSquared < 20 * 20)
+                // The distance is compared squared, to avoid a square root.
+                if (distSquared < FrontEndSceneVisibility.MaxDistanceToRenderCarSq)
                 {
                     BoundingBox vehicleBoundingBox = new BoundingBox(vehiclesInfo[i].pos + carBoundingBox.Min,
                                                                      vehiclesInfo[i].pos + carBoundingBox.Max);
