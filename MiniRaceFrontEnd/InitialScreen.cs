@@ -77,9 +77,7 @@ namespace MiniRaceFrontEnd
 				// new PlayerIndex() is the enum's zero value, so this always asks about the first
 				// player.
 				PlayerIndex userIndex  = new PlayerIndex();
-				SignedInGamer signedInUser = XboxGamerUtils.FindSignedInGamer( userIndex ); 
-
-				return signedInUser;
+				return XboxGamerUtils.FindSignedInGamer( userIndex );
 			}
 		}
 
@@ -275,9 +273,7 @@ namespace MiniRaceFrontEnd
 		// Function called after user returns from signin dialog window
 		private void SignedIn()
 		{
-			SignedInGamer signedInGamer = SignedInUser;
-
-			SignedInUserName = signedInGamer.Gamertag;
+			SignedInUserName = SignedInUser.Gamertag;
 			state = ScreenState.SelectingStorage;
 		}
 

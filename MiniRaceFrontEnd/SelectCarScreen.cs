@@ -113,10 +113,8 @@ namespace MiniRaceFrontEnd
 
 			AddControl(gripLabel);
 
-			String textChangeCarColor = "Press SpaceBar or Y to change the Color";
-
 			ShadowTextLabel textChangeCarColorLabel = new ShadowTextLabel(this, "Fonts/FormalFontNormal",
-				textChangeCarColor,
+				"Press SpaceBar or Y to change the Color",
 				new Color(0.4f, 0.0f, 0.0f), new Color(1.0f, 0.7f, 0.7f), 1, new Vector2(0.5f, 0.1f),
 				GUILocation.Center);
 
