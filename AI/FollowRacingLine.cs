@@ -397,7 +397,7 @@ namespace AI
                 float dot = Vector3.Dot(dir1, dir2);
                 // Rounding can push the dot just above 1, which would make Acos return NaN.
                 dot = System.Math.Min(1.0f, dot);
-                float angle = (float)System.Math.Acos((double)dot);
+                float angle = (float)System.Math.Acos(dot);
 
                 float dist = Vector3.Distance(predictedPoints[i - 1].pos, predictedPoints[i].pos);
 
@@ -591,7 +591,7 @@ namespace AI
             float dot = Vector3.Dot(vehicleRight, targetDir);
             dot = MathHelper.Clamp(dot, -1.0f, 1.0f);
 
-            float angle = (float)System.Math.Acos((double)dot);
+            float angle = (float)System.Math.Acos(dot);
             float angleInDegs = Shared.Graphics.MathUtils.Rad2Deg(angle);
             float steer = angleInDegs / player.VehicleAIInfo.AngleForMaxSteering;
             steer *= CalcSteeringSkillMultiplier(player.Skill);
