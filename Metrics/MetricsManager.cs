@@ -149,7 +149,7 @@ namespace Metrics
         }
         public void AddEventLog(IEventLog log)
         {
-            otherLogs.Add(log as IEventLog);
+            otherLogs.Add(log);
         }
 
         private void WriteText(System.IO.Stream stream, string text)
