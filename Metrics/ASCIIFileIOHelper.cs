@@ -29,15 +29,15 @@ namespace Metrics
 
         public static bool IsFirstLineValid(string line)
         {
-            string str = ASCIIFileIOHelper.WriteFileFirstLine();
+            string header = ASCIIFileIOHelper.WriteFileFirstLine();
 
             // A line read without its line break is compared without the header's "\r\n".
             if (line.Length == 0 || line[line.Length - 1] != '\n')
             {
-                str = str.TrimEnd('\r', '\n');
+                header = header.TrimEnd('\r', '\n');
             }
 
-            return str == line;
+            return header == line;
         }
 
         public static string StartLine(string className)
