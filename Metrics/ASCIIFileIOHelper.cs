@@ -22,9 +22,7 @@ namespace Metrics
         {
             // Produces "Metrics File v0.1" followed by CRLF. Changing VERSION or SUBVERSION
             // changes the header that IsFirstLineValid compares against.
-            string line = "Metrics File v" + VERSION + "." + SUBVERSION + "\r\n";
-
-            return line;
+            return "Metrics File v" + VERSION + "." + SUBVERSION + "\r\n";
         }
 
         public static bool IsFirstLineValid(string line)
@@ -42,8 +40,7 @@ namespace Metrics
 
         public static string StartLine(string className)
         {
-            string line = className;
-            return line;
+            return className;
         }
 
         /// <summary>
