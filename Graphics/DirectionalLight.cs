@@ -515,14 +515,14 @@ namespace Graphics
                 return;
 
             //  Prepare the shadow map render target
-            Shared.Graphics.PairParameterName lightViewTexture = new PairParameterName("LightViewTexture");
-            lightViewTexture.SetValue(this.LightViewBlurredTexture);
+            Shared.Graphics.PairParameterName lightViewTextureParameter = new PairParameterName("LightViewTexture");
+            lightViewTextureParameter.SetValue(this.LightViewBlurredTexture);
 
             Shared.Graphics.PairParameterName lightViewProjParameter = new PairParameterName("LightViewProj");
             lightViewProjParameter.SetValue(this.GetLightViewProjMatrix());
 
             List<PairParameterName> parametersList = new List<PairParameterName>();
-            parametersList.Add(lightViewTexture);
+            parametersList.Add(lightViewTextureParameter);
             parametersList.Add(lightViewProjParameter);
 
             // The render target stays bound on return; the caller must reset it.
