@@ -111,13 +111,13 @@ namespace MiniRaceFrontEnd
             this.AddControl(gripLabel);
 
 
-            string str = "Press SpaceBar or Y to change the Color";
-            changeColorLabel = new ShadowTextLabel(this, "Fonts/FormalFontNormal", str, new Color(0.4f, 0.0f, 0.0f), new Color(1.0f, 0.7f, 0.7f),
+            string hintText = "Press SpaceBar or Y to change the Color";
+            changeColorLabel = new ShadowTextLabel(this, "Fonts/FormalFontNormal", hintText, new Color(0.4f, 0.0f, 0.0f), new Color(1.0f, 0.7f, 0.7f),
                                1, new Vector2(0.5f, 0.1f), GUILocation.Center);
             this.AddControl(changeColorLabel);
 
-            str = "Press Left and Right to change the Selected Car";
-            changeCarLabel = new ShadowTextLabel(this, "Fonts/FormalFontNormal", str, new Color(0.4f, 0.0f, 0.0f), new Color(1.0f, 0.7f, 0.7f),
+            hintText = "Press Left and Right to change the Selected Car";
+            changeCarLabel = new ShadowTextLabel(this, "Fonts/FormalFontNormal", hintText, new Color(0.4f, 0.0f, 0.0f), new Color(1.0f, 0.7f, 0.7f),
                                1, new Vector2(0.5f, 0.15f), GUILocation.Center);
             this.AddControl(changeCarLabel);
 

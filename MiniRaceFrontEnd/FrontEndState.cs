@@ -515,14 +515,14 @@ namespace MiniRaceFrontEnd
             // Activate it
             if (this.activeScreen != null)
             {
-                InputType activeUser = InputType.GamePadOne;
+                InputType activeUserInputType = InputType.GamePadOne;
 
                 if (this.userProfile != null)
                 {
-                    activeUser = this.userProfile.InputType;
+                    activeUserInputType = this.userProfile.InputType;
                 }
 
-                this.activeScreen.Activate(activeUser);
+                this.activeScreen.Activate(activeUserInputType);
             }
 
             // The profile is updated on every screen change, including a change to null.

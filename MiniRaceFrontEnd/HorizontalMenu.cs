@@ -259,9 +259,9 @@ namespace MiniRaceFrontEnd
 					}
 					else
 					{
-						float diff = vel - cursorVel >= 0 ? 1 : -1;
+						float direction = vel - cursorVel >= 0 ? 1 : -1;
 
-						cursorVel += diff * maxAccel;
+						cursorVel += direction * maxAccel;
 					}
 
 					cursorPos += cursorVel * elapsedInSecs;
