@@ -743,8 +743,7 @@ namespace MiniRaceFrontEnd
             frontEndScene.SetFocusedCar(carName, carColor);
 
             // Set the desired volume
-            float musicVolume = this.userProfile.Options.MusicVolume / 100.0f;
-            MediaPlayer.Volume = musicVolume;
+            MediaPlayer.Volume = this.userProfile.Options.MusicVolume / 100.0f;
 
             // Show the main menu screen...            
             ChangeScreen(this.screens[(int)ScreenNames.MainMenu]);

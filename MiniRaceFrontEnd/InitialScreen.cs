@@ -323,10 +323,9 @@ namespace MiniRaceFrontEnd
 			if( (args.key == Keys.Escape) && (state == ScreenState.WaitingForButtonPress) 
 				&& timerToAllowAnotherExitMessageBox >= MinTimeToAllowAnotherExitMessageBox && confirmExitMsgBox == null) // This avoids double messageboxes because of this event being raised twice in a row sometimes.
 			{
-				String msg = "Are you sure you want to quit?";
 				// The box is 300 pixels tall and keeps a 50-pixel margin on each side of the
 				// window.
-				confirmExitMsgBox = new MessageBox( this, new Rectangle( 50, 100, WindowRect.Width - 100, 300 ), msg, MessageBoxButtons.OkAndCancel );
+				confirmExitMsgBox = new MessageBox( this, new Rectangle( 50, 100, WindowRect.Width - 100, 300 ), "Are you sure you want to quit?", MessageBoxButtons.OkAndCancel );
 				confirmExitMsgBox.LoadResources();
 				confirmExitMsgBox.ShowDialog( InputType.Keyboard );
 				AddControl( confirmExitMsgBox );
@@ -361,8 +360,7 @@ namespace MiniRaceFrontEnd
 			if( (state == ScreenState.WaitingForButtonPress) 
 				&& timerToAllowAnotherExitMessageBox >= MinTimeToAllowAnotherExitMessageBox && confirmExitMsgBox == null) // This avoids double messageboxes because of this event being raised twice in a row sometimes.
 			{
-				String msg = "Are you sure you want to quit?";
-				confirmExitMsgBox = new MessageBox( this, new Rectangle( 50, 100, WindowRect.Width - 100, 300 ), msg, MessageBoxButtons.OkAndCancel );
+				confirmExitMsgBox = new MessageBox( this, new Rectangle( 50, 100, WindowRect.Width - 100, 300 ), "Are you sure you want to quit?", MessageBoxButtons.OkAndCancel );
 				confirmExitMsgBox.LoadResources();
 				confirmExitMsgBox.ShowDialog( args.playerIndex );
 				AddControl( confirmExitMsgBox );

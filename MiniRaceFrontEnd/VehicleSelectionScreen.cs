@@ -225,11 +225,9 @@ public class VehicleSelectionScreen : MiniRaceScreen
         }
 
         // Space to describe what each button does
-        string instructionsString =
-            "Press Left and Right to change the car and Up and Down to change the color. Press B or Escape to remove your player from the race";
-
         instructions = new ShadowTextLabel(this, "Fonts/FormalFontSmall",
-                instructionsString, new Color(0f, 0f, 0.2f), Color.White, 1,
+                "Press Left and Right to change the car and Up and Down to change the color. Press B or Escape to remove your player from the race",
+                new Color(0f, 0f, 0.2f), Color.White, 1,
                 new Vector2(0.5f, 0.92f), GUILocation.Center);
 
         this.AddControl(instructions);
@@ -659,8 +657,7 @@ public class VehicleSelectionScreen : MiniRaceScreen
         else
         {
             // Joiners other than the signed-in user are always named "Guest".
-            string playerName = "Guest";
-            AddPlayerToRace(playerInputType, playerName);
+            AddPlayerToRace(playerInputType, "Guest");
         }
     }
 
@@ -754,8 +751,7 @@ public class VehicleSelectionScreen : MiniRaceScreen
                 }
                 else
                 {
-                    string playerName = "Guest";
-                    AddPlayerToRace(inputType, playerName);
+                    AddPlayerToRace(inputType, "Guest");
                 }
                 break;
 
