@@ -327,7 +327,7 @@ namespace MiniRaceGame
         #endregion
 
         #region Respond to config Changes...
-        public void OnPlayerCameraConfigChanged(object obj)
+        public void OnPlayerCameraConfigChanged(object changedObject)
         {
         }
         #endregion

@@ -710,7 +710,7 @@ namespace MiniRaceGame
             }
         }
 
-        public void OnUpdateRenderSettings(object obj)
+        public void OnUpdateRenderSettings(object changedObject)
         {
             renderer.OnUpdateRenderSettings();
 
