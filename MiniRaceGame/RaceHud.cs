@@ -517,16 +517,16 @@ namespace MiniRaceGame
         {
             bool furtherRenderingEnabled = (game.RaceState == RaceState.PreRace || game.RaceState == RaceState.Countdown);
 
-            // playerOrder picks the screen quadrant, while player is the index into PlayerManager,
-            // so the two can differ.
+            // playerOrder picks the screen quadrant, while playerIndex is the index into
+            // PlayerManager, so the two can differ.
             for (int playerOrder = 0; playerOrder < game.PlayerInputManager.NumHumanPlayers; playerOrder++)
             {
-                int player = game.PlayerInputManager.HumanPlayerIndexes[playerOrder];
+                int playerIndex = game.PlayerInputManager.HumanPlayerIndexes[playerOrder];
 
-                RenderBasicPlayerHUD(player, playerViewports[playerOrder]);
-                RenderMiniMap(player, playerViewports[playerOrder]);
+                RenderBasicPlayerHUD(playerIndex, playerViewports[playerOrder]);
+                RenderMiniMap(playerIndex, playerViewports[playerOrder]);
                 if( furtherRenderingEnabled )
-                    RenderPlayerNames(player, playerViewports[playerOrder]);
+                    RenderPlayerNames(playerIndex, playerViewports[playerOrder]);
             }
         }
 
@@ -580,9 +580,9 @@ namespace MiniRaceGame
         {
             // More than two viewports means the quadrant layout, where the minimap is placed
             // closer to the corner.
-            bool twoPlayersPerRow = playerViewports.Length > 2;
-            int offsetFromSides = (twoPlayersPerRow) ? 120 : 200;
-            int offsetFromBottom = (twoPlayersPerRow) ? 80 : 120;
+            bool quadrantLayout = playerViewports.Length > 2;
+            int offsetFromSides = (quadrantLayout) ? 120 : 200;
+            int offsetFromBottom = (quadrantLayout) ? 80 : 120;
 
             int x = viewport.Left + offsetFromSides;
             int y = viewport.Bottom - offsetFromBottom;

@@ -108,7 +108,7 @@ namespace MiniRaceGame
 
                 // Let's draw a gauge with the AI skill
                 Vector3 rectPos = player.Position + new Vector3(0.0f, 2.0f, 3.0f);
-                float progress = skills[i];
+                float aiSkill = skills[i];
 
                 Vector3[] rect = new Vector3[4];
                 rect[0] = rectPos + new Vector3(-3.0f, 0.0f, -0.5f);
@@ -120,8 +120,8 @@ namespace MiniRaceGame
                 gauge[0] = rectPos + new Vector3(-3.0f,            -0.1f, -0.5f);
                 // The filled width is 6 * skill; a skill of 0.5 fills the left half of the 6-unit
                 // frame.
-                gauge[1] = rectPos + new Vector3(-3.0f + 6.0f * progress, -0.1f, -0.5f);
-                gauge[2] = rectPos + new Vector3(-3.0f + 6.0f * progress, -0.1f, 0.5f);
+                gauge[1] = rectPos + new Vector3(-3.0f + 6.0f * aiSkill, -0.1f, -0.5f);
+                gauge[2] = rectPos + new Vector3(-3.0f + 6.0f * aiSkill, -0.1f, 0.5f);
                 gauge[3] = rectPos + new Vector3(-3.0f,            -0.1f,  0.5f);
 
                 for (int j = 0; j < 4; j++)
