@@ -348,8 +348,7 @@ namespace MiniRaceGame
             Player player = playerManager.Players[playerIndex];
 
             // Calculate player orientation
-            Matrix playerOrientation = player.Orientation;
-            float dot = Vector3.Dot(playerOrientation.Forward, Vector3.UnitY);
+            float dot = Vector3.Dot(player.Orientation.Forward, Vector3.UnitY);
 
             Matrix playerWorld;
 

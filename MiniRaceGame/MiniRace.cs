@@ -655,9 +655,7 @@ namespace MiniRaceGame
                 }
             }
 
-            BoundingBox calculatedBoundingBox = new BoundingBox(minPos, maxPos);
-
-            return calculatedBoundingBox;
+            return new BoundingBox(minPos, maxPos);
         }
 
         private void RenderPostProcessPartialImage()

@@ -143,9 +143,7 @@ namespace MiniRaceGame
             // they stay at zero.
             trackPoint.MoveForwardInTrack(deltaTime * velocities[index]);
             
-            Vector3 playerPos = trackPoint.Pos;
-
-            player.SetPosition(playerPos, trackPoint.Link.Orientation);
+            player.SetPosition(trackPoint.Pos, trackPoint.Link.Orientation);
         }
 
         private void UpdateHuman(float deltaTime, int index)
@@ -232,9 +230,7 @@ namespace MiniRaceGame
             float distanceToEnd = raceScriptInfo.FinalDistance[playerIndex];
 
             float normalizedProgress = MathHelper.Clamp(aiPlayer.ProgressInRace, 0.0f, 1.0f);
-            float idealDistanceToHuman = (1.0f - normalizedProgress) * distanceToStart + normalizedProgress * distanceToEnd;
-
-            return idealDistanceToHuman;
+            return (1.0f - normalizedProgress) * distanceToStart + normalizedProgress * distanceToEnd;
         }
 
         public float GetActualDistanceOfAIToPlayer(int playerIndex)
@@ -245,9 +241,7 @@ namespace MiniRaceGame
             float aiTotalLengthRaced = aiPlayer.TotalLengthRaced;
             float humanTotalLengthRaced = humanPlayer.TotalLengthRaced;
 
-            float actualDistanceToHuman = aiTotalLengthRaced - humanTotalLengthRaced;
-
-            return actualDistanceToHuman;
+            return aiTotalLengthRaced - humanTotalLengthRaced;
         }
     }
 }
