@@ -644,10 +644,10 @@ namespace MiniRaceGame
             int tensOfSeconds   = (seconds / 10);
             int unitsOfSeconds  = (seconds % 10);
 
-            float hundreds          = 100.0f * (secs - seconds);
-            int hundredsInt         = (int)hundreds;
-            int tensOfHundreds      = (hundredsInt / 10);
-            int unitsOfHundreds     = (hundredsInt % 10);
+            float hundredths        = 100.0f * (secs - seconds);
+            int hundredthsInt       = (int)hundredths;
+            int tensOfHundredths    = (hundredthsInt / 10);
+            int unitsOfHundredths   = (hundredthsInt % 10);
             
             // Each digit must be 0 to 9 for ConvertToChar, which holds for non-negative times
             // under 100 minutes.
@@ -655,8 +655,8 @@ namespace MiniRaceGame
             char minutesUnitsChar   = ConvertToChar(unitsOfMinutes);
             char secondsTensChar    = ConvertToChar(tensOfSeconds);
             char secondsUnitsChar   = ConvertToChar(unitsOfSeconds);
-            char hundredsTensChar   = ConvertToChar(tensOfHundreds);
-            char hundredsUnitsChar  = ConvertToChar(unitsOfHundreds);
+            char hundredthsTensChar = ConvertToChar(tensOfHundredths);
+            char hundredthsUnitsChar = ConvertToChar(unitsOfHundredths);
 
             stringBuilder.Length = 0;
             stringBuilder.Append(minutesTensChar);
@@ -667,8 +667,8 @@ namespace MiniRaceGame
             stringBuilder.Append('.');
             // These append the ints as decimal text, which for a single digit is the same
             // character ConvertToChar would give.
-            stringBuilder.Append(tensOfHundreds);
-            stringBuilder.Append(unitsOfHundreds);
+            stringBuilder.Append(tensOfHundredths);
+            stringBuilder.Append(unitsOfHundredths);
             timeStr = stringBuilder.ToString();
         }
 
