@@ -212,10 +212,10 @@ namespace MiniRaceGame
         #region Camera Change...
         public void SelectNextCamera()
         {
-            int numCamera = (int)this.CurrentCameraType;
+            int cameraIndex = (int)this.CurrentCameraType;
             // Cycles game, track and car camera, then wraps back to the game camera.
-            numCamera = (numCamera + 1) % (int)(MiniRaceCameraType.CarCamera + 1);
-            this.CurrentCameraType = (MiniRaceCameraType)(numCamera);
+            cameraIndex = (cameraIndex + 1) % (int)(MiniRaceCameraType.CarCamera + 1);
+            this.CurrentCameraType = (MiniRaceCameraType)(cameraIndex);
         }
 
         /// <summary>
