@@ -214,7 +214,7 @@ namespace MiniRace
 			{
 				playerDesc[i] = new PlayerDesc();
 				playerDesc[i].Name = "Player " + i;
-				playerDesc[i].IsHumanPlayer = (i == 0) ? true : false;
+				playerDesc[i].IsHumanPlayer = (i == 0);
 			}
 
 			gameSetupInfo.PlayerInfos = playerDesc;
