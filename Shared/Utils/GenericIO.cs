@@ -37,8 +37,7 @@ namespace Shared.Utils
                 // bad body still throws and is caught below.
                 if (deserializer.CanDeserialize(xmlInStream))
                 {
-                    object readObj = deserializer.Deserialize(xmlInStream);
-                    theObject = (T)readObj;
+                    theObject = (T)deserializer.Deserialize(xmlInStream);
                 }
             }
             catch (System.Exception e)
@@ -85,8 +84,7 @@ namespace Shared.Utils
                 // default(T) without an exception.
                 if (deserializer.CanDeserialize(xmlInStream))
                 {
-                    object readObj = deserializer.Deserialize(xmlInStream);
-                    theObject = (T)readObj;
+                    theObject = (T)deserializer.Deserialize(xmlInStream);
                 }
             }
             catch (System.Exception e)
