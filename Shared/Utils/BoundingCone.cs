@@ -83,11 +83,11 @@ namespace Shared.Utils
                 radius = (Math.Max(radius, (v - sum).Length()));
             }
 
-            BoundingSphere b1 = new BoundingSphere(sum, radius);
+            BoundingSphere boundingSphere = new BoundingSphere(sum, radius);
 
             // The cone aims at the centroid; if the apex sits on the centroid this normalizes a
             // zero vector.
-            direction = b1.Center - apex;
+            direction = boundingSphere.Center - apex;
             direction.Normalize();
 
             {
@@ -210,9 +210,9 @@ namespace Shared.Utils
                 radius = (Math.Max(radius, (v - sum).Length()));
             }
 
-            BoundingSphere b1 = new BoundingSphere(sum, radius);
+            BoundingSphere boundingSphere = new BoundingSphere(sum, radius);
 
-            direction = b1.Center - apex;
+            direction = boundingSphere.Center - apex;
             direction.Normalize();
 
             {
