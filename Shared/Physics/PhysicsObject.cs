@@ -35,13 +35,13 @@ namespace Shared.Physics
                 PrimitiveProperties.MassTypeEnum.Density,
                 mass);
 
-            float junk;
+            float bodyMass;
             Vector3 com;
             Matrix it, itCoM;
-            collision.GetMassProperties(primitiveProperties, out junk, out com, out it, out itCoM);
+            collision.GetMassProperties(primitiveProperties, out bodyMass, out com, out it, out itCoM);
             // Inertia is taken about the centre of mass, which is returned.
             body.BodyInertia = itCoM;
-            body.Mass = junk;
+            body.Mass = bodyMass;
             
             return com;
         }
