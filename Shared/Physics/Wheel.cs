@@ -725,19 +725,19 @@ namespace Shared.Physics
 
             // finally we return the maximum force if the force exceeds it, or the original force if
             // it is below the maximum allowable value
-            Vector2 retVel = force;
+            Vector2 limitedForce = force;
 
             if (forceLength > maximumForce)
             {
                 isSliding = true;
                 // The force is scaled down along its own direction so that it lands on the
                 // ellipse.
-                retVel = maximumForce / forceLength * force;
-                return retVel;
+                limitedForce = maximumForce / forceLength * force;
+                return limitedForce;
             }
 
             isSliding = false;
-            return retVel;
+            return limitedForce;
         }
 
         /// <summary>
