@@ -356,7 +356,7 @@ namespace Shared.Physics
 
             Vector2 left = new Vector2(0.0f, 0.0f) + offset;
             var right = new Vector2(widthBetweenBars, 0.0f) + offset;
-            var right2 = new Vector2(barHeight, 0.0f) + offset;
+            var right2 = new Vector2(0.2f, 0.0f) + offset;
             var right3 = new Vector2(0.3f, 0.0f) + offset;
 
 
@@ -435,7 +435,7 @@ namespace Shared.Physics
 
             Vector2 left = new Vector2(0.0f, 0.0f) + offset;
             var right = new Vector2(widthBetweenBars, 0.0f) + offset;
-            var right2 = new Vector2(barHeight, 0.0f) + offset;
+            var right2 = new Vector2(0.2f, 0.0f) + offset;
 
 
             var ptInSs = drawer.ConvertToScreenSpaceStretched(left);
