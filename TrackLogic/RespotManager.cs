@@ -77,13 +77,9 @@ namespace TrackLogic
 			playerStates = new RespotPlayerState[numCars];
 			for( int i = 0; i < numCars; ++i )
 			{
-				// The ref alias writes straight into the array element; a copy of the struct would
-				// drop the change.
-				ref RespotPlayerState state = ref playerStates[i];
-
 				// The starting grid slot serves as the first valid point, with no link, until the
 				// car has been on the track facing forward.
-				state.lastValidPoint  = new VehiclePosition( startGrid.GetInitialPosition( i ).Translation, null );
+				playerStates[i].lastValidPoint  = new VehiclePosition( startGrid.GetInitialPosition( i ).Translation, null );
 				playerStates[i].timeFacingWrongWay = 0.0f;
 				playerStates[i].timeUpsideDown = 0.0f;
 				playerStates[i].timeOffTrack = 0.0f;
