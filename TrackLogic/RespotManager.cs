@@ -129,8 +129,7 @@ namespace TrackLogic
 
 			for( int i = 0, l = input.playerInput.Length; i < l; ++i )
 			{
-				RespotPlayerInput plInput = input.playerInput[i];
-				PlayerUpdate( i, input.deltaTime, plInput, ref output.playerOutput[i] );
+				PlayerUpdate( i, input.deltaTime, input.playerInput[i], ref output.playerOutput[i] );
 			}
 		}
 
