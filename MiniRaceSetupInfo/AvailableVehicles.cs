@@ -133,14 +133,12 @@ namespace MiniRaceSetupInfo
 		{
 			ReadOnlyCollection<VehicleDesc> possibleVehicles = GetListOfVehicles(classLimitation);
 			int index = random.Next(possibleVehicles.Count);
-			VehicleDesc vehicle = possibleVehicles[index];
-			return vehicle;
+			return possibleVehicles[index];
 		}
 
 		public static int PickRandomColorIndex()
 		{
-			int colIndex = random.Next(AvailableColorsToSelect.Count);
-			return colIndex;
+			return random.Next(AvailableColorsToSelect.Count);
 		}
 
 		/// <summary>

@@ -50,8 +50,7 @@ namespace MiniRaceSetupInfo {
         /// </summary>
         [XmlIgnore] public static GameOptions DefaultOptions {
             get {
-                var options = new GameOptions();
-                return options;
+                return new GameOptions();
 
             }
         }

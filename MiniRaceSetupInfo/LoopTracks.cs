@@ -51,8 +51,7 @@ namespace MiniRaceSetupInfo {
 			// per pass.
 			int skillInt = (int)(100 * skill);
 
-			string name = "LoopInfo_" + skillInt + "_" + t.Year + "_" + t.Month + "_" + t.Day + "_" + t.Hour + "_" + t.Minute +"_" + t.Second + ".txt";
-			return name;
+			return "LoopInfo_" + skillInt + "_" + t.Year + "_" + t.Month + "_" + t.Day + "_" + t.Hour + "_" + t.Minute +"_" + t.Second + ".txt";
 		}
 
 		/// <param name="setupInfo">Setup races and AI difficulty</param>

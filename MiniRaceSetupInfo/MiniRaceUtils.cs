@@ -29,8 +29,7 @@ namespace MiniRaceSetupInfo
 			int playerNameIndex = random.Next(AIPlayerNames.Length);
 			string playerNamePrefix = AIPlayerPrefixes[playerPrefixIndex];
 			string playerName = AIPlayerNames[playerNameIndex];
-			string fullPlayerName = playerNamePrefix + " " + playerName;
-			return fullPlayerName;
+			return playerNamePrefix + " " + playerName;
 		}
 		/// <summary>
 		/// AnyCar and any unlisted class fall back to "Challenger".

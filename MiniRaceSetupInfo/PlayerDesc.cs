@@ -31,9 +31,7 @@ namespace MiniRaceSetupInfo
 		/// </summary>
 		public PlayerDesc Clone()
 		{
-			PlayerDesc newPlayerDesc = (PlayerDesc)this.MemberwiseClone();
-
-			return newPlayerDesc;
+			return (PlayerDesc)this.MemberwiseClone();
 		}
 
 		public string Name { get; set; }

@@ -28,8 +28,7 @@ namespace MiniRaceSetupInfo
 		/// </summary>
 		public VehicleDesc Clone()
 		{
-			VehicleDesc newVehicle = (VehicleDesc)this.MemberwiseClone();
-			return newVehicle;
+			return (VehicleDesc)this.MemberwiseClone();
 		}
 	}
 }
