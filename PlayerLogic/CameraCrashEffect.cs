@@ -53,9 +53,7 @@ namespace PlayerLogic
                 float alpha = (timer - FullIntensityTime) / FadeOffTime;
                 alpha = MathHelper.Clamp(alpha, 0, 1);
 
-                float intensity = MathHelper.Lerp(this.MaxIntensity, 0, alpha);
-
-                return intensity;
+                return MathHelper.Lerp(this.MaxIntensity, 0, alpha);
             }
         }
 

@@ -92,9 +92,7 @@ namespace PlayerLogic
             // one.
             factor = MathHelper.Clamp(factor, 0f, 1f);
 
-            float realVolume = this.AICrashSoundVolume * factor;
-
-            return realVolume;
+            return this.AICrashSoundVolume * factor;
         }
 
         /// <summary>
@@ -106,9 +104,7 @@ namespace PlayerLogic
             float factor = (distance - this.RadiusForZeroEngineVolume) / (this.RadiusForMaxAIEngineVolume - this.RadiusForZeroEngineVolume);
             factor = MathHelper.Clamp(factor, 0f, 1f);
 
-            float realVolume = this.AIEngineVolume * factor;
-
-            return realVolume;
+            return this.AIEngineVolume * factor;
         }
 
         /// <summary>
@@ -120,9 +116,7 @@ namespace PlayerLogic
             float factor = (distance - this.RadiusForZeroScreechingVolume) / (this.RadiusForMaxAIScreechingVolume - this.RadiusForZeroScreechingVolume);
             factor = MathHelper.Clamp(factor, 0f, 1f);
 
-            float realVolume = this.AIScreechingVolume * factor;
-
-            return realVolume;
+            return this.AIScreechingVolume * factor;
         }
     }
 }

@@ -273,8 +273,7 @@ namespace PlayerLogic
             // The pitch is 0 at 5000 rpm and changes by 0.1 for every 1000 rpm. For example, 3000
             // rpm gives -0.2 and 7000 rpm gives 0.2. SoundEffectInstance pitch must stay within -1
             // to 1, so this holds only between -5000 and 15000 rpm.
-            float normPitch = (rpm - 5000f) * 0.0001f;
-            pitch = normPitch;
+            pitch = (rpm - 5000f) * 0.0001f;
 
             //If there are less than 2 wheels on the floor, volume is lower (because it sounds more like the buzzsaw sound)
             if (numWheelsOnGround < 2)
