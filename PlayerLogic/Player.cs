@@ -733,18 +733,18 @@ namespace PlayerLogic
                             Vector3 trackForward = trackPoint.Link.Node2Pos - trackPoint.Link.Node1Pos;
                             // The car's forward axis is its local Right vector. A car aligned with
                             // the track gives a factor near 0 and a car crossways gives 1.
-                            Vector3 playerForPos = orientation.Right;
+                            Vector3 playerForward = orientation.Right;
                             trackForward.Y = 0.0f;
                             trackForward.Normalize();
 
                             // check how parallel they are.. (perpendicular cases force = 0)
-                            float dotProduct = Vector3.Dot(trackForward, playerForPos);
+                            float dotProduct = Vector3.Dot(trackForward, playerForward);
                             float forceFactor = 1.0f - System.Math.Abs(dotProduct);
                             // now finally compute the needed force...
                             float appliedForce = forceFactor * 20f * (impactSpeedIntoABody * vehicle.Body.Mass);
 
                             // adjust direction depending on the orientation of player vs trackorientation
-                            Vector3 cross = Vector3.Cross(trackForward, playerForPos);
+                            Vector3 cross = Vector3.Cross(trackForward, playerForward);
 
                             // The sign of the cross product decides which way the yaw torque turns
                             // the car back towards the track direction.
