@@ -420,15 +420,15 @@ namespace AI
             LinearCurve curvatureVsSpeed = player.VehicleAIInfo.CurvatureVsSpeed;
 
             int numPoints = curvatureVsSpeed.NumPoints;
-            float curvatureMin = curvatureVsSpeed.Points[0].Y;
-            float curvatureMax = curvatureVsSpeed.Points[numPoints - 1].Y;
+            float curvatureAtMinSpeed = curvatureVsSpeed.Points[0].Y;
+            float curvatureAtMaxSpeed = curvatureVsSpeed.Points[numPoints - 1].Y;
 
-            if (curvature <= curvatureMax)
+            if (curvature <= curvatureAtMaxSpeed)
             {
                 // Gentler than the curve's last point, so no speed limit applies.
                 return -1.0f; //No limit imposed
             }
-            else if (curvature >= curvatureMin)
+            else if (curvature >= curvatureAtMinSpeed)
             {
                 // Sharper than the first point, so the lowest speed cap is used.
                 return 25.0f; //Slowest speed allowed
