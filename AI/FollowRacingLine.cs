@@ -351,14 +351,14 @@ namespace AI
             predictedPoints.Add(new SplinePoint(splinePredictedPositions[0], -1.0f));
 
             // Add my spot checking distances
-            float minDistanceSep = aiConfig.SeparationOfPredictedPoints * aiConfig.SeparationOfPredictedPoints;
+            float minDistanceSepSq = aiConfig.SeparationOfPredictedPoints * aiConfig.SeparationOfPredictedPoints;
             bool anyDistantPoint = false;
             for (int i = 1; i < numPoints - 1; i++)
             {
                 // Once any point lies farther than one separation from the start, all later points
                 // are kept; points bunched near the car are dropped so curvature is not measured
                 // over tiny steps.
-                anyDistantPoint = anyDistantPoint || Vector3.DistanceSquared(splinePredictedPositions[0], splinePredictedPositions[i]) > minDistanceSep;
+                anyDistantPoint = anyDistantPoint || Vector3.DistanceSquared(splinePredictedPositions[0], splinePredictedPositions[i]) > minDistanceSepSq;
                 if (anyDistantPoint)
                 {
                     predictedPoints.Add(new SplinePoint(splinePredictedPositions[i], -1.0f));
