@@ -706,8 +706,7 @@ namespace AI
             skill *= 0.5f; //To make sure that we always have steering skill less than 1.0
             float quadratic = 1.0f - skill * skill;
             // Equals 1 + skill²/4, so it ranges from 1 at skill 0 to 1.25 at skill 1.
-            float mul = quadratic + 2.0f * (1.0f - quadratic);
-            return mul;
+            return quadratic + 2.0f * (1.0f - quadratic);
         }
 #endregion
 
