@@ -218,7 +218,7 @@ namespace AI
                 // Lerp between the two extremes
                 float maxWidthForNoDeviation = (1.0f - player.Skill) * aiConfig.MaxWidthToUseForSkill0 + player.Skill * aiConfig.MaxWidthToUseForSkill1;
                 // Random step in [-0.5, 0.5) times the allowed width, scaled down by 0.75.
-                float percentMaxWidthToRandomize = FollowRacingLine.CowardMaxTargetSpeedFactor * (((float)rand.NextDouble() - 0.5f) * maxWidthForNoDeviation);
+                float percentMaxWidthToRandomize = 0.75f * (((float)rand.NextDouble() - 0.5f) * maxWidthForNoDeviation);
 
                 if (targetU < 0.0f)
                 {
