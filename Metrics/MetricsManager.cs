@@ -99,8 +99,7 @@ namespace Metrics
                 System.IO.Stream stream = container.OpenFile(fileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);                
 
                 //write file header
-                string firstLine = ASCIIFileIOHelper.WriteFileFirstLine();
-                this.WriteText(stream, firstLine);
+                this.WriteText(stream, ASCIIFileIOHelper.WriteFileFirstLine());
 
                 // write out the other logs
                 if (this.DumpOtherLogs)
@@ -109,8 +108,7 @@ namespace Metrics
                     // so the file is not sorted by time.
                     foreach (IEventLog log in otherLogs)
                     {
-                        string line = log.WriteToLine();
-                        this.WriteText(stream, line);
+                        this.WriteText(stream, log.WriteToLine());
                     }
                 }
 
@@ -119,8 +117,7 @@ namespace Metrics
                 {
                     foreach (UpdatePlayerLog log in updateLogs)
                     {
-                        string line = log.WriteToLine();
-                        this.WriteText(stream, line);
+                        this.WriteText(stream, log.WriteToLine());
                     }
                 }
                 
