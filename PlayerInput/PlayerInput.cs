@@ -185,9 +185,7 @@ namespace PlayerInput
             if (value >= max)
                 return 1.0f;
 
-            float newValue = (value - min) / (max - min);
-
-            return newValue;
+            return (value - min) / (max - min);
         }
 
         #endregion
