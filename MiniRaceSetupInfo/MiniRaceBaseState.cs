@@ -81,8 +81,8 @@ namespace MiniRaceSetupInfo
             {
                 // Draw to pillarbox
                 float scale = (float)backBufferHeight / (float)finalRenderTarget.Height;
-                // For example, a 1024x768 back buffer... is not this case. For a 2560x1080 back
-                // buffer, the scale is 1.5, the width is 1920 and the side margin is 320.
+                // For example, a 2560x1080 back buffer gives a scale of 1.5, a width of 1920 and a
+                // side margin of 320.
                 int scaledRenderTargetWidth = (int)(scale * finalRenderTarget.Width);
                 int marginX = (backBufferWidth - scaledRenderTargetWidth) / 2;
                 destinationRect = new Rectangle(marginX, 0, scaledRenderTargetWidth, backBufferHeight);
